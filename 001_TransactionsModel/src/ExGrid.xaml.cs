@@ -9,7 +9,6 @@ using System.Windows.Controls.Primitives;
 
 using GarreDor.Common;
 using System.Windows.Markup;
-using WPToolTip;
 using Microsoft.Windows.Controls;
 using DataGridCell = Microsoft.Windows.Controls.DataGridCell;
 using RowModeType = GarreDor.Common.RowMode;

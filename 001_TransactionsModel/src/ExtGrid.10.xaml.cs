@@ -10,8 +10,6 @@ using System.Windows.Documents;
 
 using GarreDor.Common;
 
-using GarreDor.MasterModel;
-using GarreDor.Windows;
 
 
 namespace TransactionsModel

@@ -9,8 +9,7 @@ namespace TransactionsModel
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Input;
-    using CalleriaSoft.Common;
-    using CalleriaSoft.Components;
+    using GarreDor.Common;
 
     public partial class ExtGrid : UserControl, INotifyPropertyChanged
     {

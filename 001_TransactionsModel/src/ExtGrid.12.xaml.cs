@@ -634,7 +634,7 @@ namespace TransactionsModel
                                     }
                                     if (TransactionId == 19)
                                     {
-                                        this.SetrepackValue();
+                                        this.SetrepackValue(data);
                                     }
                                     // Transaction 18 keeps company-wise summaries. All other
                                     // transactions recalculate the header totals.

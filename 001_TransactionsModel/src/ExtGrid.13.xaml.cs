@@ -12,7 +12,7 @@ using GarreDor.Common;
 using TransactionsModel;
 using DataGridCell = Microsoft.Windows.Controls.DataGridCell;
 using DataGridRow = Microsoft.Windows.Controls.DataGridRow;
-using DataGridColumn = Microsoft.Windows.Controls.DataGridColumn;
+using DataGridColumn = System.Windows.Controls.DataGridColumn;
 
 namespace TransactionsModel
 {

@@ -12,7 +12,6 @@ using GarreDor.Common;
 using System.Windows.Documents;
 using System.Media;
 using System.ComponentModel;
-using GarreDor.Components;
 using System.Windows.Controls.Primitives;
 
 
@@ -25,7 +24,6 @@ namespace TransactionsModel
     {
 
         #region RowComplete event
-        public event EventHandler RowCompleted;
 
 
         /// <summary>
@@ -231,7 +229,7 @@ namespace TransactionsModel
                         {
                             // In Addition, Template and UpdatePRate modes the row counts as
                             // finished after the jump; in any other mode it is left open.
-                            if (OperationMode != (int)GarreDor.Common.CommonUtil.OperationType.Addition && OperationMode != (int)GarreDor.Common.CommonUtil.OperationType.Template && OperationMode != (int)GarreDor.Common.CommonUtil.OperationType.UpdatePRate)
+                            if (OperationMode != (int)GarreDor.Common.OperationType.Addition && OperationMode != (int)GarreDor.Common.OperationType.Template && OperationMode != (int)GarreDor.Common.OperationType.UpdatePRate)
                             {
                                 RowOperationFinished = false;
                             }
@@ -741,7 +739,6 @@ namespace TransactionsModel
         }
 
 
-        public event PropertyChangedEventHandler PropertyChanged;
         public delegate void InvokeParentMethodEventHandler(object sender, RoutedEventArgs e);
         public event InvokeParentMethodEventHandler InvokeParentMethodEvent;
 

@@ -13,7 +13,7 @@ using Microsoft.Windows.Controls;
 using TextBoxWatermarked;
 using GarreDor.Common;
 using DataGridCell = Microsoft.Windows.Controls.DataGridCell;
-using DataGridColumn = Microsoft.Windows.Controls.DataGridColumn;
+using DataGridColumn = System.Windows.Controls.DataGridColumn;
 using DataGridLength = Microsoft.Windows.Controls.DataGridLength;
 using DataGridTextColumn = Microsoft.Windows.Controls.DataGridTextColumn;
 

@@ -8,10 +8,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using GarreDor.Common;
-using GarreDor.Components;
 using Microsoft.Windows.Controls;
 using DataGridCell = Microsoft.Windows.Controls.DataGridCell;
-using DataGridColumn = Microsoft.Windows.Controls.DataGridColumn;
+using DataGridColumn = System.Windows.Controls.DataGridColumn;
 
 namespace TransactionsModel
 {

@@ -2,10 +2,8 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using CalleriaSoft.Common;
+using GarreDor.Common;
 using Calleria.Tools;
-using CalleriaSoft.Components.Validators;
-using CalleriaSoft.Components.Controls;
 
 namespace TransactionsModel
 {

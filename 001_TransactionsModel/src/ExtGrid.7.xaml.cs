@@ -7,11 +7,8 @@ using System.Windows.Documents;
 using System.ComponentModel;
 using System.Data;
 using GarreDor.Common;
-using TransactionsModel.Item;
 using Microsoft.Win32;
 using Microsoft.Windows.Controls;
-using GarreDor.CommonControls;
-using GarreDor;
 using Microsoft.Windows.Controls.Primitives;
 
 namespace TransactionsModel

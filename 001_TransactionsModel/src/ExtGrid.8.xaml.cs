@@ -374,15 +374,6 @@ namespace TransactionsModel
         }
 
         /// <summary>
-        /// Doubles single quotes so values can sit inside the quoted SQL literals built in this
-        /// file. The result is an empty string for null.
-        /// </summary>
-        private static string SqlText(object value)
-        {
-            return Convert.ToString(value).Replace("'", "''");
-        }
-
-        /// <summary>
         /// These are static, so they are shared by every ExtGrid instance. Sources communicate with
         /// SetRate only through these fields.
         /// </summary>

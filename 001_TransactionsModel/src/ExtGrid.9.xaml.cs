@@ -6,7 +6,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using CalleriaSoft.Common;
+using GarreDor.Common;
 
 namespace TransactionsModel
 {
@@ -113,7 +113,7 @@ namespace TransactionsModel
         {
             try
             {
-                if (TransactionId == (int)CalleriaSoft.Common.TransactionData.TransactionCode.PUR || TransactionId == (int)CalleriaSoft.Common.TransactionData.TransactionCode.ADJQPUR)
+                if (TransactionId == (int)GarreDor.Common.TransactionData.TransactionCode.PUR || TransactionId == (int)GarreDor.Common.TransactionData.TransactionCode.ADJQPUR)
                 {
                     // Rates are recalculated only when both margins are positive and RowMode is
                     // not 2. A zero margin on either side leaves the existing SRate, Rate, PTR and

@@ -9,7 +9,6 @@ using System.Data;
 using System.Windows;
 using System.Windows.Input;
 using System.Data.SqlClient;
-using GarreDor.Components;
 using Microsoft.Windows.Controls;
 using TransactionsModel;
 namespace TransactionsModel
@@ -207,7 +206,6 @@ namespace TransactionsModel
         public event EventHandler RowCompleted = delegate { };             // null event handler pattern
         public event EventHandler DataModified = delegate { };
         public event PropertyChangedEventHandler PropertyChanged = delegate { };
-        public delegate void InvokeParentMethodEventHandler();
         public event InvokeParentMethodEventHandler InvokeParentMethod = delegate { };
 
         #endregion

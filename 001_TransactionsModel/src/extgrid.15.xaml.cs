@@ -510,7 +510,6 @@ namespace TransactionsModel
 
         #endregion
 
-        public delegate void InvokeParentMethodEventHandler(object sender, RoutedEventArgs e);
     }
     internal static class searchByEnter
     {

@@ -6,7 +6,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Drawing;
 
-using CalleriaSoft.Common;
+using GarreDor.Common;
 
 using Calleria.Activation;
 using Calleria.Tools.Common;
@@ -480,9 +480,9 @@ namespace Calleria.BackupNotify
                             string excludeDB = "";
                             string fname = new databaseConSetting().getDatabaseBackupZipFileName(obfa.SystemUniqueID, GlobalVariables.SqlVersion, out excludeDB);
                             // Built as year-month-day hour:minute:second.millisecond, with month,
-                            // day, minute and second padded to two digits and milliseconds to
+                            // day, hour, minute and second padded to two digits and milliseconds to
                             // three. updateDownloadLog passes it to SQL CAST as datetime.
-                            string backupDate = DateTime.Now.Year.ToString("####") + "-" + DateTime.Now.Month.ToString("0#") + "-" + DateTime.Now.Day.ToString("0#") + " " + DateTime.Now.Hour.ToString("##") + ":" + DateTime.Now.Minute.ToString("0#") + ":" + DateTime.Now.Second.ToString("0#") + "." + DateTime.Now.Millisecond.ToString("00#");
+                            string backupDate = DateTime.Now.Year.ToString("####") + "-" + DateTime.Now.Month.ToString("0#") + "-" + DateTime.Now.Day.ToString("0#") + " " + DateTime.Now.Hour.ToString("0#") + ":" + DateTime.Now.Minute.ToString("0#") + ":" + DateTime.Now.Second.ToString("0#") + "." + DateTime.Now.Millisecond.ToString("00#");
                             // A non-empty excludeDB from the file-name lookup means this system is
                             // excluded. The exclusion is recorded in the download log and nothing
                             // is downloaded.

@@ -8,7 +8,6 @@ using System.ServiceProcess;
 using System.Threading;
 using System.Timers;
 using Calleria.Activation;
-using Calleria.DataSync;
 using Calleria.Tools.Common;
 using ObsaRen;
 using GarreDor.Common;
@@ -24,6 +23,8 @@ namespace melteLor
 		private System.Timers.Timer pv_AlertSchedulerCheckTimer;
 
 		private System.Timers.Timer pv_LicenseUpdateCheckTimer;
+
+		private TCPConnect pv_TCPConnect;
 
 		private Log pv_Log;
 
@@ -138,6 +139,18 @@ namespace melteLor
 						Exception exception7 = exception6;
 						this.pv_Log.WriteErrorLog(exception7);
 					}
+					try
+					{
+						// The listener for client requests on port 6272.
+						if (this.pv_TCPConnect == null)
+						{
+							this.pv_TCPConnect = new TCPConnect(new databaseConSetting(), new currentRequestBackupData(), new BackupDatabaseSetting());
+						}
+					}
+					catch (Exception exception10)
+					{
+						this.pv_Log.WriteErrorLog(exception10);
+					}
 				}
 			}
 			catch (Exception exception8)
@@ -245,6 +258,11 @@ namespace melteLor
 				{
 					this.pv_NormalBackupTakenCheckTimer.Stop();
 					this.pv_NormalBackupTakenCheckTimer.Enabled = false;
+				}
+				if (this.pv_TCPConnect != null)
+				{
+					this.pv_TCPConnect.tcpServerStop();
+					this.pv_TCPConnect = null;
 				}
 				this.pv_AlertSchedulerCheckTimer = null;
 				this.pv_LicenseUpdateCheckTimer = null;

@@ -50,7 +50,7 @@ namespace melteLor
                         NetworkStream nstream = client.GetStream();
 
                         ASCIIEncoding asen = new ASCIIEncoding();
-                        byte[] sdata = asen.GetBytes(requestMessage);
+                        byte[] sdata = asen.GetBytes(requestMessage.PadRight(1024, '\0'));
                         nstream.Write(sdata, 0, sdata.Length);
                         nstream.Flush();
 

@@ -10,7 +10,7 @@ using System.Configuration;
 using AjaxControlToolkit;
 using System.Runtime;
 using System.Reflection;
-using CalleriaSoft.Common;
+using GarreDor.Common;
 using System.Web.Services;
 using System.Collections.ObjectModel;
 using Newtonsoft.Json;
@@ -85,7 +85,7 @@ using Newtonsoft.Json;
 
                                 if (products.Length > 0)
                                 {
-                                    SqlConnection conn = CalleriaSoft.Common.SQLConnection.open(ConfigurationManager.ConnectionStrings["calleriaConnectionString"].ToString());
+                                    SqlConnection conn = Calleria.Tools.Common.SQLConnection.open(ConfigurationManager.ConnectionStrings["calleriaConnectionString"].ToString());
                                     SqlCommand cmd = new SqlCommand();
                                     cmd.Connection = conn;
                                     string[] codes = products.Split(',');
@@ -99,7 +99,7 @@ using Newtonsoft.Json;
 
                                     DataTable productList = new DataTable();
                                     productList.Load(cmd.ExecuteReader());
-                                    CalleriaSoft.Common.SQLConnection.close(conn);
+                                    Calleria.Tools.Common.SQLConnection.close(conn);
                                     cmd.Dispose();
 
                                     foreach (DataColumn col in productList.Columns)
@@ -792,17 +792,17 @@ using Newtonsoft.Json;
                                   group u by u.prodcompanyid into grp
                                   select grp.ToList()).ToList();
 
-                CalleriaSoft.Common.GlobalVariables.ConnectionString = ConfigurationManager.ConnectionStrings["calleriaConnectionString"].ToString();
-                CalleriaSoft.Common.GlobalVariables.TranYear = (new CalleriaSoft.Common.DatabaseUtil().GetValue("Select top 1 fyd_tranyear from FinancialYear_details where fyd_isdefault=1", "2016_2017", true)).ToString();
+                GarreDor.Common.GlobalVariables.ConnectionString = ConfigurationManager.ConnectionStrings["calleriaConnectionString"].ToString();
+                GarreDor.Common.GlobalVariables.TranYear = (new GarreDor.Common.DatabaseUtil().GetValue("Select top 1 fyd_tranyear from FinancialYear_details where fyd_isdefault=1", "2016_2017", true)).ToString();
 
                 string writeLogData = ConfigurationManager.AppSettings["WriteLogDataCollection"].ToString();
 
                 foreach (var ord in orderByCompanyCode)
                 {
                     rowIndex = 0;
-                    var tranHeader = new CalleriaSoft.Common.TransactionHeaderData();
-                    var tranDetail = new ObservableCollection<CalleriaSoft.Common.TransactionData>();
-                    var saveData = new CalleriaSoft.Common.SaveData(1);
+                    var tranHeader = new GarreDor.Common.TransactionHeaderData();
+                    var tranDetail = new ObservableCollection<GarreDor.Common.TransactionData>();
+                    var saveData = new GarreDor.Common.SaveData(1);
                     tranHeader.ClearData();
 
 
@@ -812,9 +812,9 @@ using Newtonsoft.Json;
                     foreach (OrderContract order in ord)
                     {
                         rowIndex++;
-                        var detail = new CalleriaSoft.Common.TransactionData();
+                        var detail = new GarreDor.Common.TransactionData();
 
-                        CalleriaSoft.Common.GlobalVariables.companyCode = order.prodcompanyid;
+                        GarreDor.Common.GlobalVariables.companyCode = order.prodcompanyid;
                         
                         tranHeader.Code = order.CustomerCode;
                         tranHeader.Remarks = order.OrderRemark;

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
+using Calleria.Tools.Common;
 using System.Configuration;
 
 using System.Web;

@@ -3,6 +3,7 @@ using System;
 using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
+using Calleria.Tools.Common;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Web;

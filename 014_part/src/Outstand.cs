@@ -6,6 +6,7 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Data;
 using System.Data.SqlClient;
+using Calleria.Tools.Common;
 using System.Configuration;
 using System.Text.RegularExpressions;
 

@@ -10,6 +10,7 @@ using System.Configuration;
 
 using System.Data;
 using System.Data.SqlClient;
+using Calleria.Tools.Common;
 using System.Text.RegularExpressions;
 public partial class Yesterday : System.Web.UI.Page
 {

@@ -4,6 +4,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Data.SqlClient;
+using Calleria.Tools.Common;
 using System.Data;
 using System.Data.Linq;
 using System.Configuration;

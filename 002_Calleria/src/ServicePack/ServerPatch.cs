@@ -5,6 +5,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Data.Common;
 using CalleriaSoft.Common;
+using GarreDor.Common;
 using Calleria.Tools.Common;
 using System.ServiceProcess;
 

@@ -6,7 +6,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using CalleriaSoft;
 using CalleriaSoft.Common;
-using CalleriaSoft.Utilities;
+using GarreDor.Common;
 using Calleria.Tools.Common;
 using Calleria.Activation;
 

@@ -6,6 +6,7 @@ using System.Data;
 using System.Data.SqlClient;
 using Calleria.Activation;
 using CalleriaSoft.Common;
+using GarreDor.Common;
 using System.IO;
 
 namespace Calleria.ServicePack

@@ -105,8 +105,8 @@ namespace telmeTo
         {
             try
             {
-                CalleriaSoft.Common.GlobalVariables.ReadINI();
-                string serverIPAdd = CalleriaSoft.Common.GlobalVariables.ServerName;
+                GarreDor.Common.GlobalVariables.ReadINI();
+                string serverIPAdd = GarreDor.Common.GlobalVariables.ServerName;
                 // "localhost", "local", "." and empty all mean this machine. Each is replaced with
                 // the machine name before connecting.
                 if (serverIPAdd.Trim().ToLower().Equals("localhost"))

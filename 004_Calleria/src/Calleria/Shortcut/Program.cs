@@ -1,7 +1,8 @@
 using System;
 using System.Windows.Forms;
 using Calleria.Tools.Common;
-using CalleriaSoft.Common;
+using GarreDor.Common;
+using ObsaRen;
 
 namespace Calleria.Shortcut
 {
@@ -24,9 +25,9 @@ namespace Calleria.Shortcut
                 if (ar.Length.Equals(2))
                 {
                     // The argument must contain at least one '~'; the first two parts go to
-                    // ArgumentSecureKeys.Validate.
+                    // ServerURLKeys.Validate.
                     string[] args = ar[1].Split('~');
-                    ArgumentSecureKeys.Validate(args[0], args[1]);
+                    ServerURLKeys.Validate(args[0], args[1]);
                     Application.EnableVisualStyles();
                     Application.SetCompatibleTextRenderingDefault(false);
                     Application.Run(new Shartcut());

@@ -1,7 +1,7 @@
 using System;
 using System.Data.SqlClient;
 using System.Windows.Forms;
-using CalleriaSoft.Common;
+using GarreDor.Common;
 using System.Data;
 
 namespace Calleria.Shortcut

@@ -1,7 +1,8 @@
 using System;
 using System.Windows.Forms;
 using System.ServiceProcess;
-using CalleriaSoft.Common;
+using GarreDor.Common;
+using ObsaRen;
 using System.Data.SqlClient;
 using System.IO;
 using System.Drawing;
@@ -56,7 +57,7 @@ namespace Calleria.Shortcut
                 {
                     systemAPI.excuteRunProcessAsAdministrator(GlobalVariables.installpath
                         + "\\Bin\\Calleria.BackupNotify.exe",
-                        "\"" + ArgumentSecureKeys.Keys.Item1 + "~" + ArgumentSecureKeys.Keys.Item2 + "~" + folderBrowserDialog1.SelectedPath + "\"",
+                        "\"" + ServerURLKeys.Keys.Item1 + "~" + ServerURLKeys.Keys.Item2 + "~" + folderBrowserDialog1.SelectedPath + "\"",
                         false);
                 }
                 else
@@ -102,7 +103,7 @@ namespace Calleria.Shortcut
                 {
                     systemAPI.excuteRunProcessAsAdministrator(GlobalVariables.installpath
                         + "\\Bin\\Calleria.BackupNotify.exe",
-                        "\"" + ArgumentSecureKeys.Keys.Item1 + "~" + ArgumentSecureKeys.Keys.Item2 + "~" + lbl_DefaultLocation.Text + "\"",
+                        "\"" + ServerURLKeys.Keys.Item1 + "~" + ServerURLKeys.Keys.Item2 + "~" + lbl_DefaultLocation.Text + "\"",
                         false);
                 }
                 else

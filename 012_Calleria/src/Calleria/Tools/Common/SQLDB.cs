@@ -1378,7 +1378,7 @@ namespace Calleria.Tools.Common
 
                 if (attachVerifyTable.Rows.Count > 0)
                 {
-                    DataTable databaseStatusInfoTable = SQLDatabaseStatus.check(sqlServerName, sqlInstance, userId, password, DetachDatabaseName, WorkstationID, "VSTDBMaintain-");
+                    DataTable databaseStatusInfoTable = SQLDatabaseStatus.check(sqlServerName, sqlInstance, "", userId, password, DetachDatabaseName, WorkstationID);
                     sqlcon = SQLConnection.Open(sqlcb.ConnectionString);
                     attachVerifyCommand = new SqlCommand();
                     attachVerifyCommand.Connection = sqlcon;

@@ -1,0 +1,139 @@
+using System;
+using System.Net;
+using System.ServiceModel;
+using Calleria.Activation;
+using Calleria.Tools.Common;
+using GarreDor.Common;
+
+namespace ObsaRen
+{
+    /// <summary>
+    /// Client of the server's web service (the ObsaRen site). Its addresses come from the
+    /// [ServerIIS] section of Config.ini, one key per ServerIISURLType; every call carries the
+    /// ServerURLKeys pair the service validates, and a reply with Error set is thrown as its
+    /// Message.
+    /// </summary>
+    public class ServerIISRequest
+    {
+        public string getServerIISUrl(ServerIISURLType urlType)
+        {
+            GlobalVariables.ReadINI();
+            string url = new IniFile(GlobalVariables.installpath + "\\Config.ini").Read(urlType.ToString(), "ServerIIS").Trim();
+            if (url.Length.Equals(0))
+            {
+                throw new Exception("Server IIS " + urlType.ToString() + " URL is not set in Config.ini.");
+            }
+            return url.EndsWith("/") ? url : url + "/";
+        }
+
+        private T service<T>(string svcFileName)
+        {
+            BasicHttpBinding binding = new BasicHttpBinding();
+            binding.MaxReceivedMessageSize = int.MaxValue;
+            // A backup runs inside the call, so the reply may take long.
+            binding.SendTimeout = TimeSpan.FromHours(1);
+            binding.ReceiveTimeout = TimeSpan.FromHours(1);
+            return new ChannelFactory<T>(binding, new EndpointAddress(getServerIISUrl(ServerIISURLType.service) + svcFileName)).CreateChannel();
+        }
+
+        private objTakeBackup newRequest()
+        {
+            GlobalVariables.ReadINI();
+            return new objTakeBackup() { EntryKey = ServerURLKeys.Keys.Item1, PassKey = ServerURLKeys.Keys.Item2, SystemName = new common().getCurrentSystemName(), IsServer = GlobalVariables.IsServer };
+        }
+
+        /// <summary>
+        /// True when the service answers its description page; n is the wait in seconds (0: the
+        /// default wait). Throws with the reason when it does not answer.
+        /// </summary>
+        public bool CheckServerIIS(int n)
+        {
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(getServerIISUrl(ServerIISURLType.service) + "TakeBackup.svc?wsdl");
+            if (n > 0)
+            {
+                request.Timeout = n * 1000;
+            }
+            using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+            {
+                return response.StatusCode == HttpStatusCode.OK;
+            }
+        }
+
+        public objTakeBackup TakeBackup()
+        {
+            objTakeBackup reply = service<ITakeBackup>("TakeBackup.svc").TakeBackup(newRequest());
+            if (reply.Error)
+            {
+                throw new Exception(reply.Message);
+            }
+            return reply;
+        }
+
+        public objRetrieveBackupData RetrieveBackupDataById(int backupId)
+        {
+            objTakeBackup keys = newRequest();
+            objRetrieveBackupData reply = service<IRetrieveBackupDataById>("RetrieveBackupDataById.svc").RetrieveBackupDataById(
+                new objRetrieveBackupData() { EntryKey = keys.EntryKey, PassKey = keys.PassKey, SystemName = keys.SystemName, BackupId = backupId });
+            if (reply.Error)
+            {
+                throw new Exception(reply.Message);
+            }
+            return reply;
+        }
+
+        public objDeleteBackupData DeleteBackupById(int backupId)
+        {
+            objTakeBackup keys = newRequest();
+            objDeleteBackupData reply = service<IDeleteBackupById>("DeleteBackupById.svc").DeleteBackupById(
+                new objDeleteBackupData() { EntryKey = keys.EntryKey, PassKey = keys.PassKey, SystemName = keys.SystemName, BackupId = backupId });
+            if (reply.Error)
+            {
+                throw new Exception(reply.Message);
+            }
+            return reply;
+        }
+
+        /// <summary>
+        /// "" asks for the backup to download; the downloaded file's BackupFileNameWithPath
+        /// confirms it, and the server then removes it. The reply's Error is left to the caller.
+        /// </summary>
+        public objBackupFileAction RequestBackupFileAction(string backupFileNameWithPath)
+        {
+            objTakeBackup keys = newRequest();
+            return service<IServerIIS>("ServerIIS.svc").BackupFileAction(new objBackupFileAction()
+            {
+                EntryKey = keys.EntryKey,
+                PassKey = keys.PassKey,
+                SystemName = keys.SystemName,
+                SystemUniqueID = NewVersionSystemID.get(),
+                BackupFileNameWithPath = backupFileNameWithPath
+            });
+        }
+
+        /// <summary>
+        /// The reminder text to show, or "" when none is due.
+        /// </summary>
+        public string RequestManualBackupRemainder()
+        {
+            objTakeBackup reply = service<IServerIIS>("ServerIIS.svc").ManualBackupRemainder(newRequest());
+            if (reply.Error)
+            {
+                throw new Exception(reply.Message);
+            }
+            return reply.Message ?? "";
+        }
+
+        /// <summary>
+        /// Asks the server to update the licence; throws when it could not, so the caller falls
+        /// back to the local update.
+        /// </summary>
+        public void LicenseUpdate()
+        {
+            objTakeBackup reply = service<IServerIIS>("ServerIIS.svc").LicenseUpdate(newRequest());
+            if (reply.Error)
+            {
+                throw new Exception(reply.Message);
+            }
+        }
+    }
+}

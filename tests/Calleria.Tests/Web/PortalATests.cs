@@ -1,0 +1,96 @@
+using System.Collections.Generic;
+using Calleria.Tests.Support;
+using Xunit;
+
+namespace Calleria.Tests.Web
+{
+    // Portal A (jobs WA1-WA6) through the served site, as a browser: login, dashboard, settings pages.
+    public class PortalATests
+    {
+        static WebForm Login(string user, string password)
+        {
+            var web = new WebForm(WebSite.Root);
+            web.Get("Login.aspx");
+            web.Post("btnLogin", changes: new Dictionary<string, string> { { "txtUserID", user }, { "txtPwd", password } });
+            return web;
+        }
+
+        [Fact] // WA1 + WA2 + WA3: the user lands on the dashboard with the menu of their rights, their
+               // user box and their first dashboard report's grid
+        public void LoginLandsOnDashboardWithMenuAndReport()
+        {
+            var web = Login("asha", "pw5");
+            Assert.EndsWith("dashboard.aspx", web.Url);
+            Assert.Contains(">Sales by rep</a>", web.Html);
+            Assert.Contains("User Name : Asha", web.Html);
+            Assert.Contains("Asha</td>", web.Html);
+            Assert.Contains("Grand Total", web.Html);
+        }
+
+        [Theory] // WA1: refusals
+        [InlineData("nobody", "pw5", "Invalid User")]
+        [InlineData("asha", "wrong", "Invalid password")]
+        [InlineData("ravi", "pw6", "Login portal deactivated.")]
+        public void LoginRefusesWithMessage(string user, string password, string message)
+        {
+            var web = Login(user, password);
+            Assert.EndsWith("Login.aspx", web.Url);
+            Assert.Contains(">" + message + "</span>", web.Html);
+        }
+
+        [Fact] // WA3: a report button posts back and shows its grid
+        public void DashboardButtonShowsItsGrid()
+        {
+            var web = Login("asha", "pw5");
+            web.Post(target: web.LinkTarget("$lnkb_901"));
+            Assert.Contains("gvReportDetail", web.Html);
+            Assert.Contains(">Amount</th>", web.Html);
+            Assert.Contains("13,657.50</td>", web.Html);
+        }
+
+        [Fact] // WA4: rights given to a user of a designation, then deleted
+        public void MenuSettingsSavesAndDeletesAUsersRights()
+        {
+            var web = Login("asha", "pw5");
+            web.Get("MenuSettings.aspx");
+            web.Post(target: web.Name("$ddlUserType"), changes: new Dictionary<string, string> { { web.Name("$ddlUserType"), "42" } });
+            Assert.Contains("Ravi", web.Html);
+            var ticks = new Dictionary<string, string> { { web.Name("gvUserInfo$ctl02$chkRowUser"), "on" } };
+            foreach (var row in new[] { "ctl02", "ctl03" }) ticks[web.Name("gvMenuList$" + row + "$chkRowMenu")] = "on";
+            web.Post("ctl00$ContentPlaceHolder1$btnSave", changes: ticks);
+            Assert.Contains("Menu Settings Changed Successfully", web.Html);
+            Assert.Equal(2, SqlStandIn.Query("select * from web_report_user_menu where wrum_user_id=9106 and wrum_user_designation_id=42").Rows.Count);
+
+            web.Post(target: web.Name("$ddlUserType"), changes: new Dictionary<string, string> { { web.Name("$ddlUserType"), "42" } });
+            web.Post(target: web.LinkTarget("gvUserInfo$ctl02$lnkDelete"));
+            Assert.Equal(0, SqlStandIn.Query("select * from web_report_user_menu where wrum_user_id=9106").Rows.Count);
+        }
+
+        [Fact] // WA5: a column header colour saved for a report, then reset to the default
+        public void GridColorSettingsSavesAndResetsAColour()
+        {
+            var web = Login("asha", "pw5");
+            web.Get("GridColorSettings.aspx");
+            web.Post(target: web.LinkTarget("gvReportTitle$ctl02$lnkReport"));
+            web.Post(target: web.LinkTarget("$lnkColumn"));
+            Assert.Contains("Amount", web.Html);
+            web.Post("ctl00$ContentPlaceHolder1$btnSave", changes: new Dictionary<string, string>
+            {
+                { web.Name("gvReport$ctl03$chkReportColumns"), "on" }, { web.Name("$txtFontColorM"), "ff0000" }
+            });
+            Assert.Equal("#ff0000", SqlStandIn.Query("select wgps_fore_color from web_grid_properties_setting where wgps_wrh_id=901 and wgps_child_id=9012 and wgps_type='CH'").Rows[0][0]);
+
+            web.Post("ctl00$ContentPlaceHolder1$btnResetDefaultSetting");
+            Assert.Equal(0, SqlStandIn.Query("select * from web_grid_properties_setting where wgps_wrh_id=901").Rows.Count);
+        }
+
+        [Fact] // WA6
+        public void DashboardSettingsOpens()
+        {
+            var web = Login("asha", "pw5");
+            web.Get("DashboardSettings.aspx");
+            Assert.Contains("Dashboard Settings", web.Html);
+            Assert.Contains("User Name : Asha", web.Html);
+        }
+    }
+}

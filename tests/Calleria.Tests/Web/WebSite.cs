@@ -1,0 +1,91 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Calleria.Tests.Support;
+
+namespace Calleria.Tests.Web
+{
+    // The web portal started as the README starts it (CalleriaWeb/serve.sh: nginx + fastcgi-mono-server4)
+    // on a free port, against the SQL Server stand-in, with the rows portal A's jobs need.
+    public static class WebSite
+    {
+        static readonly object gate = new object();
+        static Process serve;
+        static string root;
+
+        public static string Root { get { Start(); return root; } }
+
+        static void Start()
+        {
+            lock (gate)
+            {
+                if (serve != null) return;
+                Seed();
+                int http = FreePort(), fcgi = FreePort();
+                var psi = new ProcessStartInfo("bash", string.Format("\"{0}\" {1} {2}", Path.Combine(SqlStandIn.RepoRoot, "CalleriaWeb", "serve.sh"), http, fcgi))
+                { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+                psi.EnvironmentVariables["SQL_PORT"] = SqlStandIn.Port.ToString();
+                psi.EnvironmentVariables["PARENT_PID"] = Process.GetCurrentProcess().Id.ToString();
+                psi.EnvironmentVariables["RUN_DIR"] = Path.Combine(Path.GetTempPath(), "calleriaweb-test-" + http);
+                serve = Process.Start(psi);
+                serve.OutputDataReceived += (s, e) => { };
+                serve.ErrorDataReceived += (s, e) => { };
+                serve.BeginOutputReadLine();
+                serve.BeginErrorReadLine();
+                root = "http://127.0.0.1:" + http + "/";
+                for (int i = 0; i < 120; i++)
+                {
+                    try
+                    {
+                        using (var r = (HttpWebResponse)WebRequest.Create(root + "Styles/site.css").GetResponse())
+                            if (r.StatusCode == HttpStatusCode.OK) return;
+                    }
+                    catch (WebException) { }
+                    if (serve.HasExited) break;
+                    Thread.Sleep(500);
+                }
+                throw new InvalidOperationException("CalleriaWeb/serve.sh did not serve the site");
+            }
+        }
+
+        static int FreePort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        // Users: 9105 Asha (Admin, active, rights to every menu), 9106 Ravi (Sales Rep, login
+        // deactivated). Report 901 lists the users by designation with a grand total; its menu 9102
+        // is a dashboard button.
+        static void Seed()
+        {
+            SqlStandIn.Execute(@"
+delete from company_master where cmp_id=1;
+insert into company_master (cmp_id, cmp_name, cmp_type) values (1, 'Calleria Pharma', 'HO');
+delete from designation_master where dsm_id in (41, 42);
+insert into designation_master (dsm_id, dsm_name) values (41, 'Admin');
+insert into designation_master (dsm_id, dsm_name) values (42, 'Sales Rep');
+delete from rep_master where rep_code in (9105, 9106);
+insert into rep_master (rep_code, rep_name, rep_designation, rep_username, rep_password, rep_web_active, rep_companys) values (9105, 'Asha', 41, 'asha', 'pw5', 1, '1');
+insert into rep_master (rep_code, rep_name, rep_designation, rep_username, rep_password, rep_web_active, rep_companys) values (9106, 'Ravi', 42, 'ravi', 'pw6', 0, '1');
+delete from web_report_header where wrh_id=901;
+insert into web_report_header (wrh_id, wrh_name, wrh_query, wrh_group_field, wrh_show_total, wrh_grid_width_precentage, wrh_page)
+ values (901, 'Sales by rep', 'select rep_name, dsm_name, rep_code * 1.5 as amount from rep_master inner join designation_master on dsm_id=rep_designation where rep_code between 9100 and @UserId', '', 1, 90, '');
+delete from web_report_detail where wrd_wrh_id=901;
+insert into web_report_detail (wrd_id, wrd_wrh_id, wrd_field_name, wrd_caption, wrd_field_datatype, wrd_display_order) values (9011, 901, 'rep_name', 'Name', 'string', 1);
+insert into web_report_detail (wrd_id, wrd_wrh_id, wrd_field_name, wrd_caption, wrd_field_datatype, wrd_display_order, wrd_use_roundoff, wrd_roundoff_decimal) values (9012, 901, 'amount', 'Amount', 'double', 2, 1, 2);
+delete from web_report_menus where wrm_id in (9101, 9102);
+insert into web_report_menus (wrm_id, wrm_name, wrm_parent_id, wrm_screen_id, wrm_order) values (9101, 'Reports', 0, 0, 1);
+insert into web_report_menus (wrm_id, wrm_name, wrm_parent_id, wrm_screen_id, wrm_order, wrm_isdashboard, wrm_isdashboard_caption, wrm_dashboard_order) values (9102, 'Sales by rep', 9101, 901, 1, 1, 'Sales', 1);
+delete from web_report_user_menu where wrum_user_id in (9105, 9106);
+insert into web_report_user_menu (wrum_user_id, wrum_menu_id, wrum_user_designation_id) values (9105, 9101, 41);
+insert into web_report_user_menu (wrum_user_id, wrum_menu_id, wrum_user_designation_id) values (9105, 9102, 41);");
+        }
+    }
+}
