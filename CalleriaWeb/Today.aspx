@@ -40,7 +40,7 @@
         <asp:Button ID="ButtonClear" runat="server" Text="Clear" OnClick="ButtonClear_Click" />
     </div>
     <asp:Panel ID="Panel1" runat="server">
-        <asp:GridView ID="GridView1" runat="server" AutoGenerateColumns="false" DataKeyNames="soh_seqno" CssClass="table"
+        <cw:MonoGridView ID="GridView1" runat="server" EmptyDataText="Records not Found." AutoGenerateColumns="false" DataKeyNames="soh_seqno" CssClass="table"
             OnRowCommand="GridView1_RowCommand" OnRowDataBound="GridView1_RowDataBound" OnSelectedIndexChanged="OnSelectedIndexChanged">
             <Columns>
                 <asp:TemplateField HeaderText="Order No"><ItemTemplate><asp:Label ID="lbl_b_Billno" runat="server" Text='<%# Eval("soh_billno") %>' /></ItemTemplate></asp:TemplateField>
@@ -51,7 +51,7 @@
                 <asp:TemplateField><ItemTemplate><asp:LinkButton ID="lnkSelect" runat="server" CommandName="Select" Text="Details"
                     CommandArgument='<%# Eval("soh_seqno") + ";" + Eval("soh_tranyear") + ";" + Eval("soh_companyid") %>' /></ItemTemplate></asp:TemplateField>
             </Columns>
-        </asp:GridView>
+        </cw:MonoGridView>
     </asp:Panel>
     <asp:Panel ID="Panel2" runat="server">
         <asp:Label ID="lblBillno" runat="server" /> <asp:Label ID="lblCompValue" runat="server" /> <asp:Label ID="lblAmtValue" runat="server" /> <asp:Label ID="lbCmpe" runat="server" />

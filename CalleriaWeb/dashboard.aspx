@@ -5,7 +5,7 @@
     <div id="divDashboardMenuButtons" runat="server" class="dashboardbuttons"></div>
     <asp:Label ID="lblError" runat="server" CssClass="error" />
     <div id="gridpanel" runat="server" class="gridpanel">
-        <asp:GridView ID="gvReportDetail" runat="server" AutoGenerateColumns="false"
+        <cw:MonoGridView ID="gvReportDetail" runat="server" AutoGenerateColumns="false"
             OnRowCommand="gvReportDetail_RowCommand" OnRowCreated="gvReportDetail_RowCreated" />
     </div>
 </asp:Content>

@@ -5,7 +5,7 @@
 # The database is the SQL Server stand-in on 127.0.0.1 at web.config's port (install/Config.ini's,
 # 14330). SQL_PORT=N serves a copy of the site whose connection string points at port N instead.
 # Runs in the foreground; Ctrl+C or TERM stops both servers, and so does the end of process PARENT_PID
-# when set (tests).
+# when set (tests), which also removes the run folder.
 set -euo pipefail
 HERE=$(cd "$(dirname "$0")" && pwd)
 HTTP_PORT=${1:-8088}
@@ -48,7 +48,7 @@ fastcgi-mono-server4 /socket=tcp:127.0.0.1:$FCGI_PORT /applications=/:"$SITE" &
 FPID=$!
 nginx -c "$RUN/nginx.conf" -p "$RUN" -g 'daemon off;' &
 NPID=$!
-trap 'kill $FPID $NPID 2>/dev/null; wait' EXIT INT TERM
+trap 'kill $FPID $NPID 2>/dev/null; wait; if [ -n "${PARENT_PID:-}" ]; then rm -rf "$RUN"; fi' EXIT INT TERM
 echo "CalleriaWeb: http://127.0.0.1:$HTTP_PORT/Login.aspx (site $SITE)"
 if [ -n "${PARENT_PID:-}" ]; then
   while kill -0 "$PARENT_PID" 2>/dev/null && kill -0 $FPID 2>/dev/null && kill -0 $NPID 2>/dev/null; do sleep 1; done

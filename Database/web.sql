@@ -170,7 +170,9 @@ create table Product_Master (
 )
 go
 create table FinancialYear_details (
-    fyd_tranyear varchar(20) not null primary key,
+    fyd_tranyear varchar(20) not null,
+    fyd_companyid int not null default 1,
+    fyd_enddate datetime null,
     fyd_isdefault bit not null default 0
 )
 go
@@ -198,7 +200,7 @@ go
 create view webOrderStatus as
 select soh.soh_seqno, soh.soh_billno, soh.soh_billdate, convert(date, soh.soh_billdate, 103) as flt_soh_billdate,
        soh.soh_customercode, soh.soh_companyid, soh.soh_tranyear, soh.soh_billmode, soh.soh_netamount as amount,
-       case when soh.soh_billmode = 1 then 'Billed' else 'Pending' end as orderstatus,
+       case when soh.soh_billmode = 1 then 'Unsaved' else 'Saved' end as orderstatus,
        isnull(cmp.cmp_name, '') as cmp_name, soh.soh_drname
 from salesorder_header as soh
 left join company_master as cmp on cmp.cmp_id = soh.soh_companyid

@@ -17,7 +17,8 @@ CATALOG_TABLES = {
     'sys_parameters': 'object_id, name, parameter_id, is_output bit, system_type_id, user_type_id, max_length, '
                       'precision, scale',
     'sys_server_principals': 'name, principal_id, type, type_desc, is_disabled bit, default_database_name',
-    'sys_sql_logins': 'name, principal_id, type, type_desc, is_disabled bit, default_database_name',
+    'sys_sql_logins': 'name, principal_id, type, type_desc, is_disabled bit, default_database_name, '
+                      'default_language_name, is_policy_checked bit, is_expiration_checked bit',
     'sysusers': 'uid, name, islogin, issqluser',
     'sys_dm_io_virtual_file_stats': 'database_id, file_id, num_of_reads, num_of_writes, size_on_disk_bytes',
     'sysprocesses': 'spid, kpid, blocked, dbid, uid, cpu, physical_io, memusage, login_time datetime, '
@@ -119,7 +120,7 @@ class Admin:
                  l.get('default_db', 'master')) for i, (n, l) in enumerate(sorted(self.server.catalog['logins'].items()))]
 
     def rows_sql_logins(self):
-        return [r for r in self.rows_server_principals() if r[2] == 'S']
+        return [r + ('us_english', 0, 0) for r in self.rows_server_principals() if r[2] == 'S']
 
     def db_users(self):
         db = self.schema.strip('".') or self.db
@@ -231,6 +232,8 @@ class Admin:
     def sp_resetstatus(self, args, out):
         pass
 
+    sp_delete_database_backuphistory = sp_resetstatus   # no backup history is kept
+
     def sp_reset_connection(self, args, out):
         self.reset()
 
@@ -259,14 +262,11 @@ class Admin:
         kind = s[1].up
         if kind == 'DATABASE' and any(t.up == 'ATTACH' for t in s):
             self.attach_database(s[2].name().strip().lower(), s)
-            for sess in list(self.server.sessions.values()):
-                sess.reopen()
+            self.server.generation += 1
         elif kind == 'DATABASE':
             self.server.create_database(s[2].name()) if not (self.loading and self.server.db(s[2].name())) else None
-            for sess in list(self.server.sessions.values()):
-                sess.reopen()
-            if self.loading:
-                self.reopen()
+            self.server.generation += 1
+            self.reopen()
         elif kind == 'LOGIN':
             name = s[2].name()
             if name in self.server.catalog['logins'] and not self.loading:
@@ -323,8 +323,7 @@ class Admin:
             raise SqlError(3703, "Cannot detach the database '%s' because it is currently in use." % name)
         del self.server.catalog['databases'][name]
         self.server.save()
-        for sess in list(self.server.sessions.values()):
-            sess.reopen()
+        self.server.generation += 1
 
     def attach_database(self, name, s):
         """CREATE DATABASE x ON (FILENAME = '...') FOR ATTACH: the file is a database file this server wrote."""
@@ -350,8 +349,7 @@ class Admin:
                 raise SqlError(3702, "Cannot drop database \"%s\" because it is currently in use." % name)
         del self.server.catalog['databases'][name]
         self.server.save()
-        for sess in list(self.server.sessions.values()):
-            sess.reopen()
+        self.server.generation += 1
         for suffix in ('', '-wal', '-shm'):
             if os.path.exists(self.server.db_file(name) + suffix):
                 os.remove(self.server.db_file(name) + suffix)
@@ -455,8 +453,7 @@ class Admin:
         check_backup(path)
         if self.server.db(name) is None:
             self.server.create_database(name)
-            for sess in list(self.server.sessions.values()):
-                sess.reopen()
+            self.server.generation += 1
         others = [x for x in self.server.sessions.values() if x.db == name and x is not self]
         if others or self.db == name:
             raise SqlError(3101, 'Exclusive access could not be obtained because the database is in use.')

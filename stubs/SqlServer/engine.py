@@ -135,6 +135,7 @@ class Server:
         self.lock = threading.RLock()
         self.sessions = {}
         self.next_spid = 51
+        self.generation = 0   # counts databases created/dropped: sessions then attach them again
         self.catalog_path = os.path.join(self.data, 'catalog.json')
         if os.path.exists(self.catalog_path):
             with open(self.catalog_path) as f:

@@ -20,7 +20,8 @@ from session import Session  # noqa: E402
 from tsql import SqlError  # noqa: E402
 
 
-DEBUG = os.environ.get('SQLSTUB_DEBUG')
+DEBUG = os.environ.get('SQLSTUB_DEBUG')   # 1: print every request to stderr; a path: append them to that file
+DEBUG = DEBUG and (sys.stderr if DEBUG == '1' else open(DEBUG, 'a'))
 
 
 def serve_client(server, sock):
@@ -55,8 +56,8 @@ def serve_client(server, sock):
             ptype, status, data = conn.read_message()
             out = Out()
             if DEBUG:
-                print(session.spid, ptype, data if ptype != tds.BATCH else tds.skip_all_headers(data).decode('utf-16-le'),
-                      file=sys.stderr, flush=True)
+                print(session.spid, session.host, ptype, data if ptype != tds.BATCH else
+                      tds.skip_all_headers(data).decode('utf-16-le'), file=DEBUG, flush=True)
             if status & 0x08 and ptype in (tds.BATCH, tds.RPC, tds.TM):
                 session.reset()
             try:

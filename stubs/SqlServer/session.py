@@ -41,6 +41,7 @@ class Session(admin.Admin, routines.Routines):
     # ------------------------------------------------------------ connection to SQLite
 
     def open(self, name):
+        self.generation = self.server.generation
         conn = sqlite3.connect(self.server.db_file(name), detect_types=sqlite3.PARSE_DECLTYPES, isolation_level=None,
                                check_same_thread=False, timeout=30)
         functions.register(conn, self)
@@ -74,6 +75,7 @@ class Session(admin.Admin, routines.Routines):
         return old
 
     def reopen(self):
+        """Opens the connection again (with every database attached) after databases came or went."""
         if self.conn is not None and self.txn is None:
             self.conn.close()
             self.conn = self.open(self.db)
@@ -96,6 +98,8 @@ class Session(admin.Admin, routines.Routines):
     # ------------------------------------------------------------ requests
 
     def batch(self, text, out, params=None, inproc=False):
+        if self.generation != self.server.generation:
+            self.reopen()
         self.last_batch, self.status, self.command = functions.getdate(), 'runnable', 'SELECT'
         scope = {'vars': dict(params or {}), 'inproc': inproc}
         try:
@@ -109,6 +113,8 @@ class Session(admin.Admin, routines.Routines):
         return scope
 
     def rpc(self, calls, out):
+        if self.generation != self.server.generation:
+            self.reopen()
         for name, params in calls:
             outputs = []
             try:
@@ -167,7 +173,7 @@ class Session(admin.Admin, routines.Routines):
 
     def begin(self, out):
         if self.txn is None:
-            self.conn.execute('BEGIN IMMEDIATE')
+            self.conn.execute('BEGIN')   # deferred: an open read-only transaction locks nothing
             self.txn = self.spid * 1000 + 1
             out.add(tds.envchange(8, self.txn.to_bytes(8, 'little'), b''))
             self.trancount = 1
@@ -433,7 +439,7 @@ class Session(admin.Admin, routines.Routines):
         for n, name in enumerate(names):
             values = [r[n] for r in rows]
             ct = column_type(values)
-            if all(v is None for v in values) and name.lower() in decl:
+            if name.lower() in decl and (all(v is None for v in values) or ct[0] == decl[name.lower()][0] == 'decimal'):
                 ct = decl[name.lower()]
             cols.append((name, ct))
         for n, (name, ct) in enumerate(cols):

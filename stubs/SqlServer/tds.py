@@ -346,7 +346,7 @@ def encode_value(ct, v):
     if name == 'float':
         return b'\x08' + struct.pack('<d', float(v))
     if name == 'decimal':
-        d = decimal.Decimal(str(v)).quantize(decimal.Decimal(1).scaleb(-arg))
+        d = decimal.Decimal(str(v)).quantize(decimal.Decimal(1).scaleb(-arg), rounding=decimal.ROUND_HALF_UP)
         n = int(abs(d).scaleb(arg))
         return b'\x11' + (b'\x00' if d < 0 else b'\x01') + n.to_bytes(16, 'little')
     if name == 'datetime':

@@ -19,8 +19,8 @@ decimal patchVersion = Converted.convertStringToDecimal(new IniParser(config).Ge
 decimal currentVersion = Converted.convertStringToDecimal(SQLCMD.executeScalar("select rm_version from registration_master", GlobalVariables.SqlConnectionString, 500).ToString());
 long freeSpace = new DriveInfo(Path.GetPathRoot(AppPath)).TotalFreeSpace / 1024;
 DataTable dtFileCopy = new DataTable();
-dtFileCopy.Columns.Add("Old", typeof(string));
-dtFileCopy.Columns.Add("New", typeof(string));
+DataColumn oldColumn = dtFileCopy.Columns.Add("Old", typeof(string));
+DataColumn newColumn = dtFileCopy.Columns.Add("New", typeof(string));
 bool validation;
 bool applied = patchProcess.start(log, AppPath, AppPath + @"\ServicePack", currentVersion, patchVersion, true, false, false, null, config, 0, freeSpace, null, false, false, out validation, false, ref dtFileCopy);
 if (applied && !validation)

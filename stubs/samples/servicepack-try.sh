@@ -29,7 +29,7 @@ EOF
 cat > "$dir/seed.csx" <<EOF
 var c = new System.Data.SqlClient.SqlConnection("Data Source=127.0.0.1,$port;Initial Catalog=calleria;User ID=sa;Password=Calleria@123");
 c.Open();
-var cmd = new System.Data.SqlClient.SqlCommand("delete from registration_master; insert into registration_master (rm_regstatus, rm_data, rm_customerid, rm_version) values ('Completed', @data, 1, 3040)", c);
+var cmd = new System.Data.SqlClient.SqlCommand("if object_id('service_pack_sample') is not null drop table service_pack_sample; delete from registration_master; insert into registration_master (rm_regstatus, rm_data, rm_customerid, rm_version) values ('Completed', @data, 1, 3040)", c);
 cmd.Parameters.AddWithValue("@data", Calleria.Activation.CryptoEngineForLicense.Encrypt("{\\"SecureId\\":\\"ANOTHER-SYSTEM\\",\\"CustomerId\\":1,\\"CRMCategoryID\\":2,\\"CompanyName\\":\\"Sample Try\\"}"));
 cmd.ExecuteNonQuery();
 c.Close();

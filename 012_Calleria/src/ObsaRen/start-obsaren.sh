@@ -2,6 +2,7 @@
 # Starts the ObsaRen web service (the server's IIS site) on http://127.0.0.1:${OBSAREN_PORT:-8086}/:
 # nginx in front of fastcgi-mono-server4 serving this folder; backup files are served as static files
 # under /backupdb/. `start-obsaren.sh stop` stops both. Build first: dotnet build ObsaRen.csproj.
+# With OBSAREN_PARENT_PID set (tests), both stop when that process ends.
 set -euo pipefail
 SITE="$(cd "$(dirname "$0")" && pwd)"
 PORT="${OBSAREN_PORT:-8086}"
@@ -37,9 +38,12 @@ http {
   }
 }
 CONF
-MONO_IOMAP=all setsid fastcgi-mono-server4 /socket=tcp:127.0.0.1:$FCGI_PORT /applications=/:"$SITE" > "$RUN/fastcgi.log" 2>&1 &
+MONO_IOMAP=all setsid fastcgi-mono-server4 /socket=tcp:127.0.0.1:$FCGI_PORT /applications=/:"$SITE" < /dev/null > "$RUN/fastcgi.log" 2>&1 &
 echo $! > "$RUN/fastcgi.pid"
-setsid nginx -c "$RUN/nginx.conf" > "$RUN/nginx.log" 2>&1 &
+setsid nginx -c "$RUN/nginx.conf" < /dev/null > "$RUN/nginx.log" 2>&1 &
+if [ -n "${OBSAREN_PARENT_PID:-}" ]; then
+  setsid bash -c "while kill -0 $OBSAREN_PARENT_PID 2>/dev/null; do sleep 2; done; OBSAREN_RUN='$RUN' '$SITE/start-obsaren.sh' stop" < /dev/null > /dev/null 2>&1 &
+fi
 for i in $(seq 1 50); do
   (exec 3<>"/dev/tcp/127.0.0.1/$PORT") 2>/dev/null && exit 0
   sleep 0.2

@@ -23,7 +23,7 @@ namespace Calleria.Tests.Web
             Assert.EndsWith("dashboard.aspx", web.Url);
             Assert.Contains(">Sales by rep</a>", web.Html);
             Assert.Contains("User Name : Asha", web.Html);
-            Assert.Contains("Asha</td>", web.Html);
+            Assert.Contains("Asha</a></td>", web.Html);
             Assert.Contains("Grand Total", web.Html);
         }
 
@@ -38,14 +38,18 @@ namespace Calleria.Tests.Web
             Assert.Contains(">" + message + "</span>", web.Html);
         }
 
-        [Fact] // WA3: a report button posts back and shows its grid
-        public void DashboardButtonShowsItsGrid()
+        [Fact] // WA3: a report button posts back and shows its grid (column group, formats); a linked
+               // cell opens the linked report with the row's value
+        public void DashboardButtonShowsItsGridAndLinks()
         {
             var web = Login("asha", "pw5");
             web.Post(target: web.LinkTarget("$lnkb_901"));
-            Assert.Contains("gvReportDetail", web.Html);
+            Assert.Contains(">Sales team</td>", web.Html);
             Assert.Contains(">Amount</th>", web.Html);
             Assert.Contains("13,657.50</td>", web.Html);
+            web.Post(target: "ctl00$ContentPlaceHolder1$gvReportDetail", argument: "rep_name$0");
+            Assert.StartsWith("<script type='text/javascript'>window.open('dashboard.aspx?ReportId=902&", web.Html);
+            Assert.Contains("&rep_name=Asha'", web.Html);
         }
 
         [Fact] // WA4: rights given to a user of a designation, then deleted

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using Calleria.Tools.Common;
-using CalleriaSoft.Common;
+using GarreDor.Common;
 
 namespace Calleria.DataSync
 {

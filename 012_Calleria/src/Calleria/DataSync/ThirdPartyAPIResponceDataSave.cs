@@ -32,8 +32,8 @@ namespace Calleria.DataSync
             _responceData = responceData;
             _SaveProcess = SaveProcess;
             _SaveResponceDataUniqueKeyName = SaveResponceDataUniqueKeyName;
-            CalleriaSoft.Common.GlobalVariables.companyCode = 1;
-            CalleriaSoft.Common.GlobalVariables.TranYear = SQLCMD.getFieldValue("Select top 1 fyd_tranyear from FinancialYear_details where fyd_isdefault=1", SQLConnection.getServerConnection(500), 50).ToString();
+            GarreDor.Common.GlobalVariables.companyCode = 1;
+            GarreDor.Common.GlobalVariables.TranYear = SQLCMD.getFieldValue("Select top 1 fyd_tranyear from FinancialYear_details where fyd_isdefault=1", SQLConnection.getServerConnection(500), 50).ToString();
             // The stored response is replaced here by only the part after the configured tag, so
             // every later step parses that trimmed JSON and not the full response.
             _responceData = Convertion.getJsonDataAfterTagName(responceData, getDataAfterTagName);
@@ -430,9 +430,9 @@ namespace Calleria.DataSync
             // A seqno of 0 means no saved order was found, so a new transaction is built.
             if (seqno.Equals(0))
             {
-                CalleriaSoft.Common.TransactionHeaderData heardData = new CalleriaSoft.Common.TransactionHeaderData();
-                ObservableCollection<CalleriaSoft.Common.TransactionData> rowsData = new ObservableCollection<CalleriaSoft.Common.TransactionData>();
-                CalleriaSoft.Common.SaveData save = new CalleriaSoft.Common.SaveData(1);
+                GarreDor.Common.TransactionHeaderData heardData = new GarreDor.Common.TransactionHeaderData();
+                ObservableCollection<GarreDor.Common.TransactionData> rowsData = new ObservableCollection<GarreDor.Common.TransactionData>();
+                GarreDor.Common.SaveData save = new GarreDor.Common.SaveData(1);
                 foreach (DataColumn dColumn in drSalesOrderHeader.Table.Columns)
                 {
                     paramValue = drSalesOrderHeader[dColumn.ColumnName].ToString();
@@ -485,7 +485,7 @@ namespace Calleria.DataSync
                 foreach (DataRow drRow in drSalesOrderDetail)
                 {
                     int baseUnit = 1;
-                    CalleriaSoft.Common.TransactionData rowData = new CalleriaSoft.Common.TransactionData();
+                    GarreDor.Common.TransactionData rowData = new GarreDor.Common.TransactionData();
                     // In batch mode only batchcode, productcode and qty are read from the row.
                     // Rates, tax and company come from batch_master, and Sno and RowSerial are
                     // numbered 1, 2, 3 in row order.

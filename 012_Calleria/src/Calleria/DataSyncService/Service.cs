@@ -982,7 +982,7 @@ namespace Calleria.DataSyncService
                                                             // The full run uses the periodic path and URL,
                                                             // whereas the incremental run below uses the normal
                                                             // outbound ones.
-                                                            new ThirdPartyAPISync().PostMethodSync(drStatus, a3sph_a3s_id, a3sph_id, a3s_name, a3sph_caption, a3s_isfile_save, a3s_outbound_periodically_path, a3sph_periodically_url, selectCommand, _getRequestDataWithCustomValue, a3s_remove_spl_char_in_data, a3s_max_record_count_to_post, a3sph_periodically_full_process, a3sph_every_request_reregister, a3sph_success_response_data, a3sph_request_rowbyrow, a3sph_whole_data_tag_name, null, null);
+                                                            new ThirdPartyAPISync().PostMethodSync(drStatus, a3sph_a3s_id, a3sph_id, a3s_name, a3sph_caption, a3s_isfile_save, a3s_outbound_periodically_path, a3sph_periodically_url, selectCommand, _getRequestDataWithCustomValue, a3s_remove_spl_char_in_data, a3s_max_record_count_to_post, a3sph_periodically_full_process, a3sph_every_request_reregister, a3sph_success_response_data, a3sph_request_rowbyrow, a3sph_whole_data_tag_name, null, null, false);
                                                         };
                                                         System.Threading.Thread thdSPost = new System.Threading.Thread(thSPost);
                                                         thdSPost.Start();
@@ -1005,7 +1005,7 @@ namespace Calleria.DataSyncService
                                                         if (thSPost == null)
                                                             thSPost = delegate
                                                         {
-                                                            new ThirdPartyAPISync().PostMethodSync(drStatus, a3sph_a3s_id, a3sph_id, a3s_name, a3sph_caption, a3s_isfile_save, a3s_outbound_path, a3sph_url, selectCommand, _getRequestDataWithCustomValue, a3s_remove_spl_char_in_data, a3s_max_record_count_to_post, a3sph_periodically_full_process, a3sph_every_request_reregister, a3sph_success_response_data, a3sph_request_rowbyrow, a3sph_whole_data_tag_name, null, null);
+                                                            new ThirdPartyAPISync().PostMethodSync(drStatus, a3sph_a3s_id, a3sph_id, a3s_name, a3sph_caption, a3s_isfile_save, a3s_outbound_path, a3sph_url, selectCommand, _getRequestDataWithCustomValue, a3s_remove_spl_char_in_data, a3s_max_record_count_to_post, a3sph_periodically_full_process, a3sph_every_request_reregister, a3sph_success_response_data, a3sph_request_rowbyrow, a3sph_whole_data_tag_name, null, null, false);
                                                         };
                                                         System.Threading.Thread thdSPost = new System.Threading.Thread(thSPost);
                                                         thdSPost.Start();
@@ -1025,7 +1025,7 @@ namespace Calleria.DataSyncService
                                                     if (thSPost == null)
                                                         thSPost = delegate
                                                     {
-                                                        new ThirdPartyAPISync().GetMethodSync(a3sph_content_type, drStatus, a3sph_a3s_id, a3sph_id, a3s_name, a3s_remove_spl_char_in_data, a3sph_caption, a3s_isfile_save, a3s_inbound_path, a3sph_url, a3sph_every_request_reregister, a3sph_save_process, a3sph_save_responce_data_unique_keyname, a3sph_getdata_after_tag_name, a3sph_save_process_name);
+                                                        new ThirdPartyAPISync().GetMethodSync(a3sph_content_type, drStatus, a3sph_a3s_id, a3sph_id, a3s_name, a3s_remove_spl_char_in_data, a3sph_caption, a3s_isfile_save, a3s_inbound_path, a3sph_url, a3sph_every_request_reregister, a3sph_save_process, a3sph_save_responce_data_unique_keyname, a3sph_getdata_after_tag_name, a3sph_save_process_name, false, false, "");
                                                     };
                                                     System.Threading.Thread thdSPost = new System.Threading.Thread(thSPost);
                                                     thdSPost.Start();
