@@ -219,9 +219,9 @@ namespace melteLor
         private static bool isInsideFolder(string baseFolder, string path)
         {
             string basePath = Path.GetFullPath(baseFolder + "\\");
-            if (!basePath.EndsWith("\\"))
+            if (!basePath.EndsWith(Path.DirectorySeparatorChar.ToString()))
             {
-                basePath = basePath + "\\";
+                basePath = basePath + Path.DirectorySeparatorChar;
             }
             string fullPath = Path.GetFullPath(path);
             return fullPath.Length > basePath.Length && fullPath.StartsWith(basePath, StringComparison.OrdinalIgnoreCase);

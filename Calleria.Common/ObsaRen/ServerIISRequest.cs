@@ -26,14 +26,32 @@ namespace ObsaRen
             return url.EndsWith("/") ? url : url + "/";
         }
 
-        private T service<T>(string svcFileName)
+        /// <summary>
+        /// One call on a new channel, closed after the reply (Mono allows two open connections
+        /// per host, so a channel left open would hold up the next calls).
+        /// </summary>
+        private R call<T, R>(string svcFileName, Func<T, R> operation)
         {
             BasicHttpBinding binding = new BasicHttpBinding();
             binding.MaxReceivedMessageSize = int.MaxValue;
             // A backup runs inside the call, so the reply may take long.
             binding.SendTimeout = TimeSpan.FromHours(1);
             binding.ReceiveTimeout = TimeSpan.FromHours(1);
-            return new ChannelFactory<T>(binding, new EndpointAddress(getServerIISUrl(ServerIISURLType.service) + svcFileName)).CreateChannel();
+            ChannelFactory<T> factory = new ChannelFactory<T>(binding, new EndpointAddress(getServerIISUrl(ServerIISURLType.service) + svcFileName));
+            T channel = factory.CreateChannel();
+            try
+            {
+                R reply = operation(channel);
+                ((IClientChannel)channel).Close();
+                factory.Close();
+                return reply;
+            }
+            catch
+            {
+                ((IClientChannel)channel).Abort();
+                factory.Abort();
+                throw;
+            }
         }
 
         private objTakeBackup newRequest()
@@ -61,7 +79,7 @@ namespace ObsaRen
 
         public objTakeBackup TakeBackup()
         {
-            objTakeBackup reply = service<ITakeBackup>("TakeBackup.svc").TakeBackup(newRequest());
+            objTakeBackup reply = call<ITakeBackup, objTakeBackup>("TakeBackup.svc", c => c.TakeBackup(newRequest()));
             if (reply.Error)
             {
                 throw new Exception(reply.Message);
@@ -72,8 +90,8 @@ namespace ObsaRen
         public objRetrieveBackupData RetrieveBackupDataById(int backupId)
         {
             objTakeBackup keys = newRequest();
-            objRetrieveBackupData reply = service<IRetrieveBackupDataById>("RetrieveBackupDataById.svc").RetrieveBackupDataById(
-                new objRetrieveBackupData() { EntryKey = keys.EntryKey, PassKey = keys.PassKey, SystemName = keys.SystemName, BackupId = backupId });
+            objRetrieveBackupData reply = call<IRetrieveBackupDataById, objRetrieveBackupData>("RetrieveBackupDataById.svc", c => c.RetrieveBackupDataById(
+                new objRetrieveBackupData() { EntryKey = keys.EntryKey, PassKey = keys.PassKey, SystemName = keys.SystemName, BackupId = backupId }));
             if (reply.Error)
             {
                 throw new Exception(reply.Message);
@@ -84,8 +102,8 @@ namespace ObsaRen
         public objDeleteBackupData DeleteBackupById(int backupId)
         {
             objTakeBackup keys = newRequest();
-            objDeleteBackupData reply = service<IDeleteBackupById>("DeleteBackupById.svc").DeleteBackupById(
-                new objDeleteBackupData() { EntryKey = keys.EntryKey, PassKey = keys.PassKey, SystemName = keys.SystemName, BackupId = backupId });
+            objDeleteBackupData reply = call<IDeleteBackupById, objDeleteBackupData>("DeleteBackupById.svc", c => c.DeleteBackupById(
+                new objDeleteBackupData() { EntryKey = keys.EntryKey, PassKey = keys.PassKey, SystemName = keys.SystemName, BackupId = backupId }));
             if (reply.Error)
             {
                 throw new Exception(reply.Message);
@@ -100,14 +118,15 @@ namespace ObsaRen
         public objBackupFileAction RequestBackupFileAction(string backupFileNameWithPath)
         {
             objTakeBackup keys = newRequest();
-            return service<IServerIIS>("ServerIIS.svc").BackupFileAction(new objBackupFileAction()
+            objBackupFileAction request = new objBackupFileAction()
             {
                 EntryKey = keys.EntryKey,
                 PassKey = keys.PassKey,
                 SystemName = keys.SystemName,
                 SystemUniqueID = NewVersionSystemID.get(),
                 BackupFileNameWithPath = backupFileNameWithPath
-            });
+            };
+            return call<IServerIIS, objBackupFileAction>("ServerIIS.svc", c => c.BackupFileAction(request));
         }
 
         /// <summary>
@@ -115,7 +134,7 @@ namespace ObsaRen
         /// </summary>
         public string RequestManualBackupRemainder()
         {
-            objTakeBackup reply = service<IServerIIS>("ServerIIS.svc").ManualBackupRemainder(newRequest());
+            objTakeBackup reply = call<IServerIIS, objTakeBackup>("ServerIIS.svc", c => c.ManualBackupRemainder(newRequest()));
             if (reply.Error)
             {
                 throw new Exception(reply.Message);
@@ -129,7 +148,7 @@ namespace ObsaRen
         /// </summary>
         public void LicenseUpdate()
         {
-            objTakeBackup reply = service<IServerIIS>("ServerIIS.svc").LicenseUpdate(newRequest());
+            objTakeBackup reply = call<IServerIIS, objTakeBackup>("ServerIIS.svc", c => c.LicenseUpdate(newRequest()));
             if (reply.Error)
             {
                 throw new Exception(reply.Message);

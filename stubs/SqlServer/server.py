@@ -73,7 +73,7 @@ def serve_client(server, sock):
             except SqlError as e:
                 out.error(e)
             except Exception as e:  # a fault of the stand-in itself reaches the client as a SQL error
-                traceback.print_exc()
+                traceback.print_exc(file=DEBUG or sys.stderr)
                 out.error(SqlError(50000, 'stand-in: %s: %s' % (type(e).__name__, e)))
             if session.spid not in server.sessions:   # killed meanwhile
                 return

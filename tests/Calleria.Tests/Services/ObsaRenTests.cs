@@ -4,7 +4,6 @@ using System.Net;
 using System.ServiceModel;
 using Calleria.Activation;
 using Calleria.Tests.Support;
-using Calleria.Tools.Common;
 using ObsaRen;
 using Xunit;
 
@@ -34,7 +33,7 @@ namespace Calleria.Tests.Services
             Assert.True(File.Exists(file));
             Assert.Equal(new FileInfo(file).Length, new WebClient().DownloadData(request.getServerIISUrl(ServerIISURLType.backupdb) + fileName).Length);
 
-            SQLDB.RestoreDatabase("127.0.0.1", "", SqlStandIn.Port.ToString(), SqlStandIn.User, SqlStandIn.Password, "calleria_restored", file);
+            SqlStandIn.Execute("restore database calleria_restored from disk=@p0 with replace", "master", file);
             Assert.Equal(1, SqlStandIn.Query("select bes_system_name from backup_exclude_system where bes_system_name='restore-check'", "calleria_restored").Rows.Count);
 
             request.DeleteBackupById(id);

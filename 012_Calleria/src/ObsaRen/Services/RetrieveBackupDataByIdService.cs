@@ -1,4 +1,5 @@
 using System;
+using System.Transactions;
 using System.Data;
 
 namespace ObsaRen
@@ -12,6 +13,9 @@ namespace ObsaRen
         public objRetrieveBackupData RetrieveBackupDataById(objRetrieveBackupData request)
         {
             objRetrieveBackupData reply = new objRetrieveBackupData() { SystemName = request.SystemName, BackupId = request.BackupId, Error = false, Message = "" };
+            // The host hands the call an ambient transaction that never ends; the work runs outside
+            // it so SqlClient does not enlist (and lock the database for every later writer).
+            using (new TransactionScope(TransactionScopeOption.Suppress))
             try
             {
                 ServerURLKeys.Validate(request.EntryKey, request.PassKey);

@@ -1,4 +1,5 @@
 using System;
+using System.Transactions;
 using System.Data;
 using System.IO;
 using Calleria.Activation;
@@ -15,6 +16,9 @@ namespace ObsaRen
         public objBackupFileAction BackupFileAction(objBackupFileAction request)
         {
             objBackupFileAction reply = new objBackupFileAction() { SystemName = request.SystemName, SystemUniqueID = request.SystemUniqueID, Error = false, Message = "", BackupURL = "" };
+            // The host hands the call an ambient transaction that never ends; the work runs outside
+            // it so SqlClient does not enlist (and lock the database for every later writer).
+            using (new TransactionScope(TransactionScopeOption.Suppress))
             try
             {
                 ServerURLKeys.Validate(request.EntryKey, request.PassKey);
@@ -52,6 +56,9 @@ namespace ObsaRen
         public objTakeBackup ManualBackupRemainder(objTakeBackup request)
         {
             objTakeBackup reply = new objTakeBackup() { SystemName = request.SystemName, IsServer = request.IsServer, Error = false, Message = "" };
+            // The host hands the call an ambient transaction that never ends; the work runs outside
+            // it so SqlClient does not enlist (and lock the database for every later writer).
+            using (new TransactionScope(TransactionScopeOption.Suppress))
             try
             {
                 ServerURLKeys.Validate(request.EntryKey, request.PassKey);
@@ -79,6 +86,9 @@ namespace ObsaRen
         public objTakeBackup LicenseUpdate(objTakeBackup request)
         {
             objTakeBackup reply = new objTakeBackup() { SystemName = request.SystemName, IsServer = request.IsServer, Error = false, Message = "" };
+            // The host hands the call an ambient transaction that never ends; the work runs outside
+            // it so SqlClient does not enlist (and lock the database for every later writer).
+            using (new TransactionScope(TransactionScopeOption.Suppress))
             try
             {
                 ServerURLKeys.Validate(request.EntryKey, request.PassKey);

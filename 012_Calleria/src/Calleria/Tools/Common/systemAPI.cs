@@ -149,6 +149,7 @@ namespace Calleria.Tools.Common
         {
 
             string directory = System.Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
+            if (directory.Equals("")) return directory;
 
             DirectoryInfo dInfo = new DirectoryInfo(directory);
             // Strips the folder's own name to get its parent, e.g. "C:\Program Files" becomes
