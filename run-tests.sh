@@ -4,9 +4,12 @@ set -euo pipefail
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
 dotnet build Calleria.sln -nologo -v q
-RUNNER="$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
+# The runner is copied beside the tests and runs them in its own AppDomain (-noappdomain): unloading a
+# test AppDomain with a listener thread still alive aborts Mono.
+cp "$HOME"/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/* tests/Calleria.Tests/bin/
+RUNNER=tests/Calleria.Tests/bin/xunit.console.exe
 set +e
-mono "$RUNNER" tests/Calleria.Tests/bin/Calleria.Tests.dll -noshadow -xml tests/Calleria.Tests/bin/results.xml "$@"
+mono "$RUNNER" tests/Calleria.Tests/bin/Calleria.Tests.dll -noshadow -noappdomain -xml tests/Calleria.Tests/bin/results.xml "$@"
 rc=$?
 set -e
 python3 - <<'PY'

@@ -1,5 +1,5 @@
 // Small local stand-ins for the outside hosts sendSMS_Mail talks to: an SMS gateway (an HTTP
-// endpoint answering every request with a fixed reply) and an SMTP sink (accepts one session per
+// endpoint answering every GET with a fixed reply) and an SMTP sink (accepts one session per
 // mail and keeps the DATA it received). Both listen on 127.0.0.1 on a free port.
 using System;
 using System.Collections.Generic;
@@ -13,44 +13,42 @@ namespace Calleria.Tests.Services
 {
     public sealed class SmsGatewayStandIn : IDisposable
     {
-        private readonly HttpListener listener = new HttpListener();
+        private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
         public readonly List<string> Requests = new List<string>();
         public readonly string Url;
 
         public SmsGatewayStandIn(string reply)
         {
-            Url = "http://127.0.0.1:" + FreePort() + "/sms?";
-            listener.Prefixes.Add(Url.Replace("sms?", ""));
             listener.Start();
+            Url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/sms?";
             new Thread(() =>
             {
-                while (listener.IsListening)
+                while (true)
                 {
                     try
                     {
-                        HttpListenerContext ctx = listener.GetContext();
-                        lock (Requests) Requests.Add(ctx.Request.Url.Query);
-                        byte[] body = Encoding.UTF8.GetBytes(reply);
-                        ctx.Response.OutputStream.Write(body, 0, body.Length);
-                        ctx.Response.Close();
+                        using (TcpClient client = listener.AcceptTcpClient())
+                        {
+                            NetworkStream stream = client.GetStream();
+                            StreamReader reader = new StreamReader(stream, Encoding.ASCII);
+                            // "GET /sms?to=..&text=.. HTTP/1.1": the query is kept.
+                            string target = reader.ReadLine().Split(' ')[1];
+                            lock (Requests) Requests.Add(target.Substring(target.IndexOf('?')));
+                            while (reader.ReadLine() != "") { }
+                            byte[] body = Encoding.UTF8.GetBytes(reply);
+                            byte[] head = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: text/plain\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
+                            stream.Write(head, 0, head.Length);
+                            stream.Write(body, 0, body.Length);
+                        }
                     }
-                    catch (Exception) { }
+                    catch (Exception) { return; }
                 }
             }) { IsBackground = true }.Start();
         }
 
-        internal static int FreePort()
-        {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
         public void Dispose()
         {
-            listener.Close();
+            listener.Stop();
         }
     }
 
