@@ -12,9 +12,9 @@
 --    char/varchar/nvarchar(n|max)/text/varbinary/image/timestamp|rowversion, IDENTITY, NOT NULL, DEFAULT,
 --    PRIMARY KEY, UNIQUE; no foreign keys/checks enforced), CREATE INDEX, CREATE VIEW (one database),
 --    CREATE PROCEDURE with @params (defaults, OUTPUT), bodies of DECLARE/SET/SELECT @v=/IF/ELSE/WHILE/
---    BEGIN..END/INSERT/UPDATE/DELETE/SELECT/EXEC/RETURN/RAISERROR/BEGIN TRY..CATCH, temp tables #t;
+--    BEGIN..END/INSERT/UPDATE/DELETE/SELECT/EXEC/RETURN/RAISERROR;
 --    CREATE FUNCTION scalar (RETURNS type AS BEGIN ... RETURN expr END) and inline table functions
---    (RETURNS TABLE AS RETURN (SELECT ...)). No table variables, cursors or triggers.
+--    (RETURNS TABLE AS RETURN (SELECT ...)). No TRY/CATCH, table variables, temp tables, cursors or triggers.
 --  * Expressions: TOP, getdate(), convert/cast, dateadd/datediff/datepart/datename, isnull, len, left/right,
 --    charindex, string +, N'..', [names], with(nolock), ROW_NUMBER() OVER, scope_identity(), db.dbo.x.
 --  * No sample data: only rows a job needs to start.

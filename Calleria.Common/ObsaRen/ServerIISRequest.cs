@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.ServiceModel;
+using System.Threading;
 using Calleria.Activation;
 using Calleria.Tools.Common;
 using GarreDor.Common;
@@ -39,6 +40,10 @@ namespace ObsaRen
             binding.ReceiveTimeout = TimeSpan.FromHours(1);
             ChannelFactory<T> factory = new ChannelFactory<T>(binding, new EndpointAddress(getServerIISUrl(ServerIISURLType.service) + svcFileName));
             T channel = factory.CreateChannel();
+            // Called from a form's timer, Mono's HTTP continuations would be posted to the UI thread
+            // this call blocks: they run on the thread pool instead.
+            SynchronizationContext context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
             try
             {
                 R reply = operation(channel);
@@ -51,6 +56,10 @@ namespace ObsaRen
                 ((IClientChannel)channel).Abort();
                 factory.Abort();
                 throw;
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
             }
         }
 

@@ -175,23 +175,6 @@ class Admin:
     def fn_odbcscale(self, tid, scale):
         return scale if tid in (106, 108) else None
 
-    def fn_host_name(self):
-        return self.host
-
-    def fn_suser_sname(self):
-        return self.user
-
-    fn_user_name = fn_system_user = fn_suser_sname
-
-    def fn_is_member(self, role):
-        return 1
-
-    def fn_file_name(self, n):
-        return self.db if int(n) == 1 else self.db + '_log'
-
-    def fn_raise_(self, msg):
-        raise SqlError(50000, msg)
-
     def fn_serverproperty(self, prop):
         return {'productversion': '15.0.2000.5', 'productlevel': 'RTM', 'edition': 'Express Edition (64-bit)',
                 'engineedition': 4, 'machinename': 'CALLERIA', 'servername': 'CALLERIA', 'instancename': None,
@@ -215,7 +198,7 @@ class Admin:
         for s in sorted(list(self.server.sessions.values()), key=lambda s: s.spid):
             if args and args[0] is not None and str(args[0]).isdigit() and int(args[0]) != s.spid:
                 continue
-            rows.append(('%-5d' % s.spid, 'RUNNABLE' if s is self else s.status.upper(), s.user, s.host, '  .',
+            rows.append(('%-5d' % s.spid, 'RUNNABLE' if s is self else s.status, s.user, s.host, '  .',
                          s.db, 'SELECT INTO' if s is self else s.command, 0, 0, s.last_batch[5:19].replace('-', '/'),
                          s.app, '%-5d' % s.spid, 0))
         self.result(out, cols, rows)

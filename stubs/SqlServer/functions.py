@@ -197,32 +197,17 @@ def length(s):
     return None if s is None else len(str(s).rstrip(' ')) if not isinstance(s, bytes) else len(s)
 
 
-def isnumeric(v):
-    if v is None:
-        return 0
-    try:
-        float(str(v).strip())
-        return 1
-    except ValueError:
-        return 0
-
-
-def replicate(s, n):
-    return None if s is None or n is None else str(s) * int(n)
-
-
-def stuff(s, start, n, ins):
-    if s is None:
-        return None
-    start = int(start) - 1
-    return s[:start] + (ins or '') + s[start + int(n):]
+def dt_collation(a, b):
+    """Compares a datetime column with a value as datetimes ('2024-03-01' equals '2024-03-01 00:00:00.000')."""
+    if len(a) != len(b):
+        a, b = dtnorm(a), dtnorm(b)
+    return (a > b) - (a < b)
 
 
 def register(conn, session):
+    conn.create_collation('DT', dt_collation)
     f = conn.create_function
     f('getdate', 0, getdate)
-    f('sysdatetime', 0, getdate)
-    f('getutcdate', 0, lambda: dtstr(datetime.datetime.utcnow()))
     f('dateadd', 3, dateadd)
     f('datediff', 3, datediff)
     f('datepart', 2, datepart)
@@ -237,26 +222,15 @@ def register(conn, session):
     f('left', 2, left)
     f('right', 2, right)
     f('len', 1, length)
-    f('datalength', 1, lambda v: None if v is None else len(v) if isinstance(v, bytes) else len(str(v)))
-    f('isnumeric', 1, isnumeric)
-    f('replicate', 2, replicate)
     f('space', 1, lambda n: ' ' * int(n))
-    f('stuff', 4, stuff)
-    f('str', 1, lambda v: None if v is None else str(round(float(v))).rjust(10))
     f('newid', 0, lambda: str(uuid.uuid4()).upper())
     f('concat', -1, lambda *a: ''.join('' if v is None else tds.to_text(v) for v in a))
     f('reverse', 1, lambda v: None if v is None else str(v)[::-1])
     f('rowversion_', 0, rowversion)
     f('dtnorm', 2, dtnorm)
-    f('floor', 1, lambda v: None if v is None else int(float(v) // 1))
     f('ceiling', 1, lambda v: None if v is None else -int(-float(v) // 1))
-    f('power', 2, lambda a, b: None if a is None or b is None else float(a) ** float(b))
-    f('square', 1, lambda a: None if a is None else float(a) ** 2)
-    f('sqrt', 1, lambda a: None if a is None else float(a) ** 0.5)
     f('quotename', 1, lambda s: None if s is None else '[%s]' % s.replace(']', ']]'))
-    for name, n in (('sysvar', 1), ('db_name', 0), ('db_name', 1), ('db_id', 0), ('db_id', 1),
-                    ('object_id', 1), ('object_id', 2), ('host_name', 0), ('serverproperty', 1),
-                    ('databasepropertyex', 2), ('suser_sname', 0), ('user_name', 0), ('system_user', 0),
-                    ('is_member', 1), ('raise_', 1), ('file_name', 1), ('type_name', 1), ('odbcprec', 3),
-                    ('odbcscale', 2)):
+    for name, n in (('sysvar', 1), ('db_name', 0), ('db_name', 1), ('db_id', 0), ('db_id', 1), ('object_id', 1),
+                    ('object_id', 2), ('serverproperty', 1), ('databasepropertyex', 2), ('type_name', 1),
+                    ('odbcprec', 3), ('odbcscale', 2)):
         f(name, n, getattr(session, 'fn_' + name))

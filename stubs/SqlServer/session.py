@@ -27,7 +27,6 @@ class Session(admin.Admin, routines.Routines):
         self.conn, self.db, self.tvfs = None, None, {}
         self.nocount = self.fmtonly = self.browse = self.loading = False
         self.txn = None
-        self.error_info = None
         self.check_login(login.get('password'))
         self.spid = server.new_spid(self)
         self.login_db = (login['database'] or server.catalog['logins'].get(self.user, {}).get('default_db')
@@ -211,13 +210,6 @@ class Session(admin.Admin, routines.Routines):
                     pass
             elif kind == 'block':
                 self.run(s[1], scope, out)
-            elif kind in ('trycatch', 'try'):
-                try:
-                    self.run(s[1], scope, out)
-                except SqlError as e:
-                    self.error_info = e
-                    if kind == 'trycatch':
-                        self.run(s[2], scope, out)
             return
         if not s:
             return
@@ -306,27 +298,28 @@ class Session(admin.Admin, routines.Routines):
 
     def do_select(self, s, scope, out):
         i = 1
-        while i < len(s) and s[i].up in ('DISTINCT', 'ALL'):
-            i += 1
+        while i < len(s) and s[i].up in ('DISTINCT', 'ALL', 'TOP'):
+            i = (match_paren(s, i + 1) if s[i].up == 'TOP' and s[i + 1].text == '(' else i + (s[i].up == 'TOP')) + 1
         if i < len(s) and s[i].kind == 'var' and i + 1 < len(s) and s[i + 1].text == '=':
-            return self.assign_select(s, scope)
+            return self.assign_select(s, i, scope)
         into = next((k for k, t in enumerate(s) if t.up == 'INTO' and _depth(s, k) == 0), None)
         if into is not None:
             frm = next((k for k in range(into, len(s)) if s[k].up == 'FROM' and _depth(s, k) == 0), len(s))
             sel = s[:into] + s[frm:]
             sql = 'CREATE TABLE %s AS %s' % (self.rw(s[into + 1:frm]), self.rw(sel))
-            cur = self.execute(sql, scope)
+            self.execute(sql, scope)
             self.count_done(out, 'INSERT', self.conn.execute('SELECT changes()').fetchone()[0], scope)
             return
         self.query(s, scope, out)
 
-    def assign_select(self, s, scope):
+    def assign_select(self, s, i, scope):
+        """SELECT [TOP n] @a = expr, ... [FROM ...]: the variables take the last row's values."""
         frm = next((k for k, t in enumerate(s) if t.up == 'FROM' and _depth(s, k) == 0), len(s))
         names, exprs = [], []
-        for item in split_top(s[1:frm]):
+        for item in split_top(s[i:frm]):
             names.append(item[0].text[1:].lower())
             exprs.append(item[2:])
-        sel = [Tok('id', 'SELECT')]
+        sel = s[:i]
         for n, e in enumerate(exprs):
             if n:
                 sel.append(Tok('op', ','))
@@ -439,8 +432,10 @@ class Session(admin.Admin, routines.Routines):
         for n, name in enumerate(names):
             values = [r[n] for r in rows]
             ct = column_type(values)
-            if name.lower() in decl and (all(v is None for v in values) or ct[0] == decl[name.lower()][0] == 'decimal'):
-                ct = decl[name.lower()]
+            dt = decl.get(name.lower())   # a column named like one of the table's (also isnull(c, 0) as c) keeps its type
+            if dt and (all(v is None for v in values) or ct[0] == dt[0] == 'decimal'
+                       or ct[0] in ('int', 'bigint', 'bit') and dt[0] in ('int', 'bigint', 'bit')):
+                ct = dt
             cols.append((name, ct))
         for n, (name, ct) in enumerate(cols):
             if ct[0] in ('datetime', 'date'):

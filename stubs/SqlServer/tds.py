@@ -159,14 +159,6 @@ def read_typeinfo(r):
         r.take(5)
     elif t == 0x22:                                   # image
         ti['len'] = r.u32()
-    elif t == 0xF1:                                   # xml
-        if r.u8():
-            r.bvarchar(); r.bvarchar(); r.usvarchar()
-        ti['len'] = 0xFFFF
-    elif t in (0x30, 0x34, 0x38, 0x7F, 0x32, 0x3E, 0x3B, 0x3A, 0x3D, 0x3C, 0x7A):  # fixed types
-        ti['len'] = {0x30: 1, 0x34: 2, 0x38: 4, 0x7F: 8, 0x32: 1, 0x3E: 8, 0x3B: 4, 0x3A: 4, 0x3D: 8,
-                     0x3C: 8, 0x7A: 4}[t]
-        ti['fixed'] = True
     else:
         raise ValueError('unsupported parameter type 0x%02x' % t)
     return ti
@@ -186,12 +178,7 @@ def read_plp(r):
 
 def read_value(r, ti):
     t = ti['type']
-    if ti.get('fixed'):
-        raw = r.take(ti['len'])
-        t = {0x30: 0x26, 0x34: 0x26, 0x38: 0x26, 0x7F: 0x26, 0x32: 0x68, 0x3E: 0x6D, 0x3B: 0x6D,
-             0x3A: 0x6F, 0x3D: 0x6F, 0x3C: 0x6E, 0x7A: 0x6E}[t]
-        return decode_scalar(t, raw, ti)
-    if t in (0xA7, 0xAF, 0xE7, 0xEF, 0xA5, 0xAD) and ti['len'] == 0xFFFF or t == 0xF1:
+    if t in (0xA7, 0xAF, 0xE7, 0xEF, 0xA5, 0xAD) and ti['len'] == 0xFFFF:
         raw = read_plp(r)
     elif t in (0x23, 0x63, 0x22):
         if r.u8() == 0:
@@ -239,7 +226,7 @@ def decode_scalar(t, raw, ti):
             return tm.strftime('%H:%M:%S')
         d = DATE_0001 + datetime.timedelta(days=int.from_bytes(raw[tl:tl + 3], 'little'))
         return datetime.datetime.combine(d, tm)
-    if t in (0xE7, 0xEF, 0x63, 0xF1):
+    if t in (0xE7, 0xEF, 0x63):
         return raw.decode('utf-16-le')
     if t in (0xA7, 0xAF, 0x23):
         return raw.decode('cp1252')

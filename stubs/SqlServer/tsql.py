@@ -135,12 +135,13 @@ def split_statements(toks):
                 elif u == 'WITH' and (first in ('BACKUP', 'RESTORE', 'DBCC', 'ALTER', 'CREATE', 'RAISERROR') or prev == ')'
                                       or (toks[i + 1].text == '(' if i + 1 < len(toks) else False)):
                     pass
-                elif u in ('END', 'ELSE') and _case_open(toks, start, i) or first in ('GRANT', 'DENY', 'REVOKE') and prev in ('GRANT', 'DENY', 'REVOKE', ',') and u in (
-                        'SELECT', 'INSERT', 'UPDATE', 'DELETE', 'EXEC', 'EXECUTE', 'ALTER', 'CREATE'):
+                elif u in ('END', 'ELSE') and _case_open(toks, start, i):
+                    pass
+                elif first in ('GRANT', 'DENY', 'REVOKE') and prev in ('GRANT', 'DENY', 'REVOKE', ','):
                     pass
                 elif first in ('CREATE', 'ALTER') and _body_started(toks, start, i):
                     pass
-                elif u == 'EXEC' and first in ('INSERT',):
+                elif u == 'EXEC' and first in ('INSERT',) or u == 'IF' and first == 'DROP':
                     pass
                 elif u in ('BEGIN', 'COMMIT', 'ROLLBACK', 'SAVE') and first in ('BEGIN', 'COMMIT', 'ROLLBACK', 'SAVE') \
                         and i == start + 1:
@@ -193,8 +194,8 @@ def split_statements(toks):
                     break
                 pos[0] += 1
             return ('while', toks[start:pos[0]], statement())
-        if t.up == 'BEGIN' and pos[0] + 1 < len(toks) and toks[pos[0] + 1].up not in ('TRAN', 'TRANSACTION', 'TRY',
-                                                                                       'CATCH', 'DISTRIBUTED'):
+        if t.up == 'BEGIN' and pos[0] + 1 < len(toks) and toks[pos[0] + 1].up not in ('TRAN', 'TRANSACTION',
+                                                                                       'DISTRIBUTED'):
             pos[0] += 1
             body = []
             while peek() is not None and peek().up != 'END':
@@ -203,17 +204,6 @@ def split_statements(toks):
                     body.append(s)
             pos[0] += 1
             return ('block', body)
-        if t.up == 'BEGIN' and pos[0] + 1 < len(toks) and toks[pos[0] + 1].up in ('TRY', 'CATCH'):
-            pos[0] += 2
-            body = []
-            while peek() is not None and not (peek().up == 'END' and pos[0] + 1 < len(toks)
-                                              and toks[pos[0] + 1].up in ('TRY', 'CATCH')):
-                s = statement()
-                if s is not None:
-                    body.append(s)
-            kind = toks[pos[0] + 1].up if pos[0] + 1 < len(toks) else 'TRY'
-            pos[0] += 2
-            return ('try' if kind == 'TRY' else 'catch', body)
         if t.up in ('GO',):
             pos[0] += 1
             return statement()
@@ -226,14 +216,7 @@ def split_statements(toks):
             break
         if s:
             stmts.append(s)
-    # join BEGIN TRY ... END TRY BEGIN CATCH ... END CATCH
-    out = []
-    for s in stmts:
-        if isinstance(s, tuple) and s[0] == 'catch' and out and isinstance(out[-1], tuple) and out[-1][0] == 'try':
-            out[-1] = ('trycatch', out[-1][1], s[1])
-        else:
-            out.append(s)
-    return out
+    return stmts
 
 
 def _has(toks, a, b, word):
@@ -260,9 +243,8 @@ def _body_started(toks, a, b):
 
 # ---------------------------------------------------------------- expressions
 
-TEXT_FUNCS = {'LTRIM', 'RTRIM', 'UPPER', 'LOWER', 'LEFT', 'RIGHT', 'SUBSTRING', 'REPLACE', 'STR', 'SPACE', 'REPLICATE',
-              'CHAR', 'NCHAR', 'DB_NAME', 'HOST_NAME', 'DATENAME', 'CONCAT', 'NEWID', 'SUSER_SNAME', 'USER_NAME',
-              'FORMAT', 'QUOTENAME', 'STUFF', 'TRIM'}
+TEXT_FUNCS = {'LTRIM', 'RTRIM', 'UPPER', 'LOWER', 'LEFT', 'RIGHT', 'SUBSTRING', 'REPLACE', 'SPACE', 'CHAR', 'NCHAR',
+              'DB_NAME', 'DATENAME', 'CONCAT', 'NEWID', 'QUOTENAME', 'TRIM'}
 DATEPARTS = {'YEAR', 'YY', 'YYYY', 'QUARTER', 'QQ', 'Q', 'MONTH', 'MM', 'M', 'DAYOFYEAR', 'DY', 'Y', 'DAY', 'DD', 'D',
              'WEEK', 'WK', 'WW', 'WEEKDAY', 'DW', 'HOUR', 'HH', 'MINUTE', 'MI', 'N', 'SECOND', 'SS', 'S',
              'MILLISECOND', 'MS'}
@@ -383,7 +365,7 @@ def rewrite(toks, dbs=(), current=None):
                 out.extend(_qualified(([] if db == current else [db]) + rest))
                 i = j
                 continue
-            if len(names) >= 2 and names[0].lower() in ('dbo', 'sys') and names[0].lower() != 'sys':
+            if len(names) >= 2 and names[0].lower() == 'dbo':
                 out.extend(_qualified(names[1:]))
                 i = j
                 continue
@@ -551,8 +533,8 @@ def create_table(toks, dbs=(), current=None):
         if base in ('datetime', 'date'):
             dts.append((cname, base))
         parts = ['"%s" %s' % (cname, decl)]
-        if base == 'varchar':
-            parts.append('COLLATE NOCASE')
+        if base in ('varchar', 'datetime'):
+            parts.append('COLLATE NOCASE' if base == 'varchar' else 'COLLATE DT')
         n = 0
         while n < len(rest):
             u = rest[n].up

@@ -39,7 +39,8 @@ namespace Calleria.Tests.Desktop
                 lock (gate)
                 {
                     if (xvfb != null) return display;
-                    int n = 90;
+                    // A display number of this process's own, so parallel test runs do not meet.
+                    int n = 100 + Process.GetCurrentProcess().Id % 800;
                     while (File.Exists("/tmp/.X" + n + "-lock")) n++;
                     // Xvfb ends with this test process: bash watches the process id and stops it.
                     xvfb = Process.Start(new ProcessStartInfo("bash", "-c \"Xvfb :" + n + " -screen 0 1280x1024x24 -nolisten tcp >/dev/null 2>&1 & x=$!; while kill -0 "

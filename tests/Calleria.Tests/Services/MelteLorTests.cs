@@ -54,8 +54,8 @@ namespace Calleria.Tests.Services
             {
                 try
                 {
-                    // OnStart ends with the licence check (refused) and the listener.
-                    Assert.True(ServicesInstall.WaitFor(() => Log(install, "ErrorLog").Contains("ValidateGSTNumber") && Listening(), 90));
+                    // OnStart ends with the backup request, the licence check (refused) and the listener.
+                    Assert.True(ServicesInstall.WaitFor(() => Log(install, "InformationLog").Contains("melteLor started") && Listening(), 90));
                     Assert.True(SqlStandIn.Query("select sbd_id from server_backup_data where sbd_system_name=@p0", "calleria", system).Rows.Count > before);
 
                     Process.Start("kill", "-TERM " + service.Id).WaitForExit();

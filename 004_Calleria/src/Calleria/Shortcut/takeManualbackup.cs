@@ -55,8 +55,8 @@ namespace Calleria.Shortcut
                 // with spaces stays a single argument.
                 if (System.IO.File.Exists(strPath))
                 {
-                    systemAPI.excuteRunProcessAsAdministrator(GlobalVariables.installpath
-                        + "\\Bin\\Calleria.BackupNotify.exe",
+                    systemAPI.excuteRunProcessAsAdministrator(Path.Combine(GlobalVariables.installpath,
+                        "Bin", "Calleria.BackupNotify.exe"),
                         "\"" + ServerURLKeys.Keys.Item1 + "~" + ServerURLKeys.Keys.Item2 + "~" + folderBrowserDialog1.SelectedPath + "\"",
                         false);
                 }
@@ -101,8 +101,8 @@ namespace Calleria.Shortcut
                 String strPath = GlobalVariables.installpath + "\\Bin\\Calleria.BackupNotify.exe";
                 if (System.IO.File.Exists(strPath))
                 {
-                    systemAPI.excuteRunProcessAsAdministrator(GlobalVariables.installpath
-                        + "\\Bin\\Calleria.BackupNotify.exe",
+                    systemAPI.excuteRunProcessAsAdministrator(Path.Combine(GlobalVariables.installpath,
+                        "Bin", "Calleria.BackupNotify.exe"),
                         "\"" + ServerURLKeys.Keys.Item1 + "~" + ServerURLKeys.Keys.Item2 + "~" + lbl_DefaultLocation.Text + "\"",
                         false);
                 }
