@@ -123,20 +123,5 @@ CREATE TABLE company_master (
     cmp_type varchar(50)
 )
 
--- where DataSync and SQLConnection.getWOServerConnection find the web-order database
-CREATE TABLE WebOrder_Server_Setting (
-    woss_id int identity(1,1) primary key,
-    woss_local int not null default 0,
-    woss_name varchar(100),
-    woss_server varchar(100),
-    woss_instance varchar(100),
-    woss_port int,
-    woss_user varchar(100),
-    woss_password varchar(100),
-    woss_databasename varchar(100),
-    woss_datasync_ob_interval int not null default 1,
-    woss_datasync_ib_interval int not null default 1,
-    woss_ob_reccount int not null default 100,
-    woss_active int not null default 0
-)
-GO
+-- WebOrder_Server_Setting (where DataSync and SQLConnection.getWOServerConnection find the web-order
+-- database) is created in Database/datasync.sql.
