@@ -17,10 +17,7 @@ namespace Calleria.Tests.Activation
 
         public CrmStandIn()
         {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
+            int port = Calleria.Tests.Support.SqlStandIn.FreePort();
             string script = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "stubs", "CrmServer", "crm.py"));
             server = Process.Start(new ProcessStartInfo("python3", "\"" + script + "\" " + port) { UseShellExecute = false, RedirectStandardOutput = true });
             server.StandardOutput.ReadLine();

@@ -131,10 +131,7 @@ namespace Calleria.Tests.DataSync
 
             public ApiStandIn(string reply)
             {
-                TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-                l.Start();
-                Url = "http://127.0.0.1:" + ((IPEndPoint)l.LocalEndpoint).Port + "/";
-                l.Stop();
+                Url = "http://127.0.0.1:" + SqlStandIn.FreePort() + "/";
                 listener.Prefixes.Add(Url);
                 listener.Start();
                 new Thread(() =>

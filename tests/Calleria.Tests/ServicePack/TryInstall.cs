@@ -24,10 +24,7 @@ namespace Calleria.Tests.ServicePack
 
         public TryInstall()
         {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int crmPort = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
+            int crmPort = SqlStandIn.FreePort();
             crm = Process.Start(new ProcessStartInfo("python3", "\"" + Path.Combine(SqlStandIn.RepoRoot, "stubs", "CrmServer", "crm.py") + "\" " + crmPort) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
             crm.StandardOutput.ReadLine();
 

@@ -23,14 +23,6 @@ namespace Calleria.Tests.Services
 
         internal static string Repo { get { return SqlStandIn.RepoRoot; } }
 
-        internal static int FreePort()
-        {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
 
         internal static string TempFolder(string name)
         {
@@ -84,7 +76,7 @@ namespace Calleria.Tests.Services
                     File.Copy(f, Path.Combine(copy, "bin", Path.GetFileName(f)));
                 string config = Path.Combine(copy, "web.config");
                 File.WriteAllText(config, File.ReadAllText(config).Replace("127.0.0.1,14330", "127.0.0.1," + SqlStandIn.Port));
-                int port = FreePort();
+                int port = SqlStandIn.FreePort();
                 Run(copy, "start", port);
                 sitePort = port;
                 site = copy;
@@ -95,7 +87,7 @@ namespace Calleria.Tests.Services
         {
             ProcessStartInfo psi = new ProcessStartInfo("bash", "\"" + Path.Combine(folder, "start-obsaren.sh") + "\" " + action) { UseShellExecute = false };
             psi.EnvironmentVariables["OBSAREN_PORT"] = port.ToString();
-            psi.EnvironmentVariables["OBSAREN_FCGI_PORT"] = FreePort().ToString();
+            psi.EnvironmentVariables["OBSAREN_FCGI_PORT"] = SqlStandIn.FreePort().ToString();
             psi.EnvironmentVariables["OBSAREN_RUN"] = Path.Combine(folder, "run");
             psi.EnvironmentVariables["OBSAREN_PARENT_PID"] = Process.GetCurrentProcess().Id.ToString();
             using (Process p = Process.Start(psi))

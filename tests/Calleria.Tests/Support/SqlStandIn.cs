@@ -143,6 +143,16 @@ namespace Calleria.Tests.Support
             }
         }
 
+        /// <summary>A TCP port on 127.0.0.1 that nothing listens on now.</summary>
+        public static int FreePort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
         static int ChoosePort()
         {
             int wanted;

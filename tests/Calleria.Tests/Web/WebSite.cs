@@ -24,7 +24,7 @@ namespace Calleria.Tests.Web
             {
                 if (serve != null) return;
                 Seed();
-                int http = FreePort(), fcgi = FreePort();
+                int http = SqlStandIn.FreePort(), fcgi = SqlStandIn.FreePort();
                 var psi = new ProcessStartInfo("bash", string.Format("\"{0}\" {1} {2}", Path.Combine(SqlStandIn.RepoRoot, "CalleriaWeb", "serve.sh"), http, fcgi))
                 { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
                 psi.EnvironmentVariables["SQL_PORT"] = SqlStandIn.Port.ToString();
@@ -51,14 +51,6 @@ namespace Calleria.Tests.Web
             }
         }
 
-        static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
 
         // Users: 9105 Asha (Admin, active, rights to every menu), 9106 Ravi (Sales Rep, login
         // deactivated). Report 901 lists the users with a grand total under the column group
