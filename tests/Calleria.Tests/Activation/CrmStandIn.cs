@@ -14,6 +14,7 @@ namespace Calleria.Tests.Activation
     {
         private readonly Process server;
         private readonly string folder = Path.Combine(Path.GetTempPath(), "crm-" + Guid.NewGuid().ToString("N"));
+        public readonly string ServerURL;
 
         public CrmStandIn()
         {
@@ -22,7 +23,8 @@ namespace Calleria.Tests.Activation
             server = Process.Start(new ProcessStartInfo("python3", "\"" + script + "\" " + port) { UseShellExecute = false, RedirectStandardOutput = true });
             server.StandardOutput.ReadLine();
             Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, "Config.ini"), "[CRM]\r\nServerURL=http://127.0.0.1:" + port + "/\r\n");
+            ServerURL = "http://127.0.0.1:" + port + "/";
+            File.WriteAllText(Path.Combine(folder, "Config.ini"), "[CRM]\r\nServerURL=" + ServerURL + "\r\n");
             GlobalVariables.installpath = folder;
         }
 

@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.ServiceModel;
 using Calleria.Activation;
+using Calleria.Tests.Activation;
 using Calleria.Tests.Support;
 using ObsaRen;
 using Xunit;
@@ -72,13 +73,28 @@ namespace Calleria.Tests.Services
         }
 
         // ML4: the server's licence update is refused (no licence data), so melteLor falls back to the
-        // local update, refused the same way.
+        // local update, refused the same way. With a licence (another system's) the site asks the CRM
+        // server of its install's Config.ini, which refuses.
         [Fact]
         public void LicenseUpdate_throws_the_servers_refusal()
         {
             ServicesInstall.Use(true);
 
             Assert.Equal("License information not available. ", Assert.Throws<Exception>(() => new ServerIISRequest().LicenseUpdate()).Message);
+            string ini = Path.Combine(ServicesInstall.SiteInstall, "Config.ini");
+            using (CrmStandIn crm = new CrmStandIn())
+            {
+                File.WriteAllText(ini, File.ReadAllText(ini).Replace("http://127.0.0.1:8095/", crm.ServerURL));
+                SqlStandIn.Execute("insert into registration_master (rm_regstatus, rm_data, rm_customerid) values ('Completed', @p0, 7)", "calleria", CryptoEngineForLicense.Encrypt("{\"CustomerId\":7}"));
+                try
+                {
+                    Assert.Equal("Request refused by the CRM server: getCustomerData", Assert.Throws<Exception>(() => new ServerIISRequest().LicenseUpdate()).Message);
+                }
+                finally
+                {
+                    SqlStandIn.Execute("delete from registration_master");
+                }
+            }
         }
     }
 }

@@ -18,7 +18,7 @@ namespace Calleria.Tests.Services
     internal static class ServicesInstall
     {
         static readonly object gate = new object();
-        static string site;
+        static string site, siteInstall;
         static int sitePort;
 
         internal static string Repo { get { return SqlStandIn.RepoRoot; } }
@@ -62,11 +62,15 @@ namespace Calleria.Tests.Services
 
         internal static string SiteFolder { get { StartSite(); return site; } }
 
+        /// <summary>The server install whose Config.ini the site reads (web.config InstallPath).</summary>
+        internal static string SiteInstall { get { StartSite(); return siteInstall; } }
+
         static void StartSite()
         {
             lock (gate)
             {
-                if (site != null) return;
+                if (sitePort != 0) return;
+                sitePort = SqlStandIn.FreePort();
                 string source = Path.Combine(Repo, "012_Calleria", "src", "ObsaRen");
                 string copy = TempFolder("obsaren");
                 foreach (string f in Directory.GetFiles(source))
@@ -75,10 +79,9 @@ namespace Calleria.Tests.Services
                 foreach (string f in Directory.GetFiles(Path.Combine(source, "bin")))
                     File.Copy(f, Path.Combine(copy, "bin", Path.GetFileName(f)));
                 string config = Path.Combine(copy, "web.config");
-                File.WriteAllText(config, File.ReadAllText(config).Replace("127.0.0.1,14330", "127.0.0.1," + SqlStandIn.Port));
-                int port = SqlStandIn.FreePort();
-                Run(copy, "start", port);
-                sitePort = port;
+                siteInstall = Folder(true);
+                File.WriteAllText(config, File.ReadAllText(config).Replace("127.0.0.1,14330", "127.0.0.1," + SqlStandIn.Port).Replace("../../../install", siteInstall));
+                Run(copy, "start", sitePort);
                 site = copy;
             }
         }

@@ -1,8 +1,10 @@
 using System;
+using System.Configuration;
 using System.Transactions;
 using System.Data;
 using System.IO;
 using Calleria.Activation;
+using GarreDor.Common;
 
 namespace ObsaRen
 {
@@ -92,6 +94,9 @@ namespace ObsaRen
             try
             {
                 ServerURLKeys.Validate(request.EntryKey, request.PassKey);
+                // The install's settings (Config.ini: CRM server, SQL login), read as the other programs read them.
+                GlobalVariables.mServerArgumentInstallationPath = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigurationManager.AppSettings["InstallPath"]));
+                GlobalVariables.ReadINI();
                 License.Update(true, BackupStore.ConnectionString);
                 woLicense.Update();
             }
