@@ -44,7 +44,7 @@ namespace Calleria.Tests.Desktop
             Assert.Equal(!on, new WindowsFirewall().FirewallStatus());
         }
 
-        // SC3: WhoAccessMe lists the sessions open on the product's database, by host.
+        // SC3: WhoAccessMe lists the sessions open on the product's databases, by host.
         [Fact]
         public void WhoAccessMeListsTheLiveSessions()
         {
@@ -53,8 +53,10 @@ namespace Calleria.Tests.Desktop
             try
             {
                 using (var con = new SqlConnection(SqlStandIn.ConnectionString("calleria", "FRONTDESK-PC")))
+                using (var webOrder = new SqlConnection(SqlStandIn.ConnectionString("calleriawo", "WEBORDER-PC")))
                 {
                     con.Open();
+                    webOrder.Open();
                     DesktopInstall.OnUiThread(() =>
                     {
                         using (var form = new WhoAccessMe())
@@ -64,6 +66,7 @@ namespace Calleria.Tests.Desktop
             }
             finally { GlobalVariables.mServerArgumentInstallationPath = ""; }
             Assert.Contains("FRONTDESK-PC", hosts);
+            Assert.Contains("WEBORDER-PC", hosts);
         }
 
         // SC4: the stored default location is shown, a backup to it runs through BackupNotify's argument,

@@ -71,7 +71,7 @@ namespace Calleria.Shortcut
                     // Keeps sessions with spid above 50 on the two business databases, drops host
                     // DBMaintainOpen and sorts by spid. LIKE with no wildcard matches the whole
                     // host name.
-                    DataRow[] dr = dt.Select("spid>50 and dbname in('calleria','varthaga_wo') and hostname not like('DBMaintainOpen')", "spid");
+                    DataRow[] dr = dt.Select("spid>50 and dbname in('calleria','calleriawo') and hostname not like('DBMaintainOpen')", "spid");
                     if (dr.Length>0) 
                     {
                         foreach (DataRow dw in dr)
