@@ -89,7 +89,7 @@ namespace Calleria.Tools.Common
                     location = Path.Combine(installationPath, "backup");
                 }
                 Directory.CreateDirectory(location);
-                return Path.Combine(location, GlobalVariables.SqlDatabaseName + "_" + sqlVersion + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".zip");
+                return Path.Combine(location, GlobalVariables.SqlDatabaseName + "_" + sqlVersion + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".bak");
             }
         }
     }
