@@ -39,9 +39,10 @@ namespace Calleria.Tests.Services
             {
                 int mailId = Convert.ToInt32(SqlStandIn.Query("insert into mailconfig(mail_serverid, mail_smtp, mail_port, mail_Enablessl, mail_fromemail, mail_password, mail_default) values('local', '127.0.0.1', @p0, 0, 'alerts@calleria.test', 'secret', 0); select scope_identity() as id", "calleria", sink.Port).Rows[0]["id"]);
 
-                Assert.True(new sendSMS_Mail(SqlStandIn.ConnectionString(), ServicesInstall.TempFolder("mail")).mailSend(0, mailId, "owner@calleria.test", "", "", "Stock alert", "stock low", null, false, false, 0, "tests", ""));
+                Assert.True(new sendSMS_Mail(SqlStandIn.ConnectionString(), ServicesInstall.TempFolder("mail")).mailSend(0, mailId, "owner@calleria.test,stores@calleria.test", "", "", "Stock alert", "stock low", null, false, false, 0, "tests", ""));
 
                 Assert.Contains("Subject: Stock alert", sink.Mails[0]);
+                Assert.Contains("stores@calleria.test", sink.Mails[0]);
                 DataRow log = LastLog("Mail");
                 Assert.Equal("Mail Send", log["asl_status_log"]);
                 Assert.Equal("alerts@calleria.test", log["asl_sender"]);

@@ -749,11 +749,11 @@ namespace Calleria.Tools.Common
                 string validmail = "";
                 string invalidmail = "";
 
-                // The shared check splits the raw list into two parts; the MailAddress below is
-                // built from one of them, and both are kept for the log.
+                // The shared check splits the raw list into two parts; the To list below is
+                // taken from one of them, and both are kept for the log.
                 pv_Common.IsValidEmail(toAddress, out invalidmail, out validmail);
 
-                mail.To.Add(new MailAddress(validmail));
+                mail.To.Add(validmail);
                 validMobile_Email = "«" + invalidmail + "»";
                 inValid = "«" + validmail + "»";
                 if (!ccAddress.Trim().Equals(""))
@@ -763,7 +763,7 @@ namespace Calleria.Tools.Common
 
                     pv_Common.IsValidEmail(ccAddress, out invalidmailForCC, out validmailForCC);
 
-                    mail.CC.Add(new MailAddress(validmailForCC));
+                    mail.CC.Add(validmailForCC);
 
                     if (invalidmailForCC.Length > 0)
                     {
@@ -782,7 +782,7 @@ namespace Calleria.Tools.Common
 
                     pv_Common.IsValidEmail(bccAddress, out invalidmailForBCC, out validmailForBCC);
 
-                    mail.Bcc.Add(new MailAddress(validmailForBCC));
+                    mail.Bcc.Add(validmailForBCC);
 
                     if (invalidmailForBCC.Length > 0)
                     {
@@ -1032,7 +1032,7 @@ namespace Calleria.Tools.Common
 
                 pv_Common.IsValidEmail(toAddress, out invalidmail_To, out validmail_To);
 
-                mail.To.Add(new MailAddress(validmail_To));
+                mail.To.Add(validmail_To);
 
                 validMobile_Email = "«" + invalidmail_To + "»";
                 inValid = "«" + validmail_To + "»";
@@ -1043,7 +1043,7 @@ namespace Calleria.Tools.Common
 
                     pv_Common.IsValidEmail(ccAddress, out invalidmail_CC, out validmail_CC);
 
-                    mail.CC.Add(new MailAddress(validmail_CC));
+                    mail.CC.Add(validmail_CC);
                     if (invalidmail_CC.Length > 0)
                     {
                         validMobile_Email = validMobile_Email + ",«" + invalidmail_CC + "»";
@@ -1060,7 +1060,7 @@ namespace Calleria.Tools.Common
 
                     pv_Common.IsValidEmail(bccAddress, out invalidmail_BCC, out validmail_BCC);
 
-                    mail.Bcc.Add(new MailAddress(validmail_BCC));
+                    mail.Bcc.Add(validmail_BCC);
                     if (invalidmail_BCC.Length > 0)
                     {
                         validMobile_Email = validMobile_Email + ",«" + invalidmail_BCC + "»";
