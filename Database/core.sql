@@ -49,7 +49,7 @@ CREATE TABLE backup_setting (
     bs_system varchar(100),
     bs_system_id varchar(100),
     bs_isserver bit not null default 0,
-    bs_system_wise_backup_interval int not null default 0,
+    bs_system_wise_backup_interval decimal(18,2) not null default 0,
     bs_backup_location varchar(500),
     bs_autobackup_location varchar(500),
     bs_manual_backup_default_location varchar(500)
