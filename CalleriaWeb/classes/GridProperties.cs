@@ -5,8 +5,8 @@ using System.Data;
 /// The style of one part of a report grid, read from the report's web_grid_properties_setting rows
 /// (webcommon.reportGridPropertiesSettingSelectQuery). Type: CGH column group header, CH column
 /// header, GRP group row, GRPT group total, RPT report total, RW row; id: the column (wrd_id) or
-/// column group (wcgh_id). Without a setting for that column the type's first setting is used,
-/// then the type's default colours.
+/// column group (wcgh_id), 0 for the group row, which takes the type's first setting when it has
+/// none of its own. Without a setting the type's default colours are used.
 /// </summary>
 public class GridProperties
 {
@@ -34,7 +34,7 @@ public class GridProperties
             return;
         }
         DataRow[] rows = settings.Select("wgps_type='" + type + "' and wgps_child_id=" + id);
-        if (rows.Length.Equals(0))
+        if (rows.Length.Equals(0) && id.Equals(0))
         {
             rows = settings.Select("wgps_type='" + type + "'", "wgps_id");
         }

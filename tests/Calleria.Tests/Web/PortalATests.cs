@@ -70,7 +70,7 @@ namespace Calleria.Tests.Web
             Assert.Equal(0, SqlStandIn.Query("select * from web_report_user_menu where wrum_user_id=9106").Rows.Count);
         }
 
-        [Fact] // WA5: a column header colour saved for a report, then reset to the default
+        [Fact] // WA5: a column header colour saved for a report paints that column's header only, then reset to the default
         public void GridColorSettingsSavesAndResetsAColour()
         {
             var web = Login("asha", "pw5");
@@ -83,6 +83,9 @@ namespace Calleria.Tests.Web
                 { web.Name("gvReport$ctl03$chkReportColumns"), "on" }, { web.Name("$txtFontColorM"), "ff0000" }
             });
             Assert.Equal("#ff0000", SqlStandIn.Query("select wgps_fore_color from web_grid_properties_setting where wgps_wrh_id=901 and wgps_child_id=9012 and wgps_type='CH'").Rows[0][0]);
+            string dashboard = Login("asha", "pw5").Html;
+            Assert.Contains("color:Red;\">Amount</th>", dashboard);
+            Assert.Contains("color:White;\">Name</th>", dashboard);
 
             web.Post("ctl00$ContentPlaceHolder1$btnResetDefaultSetting");
             Assert.Equal(0, SqlStandIn.Query("select * from web_grid_properties_setting where wgps_wrh_id=901").Rows.Count);
