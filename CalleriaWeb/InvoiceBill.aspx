@@ -33,7 +33,7 @@
             OnRowCommand="GridView1_RowCommand" OnRowDataBound="GridView1_RowDataBound" OnSelectedIndexChanged="OnSelectedIndexChanged">
             <Columns>
                 <asp:TemplateField HeaderText="Bill No"><ItemTemplate><asp:Label ID="lblId" runat="server" Text='<%# Eval("sid_billno") %>' /></ItemTemplate></asp:TemplateField>
-                <asp:BoundField DataField="sid_billdate" HeaderText="Date" />
+                <asp:TemplateField HeaderText="Date"><ItemTemplate><asp:Label ID="lblbilldate" runat="server" Text='<%# Eval("sid_billdate") %>' /></ItemTemplate></asp:TemplateField>
                 <asp:BoundField DataField="sid_ordertype" HeaderText="Type" />
                 <asp:TemplateField HeaderText="Company"><ItemTemplate><asp:Label ID="lblCompId" runat="server" Text='<%# Eval("cmp_name") %>' /></ItemTemplate></asp:TemplateField>
                 <asp:TemplateField HeaderText="Amount"><ItemTemplate><asp:Label ID="lblbillamount" runat="server" Text='<%# Eval("sid_billamount") %>' /></ItemTemplate></asp:TemplateField>

@@ -192,7 +192,7 @@ public partial class InvoiceBill : System.Web.UI.Page
     {
         string id = (GridView1.SelectedRow.FindControl("lblId") as Label).Text;
         string compid = (GridView1.SelectedRow.FindControl("lblCompId") as Label).Text;
-        string billdate = (GridView1.SelectedRow.FindControl("lblId") as Label).Text;
+        string billdate = (GridView1.SelectedRow.FindControl("lblbilldate") as Label).Text;
         string billamount = (GridView1.SelectedRow.FindControl("lblbillamount") as Label).Text;
         lblValues.Text = "<b>Bill No:</b> " + id;
         lblCompValue.Text = "<b>Company:</b> " + compid;

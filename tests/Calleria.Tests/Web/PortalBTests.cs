@@ -87,6 +87,7 @@ namespace Calleria.Tests.Web
             var web = Open("InvoiceBill.aspx");
             SelectFirstRow(web);
             Assert.Contains("<b>Bill No:</b> 501", web.Html);
+            Assert.Contains("<b>Date:</b> " + System.DateTime.Today.ToString("dd/MM/yyyy"), web.Html);
             string page = web.Html;
             web.Post("btn_EXCEL");
             Assert.Contains("<th scope=\"col\">Product</th>", web.Html);
