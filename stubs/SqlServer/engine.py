@@ -43,7 +43,6 @@ for _n in ('decimal', 'money'):
     sqlite3.register_converter(_n, _conv(lambda b: decimal.Decimal(b.decode())))
 sqlite3.register_converter('datetime', lambda b: DTS(b.decode('utf-8', 'replace')))
 sqlite3.register_converter('date', lambda b: DS(b.decode('utf-8', 'replace')))
-sqlite3.register_converter('varchar', lambda b: b.decode('utf-8', 'replace'))
 sqlite3.register_converter('varbinary', bytes)
 sqlite3.register_converter('rowversion', lambda b: RV(int(b).to_bytes(8, 'big')) if b.isdigit() else RV(b))
 sqlite3.register_adapter(datetime.datetime, functions.dtstr)

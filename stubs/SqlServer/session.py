@@ -494,6 +494,7 @@ def base_table(s):
     if s[j].kind not in ('id', 'qid'):
         return None
     rest = [t.up for t in s[j + 1:] if _depth(s, s.index(t)) == 0]
+    rest = rest[:next((n for n, u in enumerate(rest) if u in ('WHERE', 'GROUP', 'ORDER', 'HAVING', 'UNION')), len(rest))]
     if 'JOIN' in rest or ',' in rest:
         return None
     return s[j].name()
@@ -508,7 +509,9 @@ def sql_error(e, sql):
     if m:
         return SqlError(207, "Invalid column name '%s'." % m.group(1).split('.')[-1])
     if msg.startswith('UNIQUE constraint failed'):
-        return SqlError(2627, 'Violation of PRIMARY KEY constraint. Cannot insert duplicate key (%s).' % msg[26:], 14)
+        cols = [c.split('.') for c in msg[26:].split(', ')]
+        return SqlError(2627, "Violation of PRIMARY KEY constraint 'PK_%s'. Cannot insert duplicate key in object 'dbo.%s'. "
+                              "The duplicate key value is (%s)." % (cols[0][0], cols[0][0], ', '.join(c[-1] for c in cols)), 14)
     if msg.startswith('NOT NULL constraint failed'):
         return SqlError(515, 'Cannot insert the value NULL into column \'%s\'; column does not allow nulls. '
                              'INSERT fails.' % msg.split('.')[-1])

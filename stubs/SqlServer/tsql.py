@@ -405,6 +405,8 @@ def rewrite(toks, dbs=(), current=None):
             continue
         elif t.kind == 'id' and t.up == 'ISNULL':
             out.append(Tok('id', 'ifnull'))
+        elif t.kind == 'id' and t.up in ('LEFT', 'RIGHT') and nxt is not None and nxt.text == '(':
+            out.append(Tok('id', t.up.lower() + '_'))
         elif t.kind == 'sysvar':
             out.append(Tok('id', {'@@IDENTITY': 'last_insert_rowid()', '@@ROWCOUNT': 'changes()'}.get(
                 t.text.upper(), 'sysvar(\'%s\')' % t.text[2:].lower())))
