@@ -87,7 +87,7 @@ namespace Calleria.Tests.DataSync
         {
             SqlStandIn.Execute("create table ds_item (itm_id int primary key, itm_name varchar(50), itm_price decimal(18,2), itm_ts timestamp)");
             SqlStandIn.Execute("create table ds_item (itm_id int primary key, itm_name varchar(50), itm_price decimal(18,2), itm_ts timestamp)", "calleriawo");
-            SqlStandIn.Execute("insert into ds_item (itm_id, itm_name, itm_price) values (1, 'Aspirin', 2.5), (2, 'Cough syrup', 40)");
+            SqlStandIn.Execute("insert into ds_item (itm_id, itm_name, itm_price) values (1, '', 2.5), (2, 'Cough syrup', 40)");
             SqlStandIn.Execute("insert into ds_item (itm_id, itm_name, itm_price) values (2, 'Syrup', 35)", "calleriawo");
             int id = Id("insert into DataSync_Table_List (Dstl_Description, Dstl_SyncBound, Dstl_Server_Type, Dstl_Destination_Tablename, Dstl_Source_Query_ViewName, Dstl_Both_Timestamp_Fieldname, Dstl_Both_UniqueValue_Fieldname) values ('Items', 'out', 'All', 'ds_item', 'ds_item', 'itm_ts', 'itm_id')");
             SqlStandIn.Execute("insert into DataSync_Field_List (Dsfl_dstl_id, Dsfl_source_fieldname, Dsfl_destination_fieldname) values (@p0, 'itm_id', 'itm_id'), (@p0, 'itm_name', 'itm_name'), (@p0, 'itm_price', 'itm_price')", "calleria", id);
@@ -96,7 +96,7 @@ namespace Calleria.Tests.DataSync
             new dataSync(busy, id, dataSync.InOutBound.outBound, dataSync.DataSyncProcess.webOrder, null, null, 100);
 
             DataTable remote = SqlStandIn.Query("select itm_id, itm_name, itm_price from ds_item order by itm_id", "calleriawo");
-            Assert.Equal(new object[] { 1, "Aspirin", 2.5m, 2, "Cough syrup", 40m }, new[] { remote.Rows[0].ItemArray, remote.Rows[1].ItemArray }.SelectMany(a => a));
+            Assert.Equal(new object[] { 1, "", 2.5m, 2, "Cough syrup", 40m }, new[] { remote.Rows[0].ItemArray, remote.Rows[1].ItemArray }.SelectMany(a => a));
             Assert.Equal(SqlStandIn.Query("select max(itm_ts+0) from ds_item").Rows[0][0].ToString(), SqlStandIn.Query("select Dstl_LastTSValue from DataSync_Table_List where Dstl_Id=@p0", "calleria", id).Rows[0][0].ToString());
             Assert.False((bool)busy["Status"]);
         }

@@ -31,9 +31,6 @@ namespace Calleria.Tests.Support
         /// <summary>The stand-in's TCP port (starts it if needed).</summary>
         public static int Port { get { Start(); return port; } }
 
-        /// <summary>The stand-in's data folder: one SQLite file per database, catalog.json (starts it if needed).</summary>
-        public static string DataFolder { get { Start(); return dataFolder; } }
-
         /// <summary>The checkout's root folder (the one holding stubs/ and Database/).</summary>
         public static string RepoRoot
         {

@@ -38,11 +38,13 @@ namespace Calleria.Tests.Web
             Assert.Contains(">" + message + "</span>", web.Html);
         }
 
-        [Fact] // WA3: a report button posts back and shows its grid (column group, formats); a linked
-               // cell opens the linked report with the row's value
+        [Fact] // WA3: a report button posts back and shows its grid (column group, formats, a decimal's
+               // scale); a linked cell opens the linked report with the row's value
         public void DashboardButtonShowsItsGridAndLinks()
         {
             var web = Login("asha", "pw5");
+            web.Post(target: web.LinkTarget("$lnkb_903"));
+            Assert.Contains(">5.00</td>", web.Html);
             web.Post(target: web.LinkTarget("$lnkb_901"));
             Assert.Contains(">Sales team</td>", web.Html);
             Assert.Contains(">Amount</th>", web.Html);
@@ -70,7 +72,8 @@ namespace Calleria.Tests.Web
             Assert.Equal(0, SqlStandIn.Query("select * from web_report_user_menu where wrum_user_id=9106").Rows.Count);
         }
 
-        [Fact] // WA5: a column header colour saved for a report, then reset to the default
+        [Fact] // WA5: a column header colour saved for a report, then reset to the default; two columns
+               // given the same order are refused
         public void GridColorSettingsSavesAndResetsAColour()
         {
             var web = Login("asha", "pw5");
@@ -86,6 +89,11 @@ namespace Calleria.Tests.Web
 
             web.Post("ctl00$ContentPlaceHolder1$btnResetDefaultSetting");
             Assert.Equal(0, SqlStandIn.Query("select * from web_grid_properties_setting where wgps_wrh_id=901").Rows.Count);
+
+            web.Post("ctl00$ContentPlaceHolder1$btnColumnSettings");
+            web.Post(target: web.LinkTarget("$lnkColumnAlign"));
+            web.Post("ctl00$ContentPlaceHolder1$btnSave", changes: new Dictionary<string, string> { { web.Name("gvCustomColumn$ctl03$ddlOrder"), "1" } });
+            Assert.Contains("Duplicate value not allowed", web.Html);
         }
 
         [Fact] // WA6

@@ -54,7 +54,8 @@ namespace Calleria.Tests.Web
 
         // Users: 9105 Asha (Admin, active, rights to every menu), 9106 Ravi (Sales Rep, login
         // deactivated). Report 901 lists the users with a grand total under the column group
-        // "Sales team"; its names link to report 902; its menu 9102 is a dashboard button.
+        // "Sales team"; its names link to report 902; its menu 9102 is a dashboard button, as is
+        // 9103 (under menu 9104) of report 903 (the products' tax, a decimal(18,2), ordered by two columns).
         static void Seed()
         {
             SqlStandIn.Execute(@"
@@ -72,18 +73,24 @@ insert into web_report_header (wrh_id, wrh_name, wrh_query, wrh_group_field, wrh
 delete from web_report_detail where wrd_wrh_id=901;
 insert into web_report_detail (wrd_id, wrd_wrh_id, wrd_field_name, wrd_caption, wrd_field_datatype, wrd_display_order) values (9011, 901, 'rep_name', 'Name', 'string', 1);
 insert into web_report_detail (wrd_id, wrd_wrh_id, wrd_field_name, wrd_caption, wrd_field_datatype, wrd_display_order, wrd_use_roundoff, wrd_roundoff_decimal) values (9012, 901, 'amount', 'Amount', 'double', 2, 1, 2);
+delete from web_report_header where wrh_id=903;
+insert into web_report_header (wrh_id, wrh_name, wrh_query) values (903, 'Tax', 'select Prod_Name, Prod_Tax_vat from Product_Master where Prod_Code in (98801, 98802) order by Prod_CompanyID, Prod_Code');
+delete from web_report_detail where wrd_wrh_id=903;
+insert into web_report_detail (wrd_id, wrd_wrh_id, wrd_field_name, wrd_caption, wrd_field_datatype, wrd_display_order) values (9031, 903, 'Prod_Name', 'Product', 'string', 1), (9032, 903, 'Prod_Tax_vat', 'Tax', 'double', 2);
 delete from web_report_header where wrh_id=902;
 insert into web_report_header (wrh_id, wrh_name, wrh_page) values (902, 'Rep detail', 'dashboard.aspx');
 delete from web_link_report where wlr_id=9901;
 insert into web_link_report (wlr_id, wlr_wrh_id, wlr_wrd_id, wlr_link_wrh_id) values (9901, 901, 9011, 902);
 delete from web_column_group_header where wcgh_id=9001;
 insert into web_column_group_header (wcgh_id, wcgh_wrh_id, wcgh_caption, wcgh_order, wcgh_column_span_count) values (9001, 901, 'Sales team', 1, 2);
-delete from web_report_menus where wrm_id in (9101, 9102);
+delete from web_report_menus where wrm_id in (9101, 9102, 9103, 9104);
 insert into web_report_menus (wrm_id, wrm_name, wrm_parent_id, wrm_screen_id, wrm_order) values (9101, 'Reports', 0, 0, 1);
 insert into web_report_menus (wrm_id, wrm_name, wrm_parent_id, wrm_screen_id, wrm_order, wrm_isdashboard, wrm_isdashboard_caption, wrm_dashboard_order) values (9102, 'Sales by rep', 9101, 901, 1, 1, 'Sales', 1);
+insert into web_report_menus (wrm_id, wrm_name, wrm_parent_id, wrm_screen_id, wrm_order, wrm_isdashboard, wrm_isdashboard_caption, wrm_dashboard_order) values (9104, 'Stock', 0, 0, 2, 0, '', 0), (9103, 'Tax', 9104, 903, 1, 1, 'Tax', 2);
 delete from web_report_user_menu where wrum_user_id in (9105, 9106);
 insert into web_report_user_menu (wrum_user_id, wrum_menu_id, wrum_user_designation_id) values (9105, 9101, 41);
-insert into web_report_user_menu (wrum_user_id, wrum_menu_id, wrum_user_designation_id) values (9105, 9102, 41);");
+insert into web_report_user_menu (wrum_user_id, wrum_menu_id, wrum_user_designation_id) values (9105, 9102, 41);
+insert into web_report_user_menu (wrum_user_id, wrum_menu_id, wrum_user_designation_id) values (9105, 9103, 41), (9105, 9104, 41);");
             SeedOrders();
         }
 
