@@ -103,7 +103,7 @@ namespace GarreDor.Common
         public string DueQty { get { return _DueQty; } set { _DueQty = value; Changed("DueQty"); } }
         private string _EANCODE;
         public string EANCODE { get { return _EANCODE; } set { _EANCODE = value; Changed("EANCODE"); } }
-        private int _Editable;
+        private int _Editable = 1;
         public int Editable { get { return _Editable; } set { _Editable = value; Changed("Editable"); } }
         private int _Expenses;
         public int Expenses { get { return _Expenses; } set { _Expenses = value; Changed("Expenses"); } }
@@ -203,7 +203,7 @@ namespace GarreDor.Common
         public string RefNo { get { return _RefNo; } set { _RefNo = value; Changed("RefNo"); } }
         private string _Remarks;
         public string Remarks { get { return _Remarks; } set { _Remarks = value; Changed("Remarks"); } }
-        private int _Removable;
+        private int _Removable = 1;
         public int Removable { get { return _Removable; } set { _Removable = value; Changed("Removable"); } }
         private decimal _RetailMargin;
         public decimal RetailMargin { get { return _RetailMargin; } set { _RetailMargin = value; Changed("RetailMargin"); } }
