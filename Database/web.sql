@@ -152,7 +152,9 @@ create table Customer_Master (
     Cus_outstand_bill_count int not null default 0,
     Cus_repcode int not null default 0,
     cus_activemode bit not null default 1,
-    cus_web_password varchar(50) null               -- web-order login
+    cus_web_password varchar(50) null,              -- web-order login
+    Cus_Grade int not null default 0,               -- ExtGrid: rate from grade (GetGradeRate)
+    cus_IncreaseRatePerc decimal(18,2) not null default 0
 )
 go
 create table Product_Master (
@@ -166,7 +168,49 @@ create table Product_Master (
     prod_recent_salrate decimal(18,4) not null default 0,
     prod_recent_mrp decimal(18,4) not null default 0,
     prod_offer varchar(100) not null default '',
-    Prod_totalstock decimal(18,3) not null default 0
+    Prod_totalstock decimal(18,3) not null default 0,
+    -- ExtGrid's product entry (getProductData) and rate rules; stock is the sum of its batch_master rows
+    prod_mfrcode int not null default 0,
+    prod_catcode int not null default 0,
+    Prod_GodownId int not null default 0,
+    Prod_HSNCode int not null default 0,            -- vatcommodity_master.VCM_ID
+    prod_bcs_id int not null default 0,             -- barcode_setting
+    Prod_recent_PurTax int not null default 0,
+    PROD_Recent_purrate decimal(18,4) not null default 0,
+    Prod_Recent_CostRate decimal(18,4) not null default 0,
+    Prod_Recent_PTR decimal(18,4) not null default 0,
+    Prod_recent_PTS decimal(18,4) not null default 0,
+    Prod_SalesDisc decimal(18,2) not null default 0,
+    prod_IncreaseRatePerc decimal(18,2) not null default 0,
+    prod_pack varchar(50) not null default '',
+    prod_boxpack varchar(50) not null default '',
+    Prod_BoxUnit int not null default 1,
+    Prod_Caseunit int not null default 0,
+    Prod_UOM varchar(20) not null default '',
+    Prod_WeightPerUnit decimal(18,3) not null default 0,
+    Prod_EANCODE varchar(50) not null default '',
+    prod_rackno varchar(50) not null default '',
+    prod_drugname varchar(200) not null default '',
+    Prod_MinBillQty decimal(18,3) not null default 0,
+    Prod_MaxBillQty decimal(18,3) not null default 0,
+    Prod_Scheduled int not null default 0,
+    Prod_MustMRP int not null default 0,
+    Prod_MustExpiry int not null default 0,
+    Prod_AllowPurDisc int not null default 1,
+    prod_allowanydisc bit not null default 0,
+    Prod_IsFssai bit not null default 0,
+    Prod_Dpco int not null default 0,
+    Prod_Serial int not null default 0,
+    Prod_Weighingscales int not null default 0,
+    Prod_BulkStkAff int not null default 0,
+    Prod_BulkItemCode int not null default 0,
+    Prdd_Type int not null default 0,               -- 2: matrix product
+    Prdd_MatrixCode int not null default 0,
+    Prdd_Isassemble int not null default 0,         -- 1: a kit (product_kit)
+    Prdd_NewItem int not null default 0,
+    Prdd_AllowRateEdit bit not null default 1,
+    Prdd_Retail_Margin decimal(18,2) not null default 0,
+    Prdd_WholeSale_Margin decimal(18,2) not null default 0
 )
 go
 create table FinancialYear_details (
