@@ -292,13 +292,12 @@ SELECT p.*, p.Prod_Scheduled AS IsSchduled, p.Prod_GodownId AS Godownid, 0 AS pa
        (SELECT tax_type FROM tax_master WHERE tax_code = p.Prod_Recent_SalTax) AS staxtype
 FROM Product_Master p WHERE p.Prod_Code = @ProductCode
 GO
--- The latest price level rate from the bill date for the product (and its MRP when one is given).
+-- The product's price level rate in force on the bill date: the one for its MRP before the one for any MRP.
 CREATE PROCEDURE GetProductRate @productcode int, @mrp decimal(18,4), @billdate datetime, @seqno int
 AS
 SELECT TOP 1 pld_salrate, pld_discpercent FROM pricelevel
-WHERE pld_seqno = @seqno AND pld_prodcode = @productcode AND pld_fromdate <= @billdate
-  AND (pld_mrp = 0 OR pld_mrp = @mrp OR convert(decimal(18,4), @mrp) = 0)
-ORDER BY pld_fromdate DESC
+WHERE pld_seqno = @seqno AND pld_prodcode = @productcode AND pld_fromdate <= @billdate AND (pld_mrp = 0 OR pld_mrp = @mrp)
+ORDER BY pld_mrp DESC, pld_fromdate DESC
 GO
 CREATE PROCEDURE GetGradeRate @productcode int, @GradeCode int, @CompanyCode int
 AS
@@ -349,7 +348,7 @@ CREATE PROCEDURE GetProductkitforSales @Prodcode int
 AS
 SELECT pk_kitcode AS ProductCode, pk_qty AS Qty, pk_stkaffect AS ReasonCode, pk_iskit AS Iskit FROM product_kit WHERE pk_prodcode = @Prodcode
 GO
--- The saleable batches with stock of a product (of the godown @MFRCODE when not 0), earliest expiry first,
+-- The saleable unexpired batches with stock of a product (of the godown @MFRCODE when not 0), earliest expiry first,
 -- with the columns the grid's Batch lookup fills a line from and the batch's offer slabs (one table read, so
 -- bat_allowsales comes back as bit).
 CREATE PROCEDURE getProdBatchInfo @ProdId int, @MFRCODE int, @companyid varchar(200), @ConfigCmpId int
@@ -371,7 +370,7 @@ SELECT b.*,
        (SELECT TOP 1 off_offer2fqty FROM offer_master WHERE off_batchid = b.bat_batchid) AS off_offer2fqty,
        (SELECT TOP 1 off_offer2dis FROM offer_master WHERE off_batchid = b.bat_batchid) AS off_offer2Dis
 FROM batch_master b
-WHERE b.bat_prodcode = @ProdId AND b.bat_allowsales = 1 AND b.bat_qty + b.bat_fqty > 0
+WHERE b.bat_prodcode = @ProdId AND b.bat_allowsales = 1 AND b.bat_qty + b.bat_fqty > 0 AND (b.bat_expiry IS NULL OR b.bat_expiry > getdate())
   AND (b.Bat_GodownId = @MFRCODE OR convert(int, @MFRCODE) = 0)
 ORDER BY b.bat_expiry, b.bat_batchid
 GO

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data;
@@ -54,6 +55,7 @@ namespace Calleria.Tests.Sales
             Assert.Equal(110.80m, header.NetAmount);
             Assert.Equal(10m, header.DiscountAmount);
             Assert.False(save.SaveCurrentRow(13, header, new TransactionData { ProductCode = 3, Qty = "0" }));
+            Assert.True(rows[1].Editable == 1 && rows[1].Removable == 1);   // a new line shows F5 edit / F8 delete
         }
 
         [Fact]
@@ -113,6 +115,64 @@ namespace Calleria.Tests.Sales
 
             Assert.Equal(1, offers.Rows.Count);
             Assert.Equal(2m, offers.Rows[0]["off_offer1fqty"]);
+        }
+            static DataTable Proc(string name, params object[] nameValues)
+        {
+            var args = new List<KeyValuePair>();
+            for (int i = 0; i < nameValues.Length; i += 2)
+                args.Add(new KeyValuePair((string)nameValues[i], nameValues[i + 1]));
+            return new DatabaseUtil().ExecuteDataSetProcedure(name, args, false).Tables[0];
+        }
+
+        [Fact]
+        public void The_grid_rate_procedures_pick_the_price_level_grade_and_quantity_range_rate()
+        {
+            SqlStandIn.Execute(@"insert into pricelevel (pld_seqno, pld_prodcode, pld_mrp, pld_fromdate, pld_salrate, pld_discpercent) values
+                (4, 9201, 0, '2026-01-01', 8, 1), (4, 9201, 0, '2026-06-01', 9, 2), (4, 9201, 0, '2027-01-01', 7, 0), (4, 9201, 15, '2026-01-01', 12, 0);
+                insert into product_grade_rate values (9201, 2, 1, 11.5);
+                insert into qty_range_rate values (9201, 1, 0, 1, 10, 6, 0), (9201, 1, 0, 11, 99, 5, 3), (9201, 1, 77, 11, 99, 4.5, 0)");
+            DateTime bill = new DateTime(2026, 12, 14);
+
+            Assert.Equal(9m, Proc("GetProductRate", "@productcode", 9201, "@mrp", "0", "@billdate", bill, "@seqno", 4).Rows[0]["pld_salrate"]);
+            Assert.Equal(12m, Proc("GetProductRate", "@productcode", 9201, "@mrp", 15m, "@billdate", bill, "@seqno", 4).Rows[0]["pld_salrate"]);
+            Assert.Equal(0, Proc("GetProductRate", "@productcode", 9201, "@mrp", "0", "@billdate", bill, "@seqno", "0").Rows.Count);
+            Assert.Equal(11.5m, Proc("GetGradeRate", "@productcode", 9201, "@GradeCode", 2, "@CompanyCode", 1).Rows[0]["PGrd_SRate"]);
+            Assert.Equal(3m, Proc("GetQtyRaneRate", "@productcode", 9201, "@Qty", "12", "@CompanyCode", 1, "@CustCode", 5).Rows[0]["QRR_DisPre"]);
+            Assert.Equal(4.5m, Proc("GetQtyRaneRate", "@productcode", 9201, "@Qty", "12", "@CompanyCode", 1, "@CustCode", 77).Rows[0]["QRR_Rate"]);
+        }
+
+        [Fact]
+        public void The_grid_stock_procedures_count_a_products_batches_kits_and_sales_as_the_grid_asks()
+        {
+            SqlStandIn.Execute(@"insert into Product_Master (Prod_Code, Prod_Name, prod_boxpack) values (9202, 'Stocked', '1x10');
+                insert into batch_master (bat_prodcode, bat_batchno, bat_expiry, bat_qty, bat_fqty, Bat_Retail_Margin) values
+                (9202, 'OLD', '2020-01-31', 4, 0, 10), (9202, 'B1', '2030-01-31', 20, 2, 12), (9202, 'B2', '2029-01-31', 6, 0, 15);
+                insert into product_kit (pk_prodcode, pk_kitcode, pk_qty, pk_stkaffect) values (9203, 9202, 4, 1), (9203, 9299, 1, 0);
+                insert into sales_detail (sd_seqno, sd_billno, sd_billdate, sd_custcode, sd_tranyear, sd_product_code, sd_batchid, sd_qty, sd_free) values
+                (1, 1, '2026-05-01', 5, '2026_2027', 9202, 2, 3, 1), (2, 2, '2025-05-01', 5, '2025_2026', 9202, 2, 7, 0)");
+            int b1 = Convert.ToInt32(SqlStandIn.Query("select bat_batchid from batch_master where bat_batchno = 'B1' and bat_prodcode = 9202").Rows[0][0]);
+            Func<object, object, DataRow> stock = (batch, expirycheck) => Proc("GetStockInfo", "@ProductCode", 9202, "@Batchid", batch, "@Expirycheck", expirycheck, "@companyid", 1, "@RoleID", 1, "@ConfigCmpID", 1).Rows[0];
+            Func<string, int, DataRow> sold = (proc, batch) => new DatabaseUtil().ExecuteProcedure(proc, new List<KeyValuePair> { new KeyValuePair("@PCode", 9202), new KeyValuePair("@code", 5), new KeyValuePair("@CompanyCode", 1), new KeyValuePair("@TranYear", "2026_2027"), new KeyValuePair("@Batch", batch) }).Rows[0];
+
+            Assert.Equal(new[] { 28m, 2m, 32m, 22m }, new[] { stock(0, 1)["stock"], stock(0, 1)["freestock"], stock("0", "0")["stock"], stock(b1, 1)["stock"] }.Select(Convert.ToDecimal));
+            Assert.Equal("1x10", stock(0, 1)["prod_boxpack"]);
+            Assert.Equal(new[] { "B2:True", "B1:True" }, Proc("getProdBatchInfo", "@ProdId", 9202, "@MFRCODE", "0", "@companyid", 1, "@ConfigCmpId", 1).Rows.Cast<DataRow>().Select(r => r["bat_batchno"] + ":" + (bool)r["bat_allowsales"]));
+            Assert.Equal(10m, new DatabaseUtil().ExecuteProcedure("GetProductMargin", new List<KeyValuePair> { new KeyValuePair("@ProductCode", 9202), new KeyValuePair("@BatchId", b1), new KeyValuePair("@equal", "0") }).Rows[0]["Bat_Retail_Margin"]);
+            Assert.Equal(8m, Convert.ToDecimal(Proc("GetProductkitStock", "@ProductCode", 9203).Rows[0]["Stock"]));
+            Assert.Equal(new[] { 3m, 1m, 10m }, new[] { sold("GetSalesQty", 2)["Qty"], sold("GetSalesQty", 2)["Free"], sold("GetExpSalesQty", 2)["Qty"] }.Select(Convert.ToDecimal));
+        }
+
+        [Fact]
+        public void getLovQuery_gives_the_LOV_query_the_grid_completes_whatever_the_case_of_its_name()
+        {
+            SqlStandIn.Execute("insert into lov_master (lov_id, lov_query) values ('StockonlyBatch9', 'bat_batchno from batch_master where bat_qty > 0 and bat_prodcode=<<PRODUCTCODE>>')");
+            SqlStandIn.Execute("insert into batch_master (bat_prodcode, bat_batchno, bat_qty, bat_allowsales) values (9204, 'S1', 5, 1), (9204, 'S0', 0, 1), (9204, 'SX', 9, 0)");
+
+            string query = Proc("getLovQuery", "@lovid", "stockonlybatch9").Rows[0]["Query"].ToString();
+            DataTable batches = new DatabaseUtil().ExecuteQuery("Select " + query.Replace("<<PRODUCTCODE>>", "9204") + " and bat_allowsales=1 Order by bat_qty+bat_Fqty desc,bat_batchid desc ", false);
+
+            Assert.Equal(new[] { "S1" }, batches.Rows.Cast<DataRow>().Select(r => r["bat_batchno"].ToString()));
+            Assert.Equal(0, Proc("getLovQuery", "@lovid", "nosuchlov").Rows.Count);
         }
     }
 }
