@@ -116,7 +116,8 @@ namespace Calleria.Tests.Sales
             Assert.Equal(1, offers.Rows.Count);
             Assert.Equal(2m, offers.Rows[0]["off_offer1fqty"]);
         }
-            static DataTable Proc(string name, params object[] nameValues)
+
+        static DataTable Proc(string name, params object[] nameValues)
         {
             var args = new List<KeyValuePair>();
             for (int i = 0; i < nameValues.Length; i += 2)
