@@ -13,11 +13,11 @@ namespace Calleria.ServicePack
     /// <summary>
     /// Applies the service pack of the ServicePack (or autopatch) folder: on the server its
     /// Scripts\*.sql against the product's databases (Scripts\&lt;database&gt;\*.sql against that
-    /// database, batches split on GO lines) and the database version, then on server and client
-    /// its Files folder into the install folder (the same relative paths). Replaced files are kept
-    /// in ServicePackBackup\&lt;version&gt; and listed Old/New in dtFileCopy, so a failed run can put
-    /// them back. The PATCHCONFIG.INI flags restart the SQL service, stop IIS during the file
-    /// copy and shrink the database.
+    /// database, batches split on GO lines), then on server and client its Files folder into the
+    /// install folder (the same relative paths), then on the server the database version. Replaced
+    /// files are kept in ServicePackBackup\&lt;version&gt; and listed Old/New in dtFileCopy, so a
+    /// failed run can put them back. The PATCHCONFIG.INI flags restart the SQL service, stop IIS
+    /// during the file copy and shrink the database.
     /// </summary>
     public static class patchProcess
     {
@@ -82,17 +82,6 @@ namespace Calleria.ServicePack
                         }
                     }
 
-                    _PatchLog.write("Started Database Version Update", false);
-                    using (SqlConnection con = new SqlConnection(ServerPatch.getDatabaseConnection(false, "VSTSP")))
-                    {
-                        con.Open();
-                        SqlCommand cmd = new SqlCommand("update registration_master set rm_version = @rm_version", con);
-                        cmd.CommandTimeout = 0;
-                        cmd.Parameters.Add("@rm_version", SqlDbType.Decimal).Value = patchVersion;
-                        cmd.ExecuteNonQuery();
-                    }
-                    _PatchLog.write("Completed Database Version Update " + patchVersion, true);
-
                     if (settingYes(configReadValue, "DATABASE_SHRINK", "Status"))
                     {
                         _PatchLog.write("Started Database Shrink", false);
@@ -114,6 +103,21 @@ namespace Calleria.ServicePack
                     _PatchLog.write("Started Service Pack Files Copy", false);
                     copyFolder(filesFolder, ApplicationPath, ApplicationPath + @"\ServicePackBackup\" + patchVersion, dtFileCopy);
                     _PatchLog.write("Completed Service Pack Files Copy", true);
+                }
+
+                // Raised only once the files are copied: a failed copy leaves the old version.
+                if (runScripts)
+                {
+                    _PatchLog.write("Started Database Version Update", false);
+                    using (SqlConnection con = new SqlConnection(ServerPatch.getDatabaseConnection(false, "VSTSP")))
+                    {
+                        con.Open();
+                        SqlCommand cmd = new SqlCommand("update registration_master set rm_version = @rm_version", con);
+                        cmd.CommandTimeout = 0;
+                        cmd.Parameters.Add("@rm_version", SqlDbType.Decimal).Value = patchVersion;
+                        cmd.ExecuteNonQuery();
+                    }
+                    _PatchLog.write("Completed Database Version Update " + patchVersion, true);
                 }
 
                 // The installed files are now at the patch version (innosp compares AppVersion to

@@ -89,6 +89,24 @@ namespace Calleria.Tests.ServicePack
             }
         }
 
+        // A file copy that fails leaves the old database version, so the next run copies the files again.
+        [Fact]
+        public void AFailedFileCopyLeavesTheOldVersion()
+        {
+            using (TryInstall i = new TryInstall())
+            {
+                try
+                {
+                    File.WriteAllText(i.In("Bin", "sp_test.txt"), "3040");
+                    File.WriteAllText(i.In("ServicePackBackup"), "");
+                    bool validation;
+                    Assert.False(Start(i, 0, long.MaxValue, out validation));
+                    Assert.Equal(3040m, SqlStandIn.Query("select rm_version from registration_master", TryInstall.Database).Rows[0][0]);
+                }
+                finally { GlobalVariables.mServerArgumentInstallationPath = ""; }
+            }
+        }
+
         // SP3: Installation takes the auto service pack the server keeps into the client's autopatch folder.
         [Fact]
         public void InstallationTakesTheServersAutoServicePackIntoAutopatch()
