@@ -97,8 +97,7 @@ namespace Calleria.ServicePack
         }
 
         /// <summary>
-        /// lockSQLCon is never assigned here. unLockDB receives null together with the server
-        /// settings.
+        /// The maintenance lock taken in ServicePatch_Shown, released by unLockDB.
         /// </summary>
         private static SqlConnection lockSQLCon = null;
         private void butClose_Click(object sender, EventArgs e)
@@ -910,8 +909,8 @@ namespace Calleria.ServicePack
 
                         String DBMaintainOpen = Calleria.Tools.Common.SQLDB.checkDBLock(GlobalVariables.ServerName, GlobalVariables.SqlInstanceName, GlobalVariables.SqlPort, GlobalVariables.SqlUserId, GlobalVariables.SqlPassword, "DBMaintainOpen");
                         // A non-empty value means a maintenance lock named "DBMaintainOpen" is
-                        // already held, so this run must not take the lock. The same name is
-                        // locked below.
+                        // already held, so this run must not take the lock. The same prefix, with
+                        // the machine name after it, is locked below.
                         if (!DBMaintainOpen.Equals(""))
                         {
                             throw new Exception("Database Maintenance Going on." + fi.Directory);
@@ -1107,7 +1106,7 @@ namespace Calleria.ServicePack
                         {
                             // This lock is held for the whole session. It is released by the Close
                             // button or after a successful update.
-                            SQLDB.LockDB(GlobalVariables.ServerName, GlobalVariables.SqlInstanceName, GlobalVariables.SqlPort, GlobalVariables.SqlUserId, GlobalVariables.SqlPassword, "DBMaintainOpen");
+                            lockSQLCon = SQLDB.LockDB(GlobalVariables.ServerName, GlobalVariables.SqlInstanceName, GlobalVariables.SqlPort, GlobalVariables.SqlUserId, GlobalVariables.SqlPassword, "DBMaintainOpen" + Environment.MachineName);
 
                         }
 
