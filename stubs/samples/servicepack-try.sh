@@ -7,7 +7,9 @@
 # 3040 with a registration of ANOTHER system (its system ID is not this machine's, so it passes no
 # check: the start-up's system ID check fails and goes to the licence surrender, which the CRM
 # stand-in refuses). SetupConfig.ini says WebHostServer=1, the web-host install, whose start-up
-# skips the local SQL service checks (ServiceController is not implemented under Mono).
+# skips the local SQL service checks (ServiceController is not implemented under Mono). client/ is a
+# client install of this server (IsServer=0, WebHostServer=0, the same service pack) for a second
+# start (mServer <folder>/client) while the server's ServicePack holds the maintenance lock.
 # Usage: SQL_PORT=14330 CRM_PORT=8095 stubs/samples/servicepack-try.sh [folder]   (prints the exports to use)
 set -e
 root=$(cd "$(dirname "$0")/../.." && pwd)
@@ -20,6 +22,10 @@ sed -e "s/^SqlPort=.*/SqlPort=$port/" -e "s#^ServerURL=.*#ServerURL=http://127.0
 sed "s/^WebHostServer=.*/WebHostServer=1/" "$root/install/SetupConfig.ini" > "$dir/SetupConfig.ini"
 cp -r "$root/install/Bin/." "$dir/Bin/"
 cp -r "$root/stubs/samples/ServicePack/." "$dir/ServicePack/"
+mkdir -p "$dir/client"
+sed "s/^IsServer=.*/IsServer=0/" "$dir/Config.ini" > "$dir/client/Config.ini"
+cp "$root/install/SetupConfig.ini" "$dir/client/"
+cp -r "$dir/ServicePack" "$dir/client/"
 cat > "$dir/registry/LocalMachine/software/calleriasoft/values.xml" <<EOF
 <values>
 <value name="InstallPath" type="string">$dir</value>

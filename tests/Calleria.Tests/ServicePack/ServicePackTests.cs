@@ -1,11 +1,13 @@
 using System;
 using System.Data;
+using System.Data.SqlClient;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using Calleria.Activation;
 using Calleria.ServicePack;
 using Calleria.Tests.Support;
+using Calleria.Tools.Common;
 using CalleriaSoft.Common;
 using GarreDor.Common;
 using Xunit;
@@ -104,6 +106,23 @@ namespace Calleria.Tests.ServicePack
                     Assert.Equal(3040m, SqlStandIn.Query("select rm_version from registration_master", TryInstall.Database).Rows[0][0]);
                 }
                 finally { GlobalVariables.mServerArgumentInstallationPath = ""; }
+            }
+        }
+
+        // SP2: while the server's ServicePack holds its maintenance lock (DBMaintainOpen + its machine name), a
+        // client's start stops on it; unLockDB (Close, or after the apply) releases it.
+        [Fact]
+        public void AStartStopsWhileAServicePackHoldsTheMaintenanceLock()
+        {
+            using (TryInstall i = new TryInstall())
+            {
+                File.WriteAllText(i.In("Config.ini"), File.ReadAllText(i.In("Config.ini")).Replace("IsServer=1", "IsServer=0"));
+                File.WriteAllText(i.In("SetupConfig.ini"), "[InstallSettings]\nWebHostServer=0\n");
+                string port = SqlStandIn.Port.ToString();
+                SqlConnection held = SQLDB.LockDB("127.0.0.1", "CALLERIA", port, "sa", SqlStandIn.Password, "DBMaintainOpen" + Environment.MachineName);
+                Assert.Contains("Database Maintenance Going on.", i.Run("Database Maintenance Going on.", "silentsp"));
+                SQLDB.unLockDB(held, "127.0.0.1", "CALLERIA", port, "sa", SqlStandIn.Password);
+                Assert.Equal("", SQLDB.checkDBLock("127.0.0.1", "CALLERIA", port, "sa", SqlStandIn.Password));
             }
         }
 
