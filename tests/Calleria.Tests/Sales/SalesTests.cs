@@ -155,12 +155,14 @@ namespace Calleria.Tests.Sales
             Func<object, object, DataRow> stock = (batch, expirycheck) => Proc("GetStockInfo", "@ProductCode", 9202, "@Batchid", batch, "@Expirycheck", expirycheck, "@companyid", 1, "@RoleID", 1, "@ConfigCmpID", 1).Rows[0];
             Func<string, int, DataRow> sold = (proc, batch) => new DatabaseUtil().ExecuteProcedure(proc, new List<KeyValuePair> { new KeyValuePair("@PCode", 9202), new KeyValuePair("@code", 5), new KeyValuePair("@CompanyCode", 1), new KeyValuePair("@TranYear", "2026_2027"), new KeyValuePair("@Batch", batch) }).Rows[0];
 
-            Assert.Equal(new[] { 28m, 2m, 32m, 22m }, new[] { stock(0, 1)["stock"], stock(0, 1)["freestock"], stock("0", "0")["stock"], stock(b1, 1)["stock"] }.Select(Convert.ToDecimal));
-            Assert.Equal("1x10", stock(0, 1)["prod_boxpack"]);
+            DataRow unexpired = stock(0, 1);
+            Assert.Equal(new[] { 28m, 2m, 32m, 22m }, new[] { unexpired["stock"], unexpired["freestock"], stock("0", "0")["stock"], stock(b1, 1)["stock"] }.Select(Convert.ToDecimal));
+            Assert.Equal("1x10", unexpired["prod_boxpack"]);
             Assert.Equal(new[] { "B2:True", "B1:True" }, Proc("getProdBatchInfo", "@ProdId", 9202, "@MFRCODE", "0", "@companyid", 1, "@ConfigCmpId", 1).Rows.Cast<DataRow>().Select(r => r["bat_batchno"] + ":" + (bool)r["bat_allowsales"]));
             Assert.Equal(10m, new DatabaseUtil().ExecuteProcedure("GetProductMargin", new List<KeyValuePair> { new KeyValuePair("@ProductCode", 9202), new KeyValuePair("@BatchId", b1), new KeyValuePair("@equal", "0") }).Rows[0]["Bat_Retail_Margin"]);
             Assert.Equal(8m, Convert.ToDecimal(Proc("GetProductkitStock", "@ProductCode", 9203).Rows[0]["Stock"]));
-            Assert.Equal(new[] { 3m, 1m, 10m }, new[] { sold("GetSalesQty", 2)["Qty"], sold("GetSalesQty", 2)["Free"], sold("GetExpSalesQty", 2)["Qty"] }.Select(Convert.ToDecimal));
+            DataRow thisYear = sold("GetSalesQty", 2);
+            Assert.Equal(new[] { 3m, 1m, 10m }, new[] { thisYear["Qty"], thisYear["Free"], sold("GetExpSalesQty", 2)["Qty"] }.Select(Convert.ToDecimal));
         }
 
         [Fact]
