@@ -287,9 +287,9 @@ SELECT p.*, p.Prod_Scheduled AS IsSchduled, p.Prod_GodownId AS Godownid, 0 AS pa
        (SELECT Vcm_Code FROM vatcommodity_master WHERE VCM_ID = p.Prod_HSNCode) AS vcm_Code,
        (SELECT PCat_Discount FROM prod_category WHERE PCat_Code = p.prod_catcode) AS PCat_Discount,
        (SELECT tax_description FROM tax_master WHERE tax_code = p.Prod_recent_PurTax) AS tax_description,
-       (SELECT tax_type FROM tax_master WHERE tax_code = p.Prod_recent_PurTax) AS Ptaxtype,
+       isnull((SELECT tax_type FROM tax_master WHERE tax_code = p.Prod_recent_PurTax), 0) AS Ptaxtype,
        (SELECT tax_description FROM tax_master WHERE tax_code = p.Prod_Recent_SalTax) AS SalTax,
-       (SELECT tax_type FROM tax_master WHERE tax_code = p.Prod_Recent_SalTax) AS staxtype
+       isnull((SELECT tax_type FROM tax_master WHERE tax_code = p.Prod_Recent_SalTax), 0) AS staxtype
 FROM Product_Master p WHERE p.Prod_Code = @ProductCode
 GO
 -- The product's price level rate in force on the bill date: the one for its MRP before the one for any MRP.
@@ -311,13 +311,15 @@ WHERE QRR_ProdCode = @productcode AND QRR_CompanyID = @CompanyCode AND QRR_CustC
 ORDER BY QRR_CustCode DESC
 GO
 -- Stock (qty + free) and free stock of a product's batches (one batch, or all for batch 0; unexpired ones
--- with @Expirycheck 1), then the offers of the product (of that batch).
+-- with @Expirycheck 1) of the companies in @companyid (a code, or a list "1,2" for transaction 18), then the
+-- offers of the product (of that batch).
 CREATE PROCEDURE GetStockInfo @ProductCode int, @Batchid int, @Expirycheck int, @companyid varchar(200), @RoleID int, @ConfigCmpID int
 AS
 SELECT isnull(sum(bat_qty + bat_fqty), 0) AS stock, isnull(sum(bat_fqty), 0) AS freestock,
        (SELECT prod_boxpack FROM Product_Master WHERE Prod_Code = @ProductCode) AS prod_boxpack
 FROM batch_master WHERE bat_prodcode = @ProductCode AND (bat_batchid = @Batchid OR convert(int, @Batchid) = 0)
   AND (convert(int, @Expirycheck) = 0 OR bat_expiry IS NULL OR bat_expiry > getdate())
+  AND charindex(',' + convert(varchar(10), bat_companyid) + ',', ',' + @companyid + ',') > 0
 SELECT * FROM offer_master WHERE off_prodcode = @ProductCode AND (off_batchid = @Batchid OR convert(int, @Batchid) = 0)
 GO
 -- What the customer bought of a product batch (this year; GetExpSalesQty: any year), for a sales/expiry return.
@@ -338,17 +340,19 @@ SELECT TOP 1 Bat_Retail_Margin, Bat_WholeSale_Margin FROM batch_master
 WHERE bat_prodcode = @ProductCode AND (bat_batchid = @BatchId AND convert(int, @equal) = 1 OR bat_batchid < @BatchId AND convert(int, @equal) = 0)
 ORDER BY bat_batchid DESC
 GO
--- How many kits the stock of the stock-moving components makes.
+-- How many kits the unexpired stock of the stock-moving components makes.
 CREATE PROCEDURE GetProductkitStock @ProductCode int
 AS
-SELECT isnull(min(floor((SELECT isnull(sum(bat_qty + bat_fqty), 0) FROM batch_master WHERE bat_prodcode = pk_kitcode) / pk_qty)), 0) AS Stock
+SELECT isnull(min(floor((SELECT isnull(sum(bat_qty + bat_fqty), 0) FROM batch_master WHERE bat_prodcode = pk_kitcode
+                          AND (bat_expiry IS NULL OR bat_expiry > getdate())) / pk_qty)), 0) AS Stock
 FROM product_kit WHERE pk_prodcode = @ProductCode AND pk_stkaffect = 1
 GO
 CREATE PROCEDURE GetProductkitforSales @Prodcode int
 AS
 SELECT pk_kitcode AS ProductCode, pk_qty AS Qty, pk_stkaffect AS ReasonCode, pk_iskit AS Iskit FROM product_kit WHERE pk_prodcode = @Prodcode
 GO
--- The saleable unexpired batches with stock of a product (of the godown @MFRCODE when not 0), earliest expiry first,
+-- The saleable unexpired batches with stock of a product (of the godown @MFRCODE when not 0) of the companies in
+-- @companyid (as GetStockInfo), earliest expiry first,
 -- with the columns the grid's Batch lookup fills a line from and the batch's offer slabs (one table read, so
 -- bat_allowsales comes back as bit).
 CREATE PROCEDURE getProdBatchInfo @ProdId int, @MFRCODE int, @companyid varchar(200), @ConfigCmpId int
@@ -356,10 +360,10 @@ AS
 SELECT b.*,
        (SELECT Prod_Recent_SalTax FROM Product_Master WHERE Prod_Code = @ProdId) AS tax_code,
        (SELECT tax_description FROM tax_master WHERE tax_code = (SELECT Prod_Recent_SalTax FROM Product_Master WHERE Prod_Code = @ProdId)) AS tax_description,
-       (SELECT tax_type FROM tax_master WHERE tax_code = (SELECT Prod_Recent_SalTax FROM Product_Master WHERE Prod_Code = @ProdId)) AS tax_type,
+       isnull((SELECT tax_type FROM tax_master WHERE tax_code = (SELECT Prod_Recent_SalTax FROM Product_Master WHERE Prod_Code = @ProdId)), 0) AS tax_type,
        (SELECT Prod_recent_PurTax FROM Product_Master WHERE Prod_Code = @ProdId) AS ptax,
        (SELECT tax_description FROM tax_master WHERE tax_code = (SELECT Prod_recent_PurTax FROM Product_Master WHERE Prod_Code = @ProdId)) AS ptaxdesc,
-       (SELECT tax_type FROM tax_master WHERE tax_code = (SELECT Prod_recent_PurTax FROM Product_Master WHERE Prod_Code = @ProdId)) AS pttaxtype,
+       isnull((SELECT tax_type FROM tax_master WHERE tax_code = (SELECT Prod_recent_PurTax FROM Product_Master WHERE Prod_Code = @ProdId)), 0) AS pttaxtype,
        (SELECT prod_mfrshortname FROM Product_Master WHERE Prod_Code = @ProdId) AS MFR,
        (SELECT prod_mfrshortname FROM Product_Master WHERE Prod_Code = @ProdId) AS market,
        (SELECT Godown_Name FROM godown_master WHERE Godown_code = b.Bat_GodownId) AS Godown_Name,
@@ -372,5 +376,25 @@ SELECT b.*,
 FROM batch_master b
 WHERE b.bat_prodcode = @ProdId AND b.bat_allowsales = 1 AND b.bat_qty + b.bat_fqty > 0 AND (b.bat_expiry IS NULL OR b.bat_expiry > getdate())
   AND (b.Bat_GodownId = @MFRCODE OR convert(int, @MFRCODE) = 0)
+  AND charindex(',' + convert(varchar(10), b.bat_companyid) + ',', ',' + @companyid + ',') > 0
 ORDER BY b.bat_expiry, b.bat_batchid
+GO
+-- What a product was billed (qty + free) in the month of @BillDate in the company, leaving out the bill being
+-- entered: to the customer, or with @customerCode 0 to the customers of the rep @RepCode (the max-qty checks).
+CREATE PROCEDURE GetMonthSalesQty @ProductCode int, @customerCode int, @BillDate datetime, @Seqno bigint, @TranYear varchar(20),
+    @companycode int, @Tranid int, @RepCode int, @SalQty decimal(18,4) OUTPUT
+AS
+SELECT @SalQty = isnull(sum(sd_qty + sd_free), 0) FROM sales_detail
+WHERE sd_product_code = @ProductCode AND sd_companyid = @companycode
+  AND datepart(year, sd_billdate) = datepart(year, @BillDate) AND datepart(month, sd_billdate) = datepart(month, @BillDate)
+  AND NOT (sd_seqno = @Seqno AND sd_tranyear = @TranYear)
+  AND (sd_custcode = @customerCode OR convert(int, @customerCode) = 0 AND sd_custcode IN (SELECT cus_code FROM Customer_Master WHERE Cus_repcode = @RepCode))
+GO
+-- A product's weight per unit (ExtGrid.7 asks it of a bulk item and of the product repacked from it, @Unit 0).
+CREATE FUNCTION GetProductWeightUnit(@ProductCode int, @Unit int)
+RETURNS decimal(18,3)
+AS
+BEGIN
+    RETURN isnull((SELECT Prod_WeightPerUnit FROM Product_Master WHERE Prod_Code = @ProductCode), 0)
+END
 GO

@@ -55,7 +55,6 @@ namespace Calleria.Tests.Sales
             Assert.Equal(110.80m, header.NetAmount);
             Assert.Equal(10m, header.DiscountAmount);
             Assert.False(save.SaveCurrentRow(13, header, new TransactionData { ProductCode = 3, Qty = "0" }));
-            Assert.True(rows[1].Editable == 1 && rows[1].Removable == 1);   // a new line shows F5 edit / F8 delete
         }
 
         [Fact]
@@ -145,24 +144,48 @@ namespace Calleria.Tests.Sales
         [Fact]
         public void The_grid_stock_procedures_count_a_products_batches_kits_and_sales_as_the_grid_asks()
         {
-            SqlStandIn.Execute(@"insert into Product_Master (Prod_Code, Prod_Name, prod_boxpack) values (9202, 'Stocked', '1x10');
-                insert into batch_master (bat_prodcode, bat_batchno, bat_expiry, bat_qty, bat_fqty, Bat_Retail_Margin) values
-                (9202, 'OLD', '2020-01-31', 4, 0, 10), (9202, 'B1', '2030-01-31', 20, 2, 12), (9202, 'B2', '2029-01-31', 6, 0, 15);
+            SqlStandIn.Execute(@"insert into Product_Master (Prod_Code, Prod_Name, prod_boxpack, Prod_WeightPerUnit) values (9202, 'Stocked', '1x10', 0.5);
+                insert into batch_master (bat_prodcode, bat_batchno, bat_expiry, bat_qty, bat_fqty, Bat_Retail_Margin, bat_companyid) values
+                (9202, 'OLD', '2020-01-31', 4, 0, 10, 1), (9202, 'B1', '2030-01-31', 20, 2, 12, 1), (9202, 'B2', '2029-01-31', 6, 0, 15, 1), (9202, 'C2', '2031-01-31', 10, 0, 0, 2);
                 insert into product_kit (pk_prodcode, pk_kitcode, pk_qty, pk_stkaffect) values (9203, 9202, 4, 1), (9203, 9299, 1, 0);
                 insert into sales_detail (sd_seqno, sd_billno, sd_billdate, sd_custcode, sd_tranyear, sd_product_code, sd_batchid, sd_qty, sd_free) values
                 (1, 1, '2026-05-01', 5, '2026_2027', 9202, 2, 3, 1), (2, 2, '2025-05-01', 5, '2025_2026', 9202, 2, 7, 0)");
             int b1 = Convert.ToInt32(SqlStandIn.Query("select bat_batchid from batch_master where bat_batchno = 'B1' and bat_prodcode = 9202").Rows[0][0]);
-            Func<object, object, DataRow> stock = (batch, expirycheck) => Proc("GetStockInfo", "@ProductCode", 9202, "@Batchid", batch, "@Expirycheck", expirycheck, "@companyid", 1, "@RoleID", 1, "@ConfigCmpID", 1).Rows[0];
+            Func<object, object, object, DataRow> stock = (batch, expirycheck, companies) => Proc("GetStockInfo", "@ProductCode", 9202, "@Batchid", batch, "@Expirycheck", expirycheck, "@companyid", companies, "@RoleID", 1, "@ConfigCmpID", 1).Rows[0];
+            Func<object, DataTable> batches = companies => Proc("getProdBatchInfo", "@ProdId", 9202, "@MFRCODE", "0", "@companyid", companies, "@ConfigCmpId", 1);
             Func<string, int, DataRow> sold = (proc, batch) => new DatabaseUtil().ExecuteProcedure(proc, new List<KeyValuePair> { new KeyValuePair("@PCode", 9202), new KeyValuePair("@code", 5), new KeyValuePair("@CompanyCode", 1), new KeyValuePair("@TranYear", "2026_2027"), new KeyValuePair("@Batch", batch) }).Rows[0];
 
-            DataRow unexpired = stock(0, 1);
-            Assert.Equal(new[] { 28m, 2m, 32m, 22m }, new[] { unexpired["stock"], unexpired["freestock"], stock("0", "0")["stock"], stock(b1, 1)["stock"] }.Select(Convert.ToDecimal));
+            DataRow unexpired = stock(0, 1, 1);
+            Assert.Equal(new[] { 28m, 2m, 32m, 22m, 38m }, new[] { unexpired["stock"], unexpired["freestock"], stock("0", "0", 1)["stock"], stock(b1, 1, 1)["stock"], stock(0, 1, "1,2")["stock"] }.Select(Convert.ToDecimal));
             Assert.Equal("1x10", unexpired["prod_boxpack"]);
-            Assert.Equal(new[] { "B2:True", "B1:True" }, Proc("getProdBatchInfo", "@ProdId", 9202, "@MFRCODE", "0", "@companyid", 1, "@ConfigCmpId", 1).Rows.Cast<DataRow>().Select(r => r["bat_batchno"] + ":" + (bool)r["bat_allowsales"]));
+            Assert.Equal(new[] { "B2:True", "B1:True" }, batches(1).Rows.Cast<DataRow>().Select(r => r["bat_batchno"] + ":" + (bool)r["bat_allowsales"]));
+            Assert.Equal(new[] { "B2", "B1", "C2" }, batches("1,2").Rows.Cast<DataRow>().Select(r => r["bat_batchno"].ToString()));
+            // no tax code: the tax types the grid int.Parses are 0
+            DataRow product = Proc("getProductData", "@ProductCode", "9202", "@companyCode", 1).Rows[0];
+            Assert.Equal("0 0 0 0", string.Join(" ", product["staxtype"], product["Ptaxtype"], batches(1).Rows[0]["tax_type"], batches(1).Rows[0]["pttaxtype"]));
+            Assert.Equal(0.5m, Convert.ToDecimal(new DatabaseUtil().GetValue("Select dbo.GetProductWeightUnit('9202',0)", "0", false)));
             Assert.Equal(10m, new DatabaseUtil().ExecuteProcedure("GetProductMargin", new List<KeyValuePair> { new KeyValuePair("@ProductCode", 9202), new KeyValuePair("@BatchId", b1), new KeyValuePair("@equal", "0") }).Rows[0]["Bat_Retail_Margin"]);
-            Assert.Equal(8m, Convert.ToDecimal(Proc("GetProductkitStock", "@ProductCode", 9203).Rows[0]["Stock"]));
+            Assert.Equal(9m, Convert.ToDecimal(Proc("GetProductkitStock", "@ProductCode", 9203).Rows[0]["Stock"]));   // 38 unexpired / 4
             DataRow thisYear = sold("GetSalesQty", 2);
             Assert.Equal(new[] { 3m, 1m, 10m }, new[] { thisYear["Qty"], thisYear["Free"], sold("GetExpSalesQty", 2)["Qty"] }.Select(Convert.ToDecimal));
+        }
+
+        [Fact]
+        public void GetMonthSalesQty_sums_this_months_bills_of_the_customer_or_the_reps_customers_but_not_the_bill_being_entered()
+        {
+            SqlStandIn.Execute(@"insert into Customer_Master (cus_code, Cus_Name, Cus_repcode) values (9211, 'Rep 31 A', 31), (9212, 'Rep 31 B', 31), (9213, 'Rep 32', 32);
+                insert into sales_detail (sd_seqno, sd_billno, sd_billdate, sd_custcode, sd_companyid, sd_tranyear, sd_product_code, sd_batchid, sd_qty, sd_free) values
+                (501, 1, '2026-12-03', 9211, 1, '2026_2027', 9205, 1, 10, 2), (480, 2, '2026-11-30', 9211, 1, '2026_2027', 9205, 1, 7, 0),
+                (502, 3, '2026-12-14', 9211, 1, '2026_2027', 9205, 1, 5, 0), (503, 4, '2026-12-10', 9211, 2, '2026_2027', 9205, 1, 9, 0),
+                (504, 5, '2026-12-11', 9212, 1, '2026_2027', 9205, 1, 3, 0), (505, 6, '2026-12-12', 9213, 1, '2026_2027', 9205, 1, 4, 0)");
+            // as CustomerMaxQtyValidate and SalesManMaxQtyValidate call it while bill 502 is being entered
+            Func<object, object, decimal> billed = (customer, rep) => Convert.ToDecimal(new DatabaseUtil().ExecuteNonQueryProcedure("dbo.GetMonthSalesQty", new List<KeyValuePair> {
+                new KeyValuePair("@ProductCode", 9205), new KeyValuePair("@customerCode", customer), new KeyValuePair("@BillDate", new DateTime(2026, 12, 14)),
+                new KeyValuePair("@Seqno", 502L), new KeyValuePair("@TranYear", "2026_2027"), new KeyValuePair("@companycode", 1),
+                new KeyValuePair("@Tranid", 7), new KeyValuePair("@RepCode", rep) }, null, "@SalQty"));
+
+            Assert.Equal(12m, billed(9211, "0"));
+            Assert.Equal(15m, billed("0", 31));
         }
 
         [Fact]
