@@ -158,11 +158,12 @@ namespace Calleria.Tests.Sales
             DataRow unexpired = stock(0, 1, 1);
             Assert.Equal(new[] { 28m, 2m, 32m, 22m, 38m }, new[] { unexpired["stock"], unexpired["freestock"], stock("0", "0", 1)["stock"], stock(b1, 1, 1)["stock"], stock(0, 1, "1,2")["stock"] }.Select(Convert.ToDecimal));
             Assert.Equal("1x10", unexpired["prod_boxpack"]);
-            Assert.Equal(new[] { "B2:True", "B1:True" }, batches(1).Rows.Cast<DataRow>().Select(r => r["bat_batchno"] + ":" + (bool)r["bat_allowsales"]));
+            DataTable ownBatches = batches(1);
+            Assert.Equal(new[] { "B2:True", "B1:True" }, ownBatches.Rows.Cast<DataRow>().Select(r => r["bat_batchno"] + ":" + (bool)r["bat_allowsales"]));
             Assert.Equal(new[] { "B2", "B1", "C2" }, batches("1,2").Rows.Cast<DataRow>().Select(r => r["bat_batchno"].ToString()));
             // no tax code: the tax types the grid int.Parses are 0
             DataRow product = Proc("getProductData", "@ProductCode", "9202", "@companyCode", 1).Rows[0];
-            Assert.Equal("0 0 0 0", string.Join(" ", product["staxtype"], product["Ptaxtype"], batches(1).Rows[0]["tax_type"], batches(1).Rows[0]["pttaxtype"]));
+            Assert.Equal("0 0 0 0", string.Join(" ", product["staxtype"], product["Ptaxtype"], ownBatches.Rows[0]["tax_type"], ownBatches.Rows[0]["pttaxtype"]));
             Assert.Equal(0.5m, Convert.ToDecimal(new DatabaseUtil().GetValue("Select dbo.GetProductWeightUnit('9202',0)", "0", false)));
             Assert.Equal(10m, new DatabaseUtil().ExecuteProcedure("GetProductMargin", new List<KeyValuePair> { new KeyValuePair("@ProductCode", 9202), new KeyValuePair("@BatchId", b1), new KeyValuePair("@equal", "0") }).Rows[0]["Bat_Retail_Margin"]);
             Assert.Equal(9m, Convert.ToDecimal(Proc("GetProductkitStock", "@ProductCode", 9203).Rows[0]["Stock"]));   // 38 unexpired / 4
