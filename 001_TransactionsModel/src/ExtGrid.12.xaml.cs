@@ -274,6 +274,7 @@ namespace TransactionsModel
                                                 {
                                                     AppMessages.DisplayAlertMessage("Stock Not Available");
                                                 }
+                                                data.Productkit = existkit;
                                                 return false;
                                             }
                                             // Spreads the needed quantity over the batches in the
@@ -360,6 +361,7 @@ namespace TransactionsModel
                                     // A stock-moving component with no batch row at all aborts the
                                     // whole kit.
                                     AppMessages.DisplayAlertMessage("Stock Details Not Found (Batch Data Not Found).");
+                                    data.Productkit = existkit;
                                     return false;
                                 }
 
@@ -485,17 +487,17 @@ namespace TransactionsModel
                                     if (dtbat != null && dtbat.Rows.Count > 0)
                                     {
                                         DataRowView drvSelectdItem = (dtbat.DefaultView)[dtbat.Rows.IndexOf(dtbat.Rows[0])];
-                                        SetLovValue(drvSelectdItem, "Batch");
+                                        SetLovValue(drvSelectdItem, "Batch", data);
                                         if (data.BatchCode == 0)
                                         {
                                             AppMessages.DisplayAlertMessage("Stock Details Not Found (Batch id zero Data Not Found).");
-                                            return result;
+                                            return false;
                                         }
                                     }
                                     else
                                     {
                                         AppMessages.DisplayAlertMessage("Stock Details Not Found (Batch Data Not Found).");
-                                        return result;
+                                        return false;
                                     }
                                 }
                             }
