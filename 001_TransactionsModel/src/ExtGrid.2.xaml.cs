@@ -37,7 +37,7 @@ namespace TransactionsModel
     {
                     if (LabCtrlN.Visibility == System.Windows.Visibility.Visible && Keyboard.IsKeyDown(Key.N) && (Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control)
                     {
-                        if (DataProperty.CurrentProperty("Batch").ColumnType.Equals("lov") && LabCtrlN.IsEnabled)
+                        if ((DataProperty.CurrentProperty("Batch") == null || DataProperty.CurrentProperty("Batch").ColumnType.Equals("lov")) && LabCtrlN.IsEnabled)
                         {
                             var currentItem = myGrid.Items[CurrentRowIndex] as TransactionData;
                             ShowNewBatchInputWindow(currentItem.ProductCode, currentItem.Packing, currentItem.PackingCode, 0, ""); 
@@ -398,7 +398,7 @@ namespace TransactionsModel
                     {
                         // Highlights the row when OrderNo, read as a number, is below Qty, e.g.
                         // OrderNo "5" with Qty "8". Skipped for offline headers.
-                        if (decimal.Parse(currentItem.OrderNo) < decimal.Parse(currentItem.Qty))
+                        if (CommonUtil.ConvertToDecimal(currentItem.OrderNo) < CommonUtil.ConvertToDecimal(currentItem.Qty))
                         {
                             e.Row.Background = this.FindResource("Stkdiff") as Brush;
                         }
