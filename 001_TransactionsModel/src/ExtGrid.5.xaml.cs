@@ -29,6 +29,8 @@ namespace TransactionsModel
         private void Showmargin()
         {
             TransactionData quote_item = myGrid.Items[CurrentRowIndex] as TransactionData;
+            if (quote_item == null)
+                return;
             if (TransactionId == 2 || TransactionId == 23)
             {
                 ShowMargin(quote_item, true);
