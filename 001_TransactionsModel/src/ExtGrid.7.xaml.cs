@@ -245,9 +245,9 @@ namespace TransactionsModel
                 }
                 
                 if (TransactionId == 7 && !AutoScreen) {
-                    // Because of the "||", this line reads ColumnWidth on a null property whenever
-                    // the property is missing.
-                    if(DataProperty.CurrentProperty("IncreaseRatePerc") != null || DataProperty.CurrentProperty("IncreaseRatePerc").ColumnWidth !=0)
+                    // ColumnWidth is read only when the property exists, so a missing property
+                    // skips this line.
+                    if(DataProperty.CurrentProperty("IncreaseRatePerc") != null && DataProperty.CurrentProperty("IncreaseRatePerc").ColumnWidth !=0)
                         selectedRow.IncreaseRatePerc = CommonUtil.ConvertToDecimal(dt.Rows[0]["prod_IncreaseRatePerc"].ToString());
                     selectedRow.Expenses = CommonUtil.ConvertToInt(dt.Rows[0]["Prdd_NewItem"].ToString());    
                 }
@@ -310,7 +310,7 @@ namespace TransactionsModel
                 {
                     if (TransactionId == 7 || TransactionId==2)
                     {
-                        if (!AutoScreen) {
+                        if (!AutoScreen && DataProperty.CurrentProperty("IncreaseRatePerc") != null) {
                             myGrid.Columns[DataProperty.CurrentProperty("IncreaseRatePerc").ColumnPosition].IsReadOnly = false;
                         }
                     }
