@@ -367,11 +367,18 @@ namespace TransactionsModel
                         // already been incremented, so the next line is appended instead of
                         // reusing the first row.
                         if (!SetTaxHSNCode(NewRowItem))
+                        {
+                            if (AddRowcount != 1) TransDetailData.Remove(NewRowItem);
                             continue;
+                        }
 
                         if (HeaderData.IsCstCustomer)
                         {
-                            SetCstTax(NewRowItem);
+                            if (!SetCstTax(NewRowItem))
+                            {
+                                if (AddRowcount != 1) TransDetailData.Remove(NewRowItem);
+                                continue;
+                            }
                         }
                     }
                     #region Expiry Validate
@@ -430,6 +437,10 @@ namespace TransactionsModel
                         objSave.CalculateTotal(TransactionId, HeaderData, TranData);
                         CurrentRowIndex++;
                     }
+                }
+                else if (AddRowcount != 1)
+                {
+                    TransDetailData.Remove(NewRowItem);
                 }
             }
             // To Add New Blank Row
