@@ -115,6 +115,7 @@ namespace TransactionsModel
                 DetailsFilling.ProductName = tranData.ProductName + "\n" + dr["MatrixCaption"].ToString();
                 if (!SetProductValue(DetailsFilling, DetailsFilling.ProductCode.ToString()))
                 {
+                    if (RecutCount != 1) TranData.Remove(DetailsFilling);
                     continue;
 
                 }
@@ -134,11 +135,16 @@ namespace TransactionsModel
                 {
                     if (!SetTaxHSNCode(DetailsFilling))
                     {
+                           if (RecutCount != 1) TranData.Remove(DetailsFilling);
                            continue;
                     }
                     if (HeaderData.IsCstCustomer)
                     {
-                        SetCstTax(DetailsFilling);
+                        if (!SetCstTax(DetailsFilling))
+                        {
+                            if (RecutCount != 1) TranData.Remove(DetailsFilling);
+                            continue;
+                        }
                     }
                 }
                 if (returncond)
