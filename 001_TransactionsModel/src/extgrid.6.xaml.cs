@@ -16,8 +16,7 @@ namespace TransactionsModel
         /// edited, and applies the stock, expiry, batch and tax rules for the current
         /// TransactionId. Returns false when the pick is rejected; rejected picks clear the code
         /// and name that were just set. Any exception is shown as a warning and logged, and the
-        /// method then returns whatever retval held at that point, which is true if nothing had set
-        /// it yet.
+        /// method then returns false.
         /// </summary>
         public bool SetLovValue(DataRowView dr, string ColumnName, GarreDor.Common.TransactionData TData = null)
         {
@@ -95,11 +94,11 @@ namespace TransactionsModel
                                             // of the default view.
                                             DataRowView dr1 = dt.DefaultView[dt.Rows.IndexOf(dt.Rows[0])];
 
-                                            // The recursive call passes no TData, so it fills the
-                                            // row at CurrentRowIndex rather than selectedRow. All
+                                            // The recursive call passes selectedRow as TData, so it
+                                            // fills the same row as the product. All
                                             // the Batch-case checks, such as inactive batch and
                                             // expiry, apply to the loaded batch.
-                                            SetLovValue(dr1, "Batch");
+                                            SetLovValue(dr1, "Batch", selectedRow);
 
 
 
@@ -685,8 +684,8 @@ namespace TransactionsModel
                             retval = SetRate(selectedRow);
 
 
-                            // When tax follows the HSN code, a failure there clears the batch, but
-                            // the later steps still run on the row.
+                            // When tax follows the HSN code, a failure there clears the batch and
+                            // leaves the case, so the later steps do not run on the row.
                             if (GarreDor.Common.GlobalVariables.GetConfiguration("TaxTakenBasedOnHSNCode").Equals("1"))
                             {
                                 retval = SetTaxHSNCode(selectedRow);
@@ -694,6 +693,7 @@ namespace TransactionsModel
                                 {
                                     selectedRow.BatchCode = 0;
                                     selectedRow.Batch = "";
+                                    break;
                                 }
                             }
 
@@ -1014,6 +1014,7 @@ namespace TransactionsModel
                 // Errors are shown and logged, not thrown, so callers only see the returned flag.
                 GarreDor.Common.AppMessages.DisplayMessage("Warning", "Warning", ExceptionDescription.Message);
                 GarreDor.Common.CommonUtil.WriteErrorLog(ExceptionDescription);
+                retval = false;
             }
             return retval;
         }
