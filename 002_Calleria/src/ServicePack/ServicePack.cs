@@ -644,8 +644,8 @@ namespace Calleria.ServicePack
                     }
                 }
 
-                // The buttons stay disabled while the scripts run. They are re-enabled only in the
-                // failure branch below, because on success the application exits.
+                // The buttons stay disabled while the scripts run. Close comes back after any failure, the
+                // others only after a failed run, because on success the application exits.
                 but_Apply.Enabled = false;
                 but_ReleaseNote.Enabled = false;
                 butClose.Enabled = false;
@@ -741,6 +741,7 @@ namespace Calleria.ServicePack
                 // script run.
                 ServicePackStatusFile.DeleteServiceStatusFile(AppPath);
                 txt_ScriptLog.Cursor = Cursors.Default;
+                butClose.Enabled = true;
                 // An empty message marks a stop that was already reported, so nothing more is
                 // logged or shown.
                 if (ex.Message.Trim().Length > 0)
