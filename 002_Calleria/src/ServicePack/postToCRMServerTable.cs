@@ -94,8 +94,7 @@ namespace Calleria.ServicePack
                         }
                     }
 
-                    // Stays null when no zip exists; the parameter below reads its Length, which
-                    // then throws and sends control to the outer catch, so no row is inserted.
+                    // Stays null when no zip exists; the row is then inserted with no files.
                     byte[] sp_files = null;
 
                     if (File.Exists(backupFileName))
@@ -181,7 +180,7 @@ namespace Calleria.ServicePack
                         {
                             Cmd1.Parameters.Add("@ptcs_satus", SqlDbType.VarChar, 5).Value = "C";
                         }
-                        Cmd1.Parameters.Add("@ptcs_files", SqlDbType.VarBinary, sp_files.Length).Value = sp_files;
+                        Cmd1.Parameters.Add("@ptcs_files", SqlDbType.VarBinary, sp_files == null ? 0 : sp_files.Length).Value = (object)sp_files ?? DBNull.Value;
                         Cmd1.Parameters.Add("@ptcs_data", SqlDbType.VarChar, sendToServerData.Length).Value = sendToServerData;
 
                         Cmd1.ExecuteNonQuery();
