@@ -44,7 +44,7 @@ namespace Calleria.Tools.Common
                 connStrBuilder.Password = sqlPassword;
                 connStrBuilder.PersistSecurityInfo = true;
                 connStrBuilder.InitialCatalog = "master";
-                connStrBuilder.ConnectTimeout = 5000;
+                connStrBuilder.ConnectTimeout = 5;
                 connStrBuilder.WorkstationID = WorkstationID.Equals("VSTDBMaintain-") ? WorkstationID + Environment.MachineName : WorkstationID;
                 sql_con = SQLConnection.Open(connStrBuilder.ConnectionString);
                 
@@ -118,7 +118,7 @@ namespace Calleria.Tools.Common
                 connStrBuilder.Password = sqlPassword;
                 connStrBuilder.PersistSecurityInfo = true;
                 connStrBuilder.InitialCatalog = "master";
-                connStrBuilder.ConnectTimeout = 5000;
+                connStrBuilder.ConnectTimeout = 5;
                 connStrBuilder.WorkstationID = WorkstationID.Equals("VSTDBMaintain-") ? WorkstationID + Environment.MachineName : WorkstationID;
 
                 String sql = "select name as [Database Name], state_desc as [Status], compatibility_level as [Compatibility Level], DATABASEPROPERTYEX(name, 'UserAccess') as [UserAccess]  " +
@@ -268,7 +268,7 @@ namespace Calleria.Tools.Common
                 connStrBuilder.Password = sqlPassword;
                 connStrBuilder.PersistSecurityInfo = true;
                 connStrBuilder.InitialCatalog = "master";
-                connStrBuilder.ConnectTimeout = 5000;
+                connStrBuilder.ConnectTimeout = 5;
                 connStrBuilder.WorkstationID = WorkstationID.Equals("VSTDBMaintain-") ? WorkstationID + Environment.MachineName : WorkstationID;
 
                 String sql = "select name as [Database Name], state_desc as [Status], DATABASEPROPERTYEX(name, 'UserAccess') as [UserAccess] from sys.databases where name in ('calleria', 'calleriawo')";
@@ -344,7 +344,7 @@ namespace Calleria.Tools.Common
                 connStrBuilder.Password = sqlPassword;
                 connStrBuilder.PersistSecurityInfo = true;
                 connStrBuilder.InitialCatalog = "master";
-                connStrBuilder.ConnectTimeout = 5000;
+                connStrBuilder.ConnectTimeout = 5;
                 connStrBuilder.WorkstationID = WorkstationID.Equals("VSTDBMaintain-") ? WorkstationID + Environment.MachineName : WorkstationID;
 
                 String sql = "select name as [Database Name], state_desc as [Status], DATABASEPROPERTYEX(name, 'UserAccess') as [UserAccess] from sys.databases where name in('master', 'tempdb', 'model', 'msdb', 'calleria',  'calleriawo')";
