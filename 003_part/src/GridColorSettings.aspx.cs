@@ -394,6 +394,8 @@ public partial class GridColorSettings : System.Web.UI.Page
             txtFontColorM.Text = "";
             chkBoldM.Checked = false;
             chkItalicM.Checked = false;
+            lblFB.Text = "";
+            lblFI.Text = "";
         }
 
         catch (Exception exp)
