@@ -413,7 +413,7 @@ public partial class dashboard : System.Web.UI.Page, System.Web.SessionState.IRe
             }
 
             int currentcolumnid = UniquePageIdControl.OrginalPageGridView.Columns.Count - 1;
-            if (!visible)
+            if (!visible && foundrec)
             {
                 hidelocks.Add(currentcolumnid);
             }
