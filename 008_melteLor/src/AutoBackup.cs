@@ -95,8 +95,7 @@ namespace melteLor
 				double num = 0;
 				for (int i = 0; i < databaseList.Count; i++)
 				{
-					// Here the name has no "Full_" or "Incremental_" prefix, unlike the names
-					// TakeBackup writes.
+					// The "Full_" or "Incremental_" prefix is matched below, as TakeBackup writes it.
 					str = string.Concat(databaseList[i]["bsdnl_dbname"].ToString(), "_", SQLVersion);
 					if (backupFileNameWithDate)
 					{
@@ -106,11 +105,14 @@ namespace melteLor
 						DateTime now = DateTime.Now;
 						str = string.Concat(new object[] { str1, "_", day, month, now.Year });
 					}
-					if (File.Exists(string.Concat(backupPath, "\\", str, ".bak")))
+					foreach (string prefix in new string[] { "Full_", "Incremental_*_" })
 					{
-						double num1 = num;
-						FileInfo fileInfo = new FileInfo(string.Concat(backupPath, "\\", str, ".bak"));
-						num = num1 + fileInfo.Length;
+						foreach (string file in Directory.GetFiles(backupPath, string.Concat(prefix, str, ".bak")))
+						{
+							double num1 = num;
+							FileInfo fileInfo = new FileInfo(file);
+							num = num1 + fileInfo.Length;
+						}
 					}
 				}
 				// Bytes to KB, to match the drive size requested in KB by the caller.
@@ -206,6 +208,8 @@ namespace melteLor
 					// lock release and timer restart below still run.
 					if (!this.deleteBackupFile(string.Concat(str, "\\", str1, ".bak")))
 					{
+						dataBaseLock.stop(status);
+						arg_AutoBackupTimer.Start();
 						return;
 					}
 					Microsoft.SqlServer.Management.Smo.BackupDeviceItem backupDeviceItem = new Microsoft.SqlServer.Management.Smo.BackupDeviceItem(string.Concat(str, "\\", str1, ".bak"), Microsoft.SqlServer.Management.Smo.DeviceType.File);
