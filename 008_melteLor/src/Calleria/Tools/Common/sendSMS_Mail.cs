@@ -445,6 +445,7 @@ namespace Calleria.Tools.Common
                     {
                         hexValue = "@U" + hexValue;
                     }
+                    smsContent = hexValue;
                 }
                 // Encoding happens once here; the value then goes into both the query string and
                 // the post collection, so a gateway using UploadValues gets it encoded again by
