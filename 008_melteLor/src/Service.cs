@@ -108,11 +108,13 @@ namespace melteLor
 							this.pv_NormalBackupTakenCheckTimer.AutoReset = true;
 							this.pv_NormalBackupTakenCheckTimer.Elapsed -= new ElapsedEventHandler(this.pv_NormalBackupTakenCheckTimer_Tick);
 							this.pv_NormalBackupTakenCheckTimer.Elapsed += new ElapsedEventHandler(this.pv_NormalBackupTakenCheckTimer_Tick);
-							// Runs one request immediately instead of waiting the 30-minute
-							// interval; the tick disables and re-enables the timer itself.
-							this.pv_NormalBackupTakenCheckTimer_Tick(this.pv_NormalBackupTakenCheckTimer, null);
 							this.pv_NormalBackupTakenCheckTimer.Interval = 1800000;
 							this.pv_NormalBackupTakenCheckTimer.Enabled = true;
+							// Runs one request immediately on its own thread instead of waiting the 30-minute
+							// interval; the tick disables and re-enables the timer itself.
+							Thread firstRequest = new Thread(new ThreadStart(() => { try { this.pv_NormalBackupTakenCheckTimer_Tick(this.pv_NormalBackupTakenCheckTimer, null); } catch (Exception exception) { this.pv_Log.WriteErrorLog(exception); } }));
+							firstRequest.IsBackground = true;
+							firstRequest.Start();
 						}
 					}
 					catch (Exception exception4)

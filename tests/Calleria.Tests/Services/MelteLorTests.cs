@@ -54,9 +54,9 @@ namespace Calleria.Tests.Services
             {
                 try
                 {
-                    // OnStart ends with the backup request, the licence check (refused) and the listener.
+                    // OnStart starts the backup request on its own thread, then the licence check (refused) and the listener.
                     Assert.True(ServicesInstall.WaitFor(() => Log(install, "InformationLog").Contains("melteLor started") && Listening(), 90));
-                    Assert.True(SqlStandIn.Query("select sbd_id from server_backup_data where sbd_system_name=@p0", "calleria", system).Rows.Count > before);
+                    Assert.True(ServicesInstall.WaitFor(() => SqlStandIn.Query("select sbd_id from server_backup_data where sbd_system_name=@p0", "calleria", system).Rows.Count > before, 60));
 
                     Process.Start("kill", "-TERM " + service.Id).WaitForExit();
                     Assert.True(service.WaitForExit(30000));
