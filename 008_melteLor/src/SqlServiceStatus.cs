@@ -46,8 +46,8 @@ namespace melteLor
 							log.WriteInformationLog("Starting the SQL service...");
 							string str1 = "";
 							this.pv_common.excuteRunProcessAsAdministrator("CMD.exe", string.Concat("/C NET START \"MSSQL$", exception.Trim(), "\""), out str1);
-							// Waits with no time limit until the service reports Running.
-							serviceController.WaitForStatus(ServiceControllerStatus.Running);
+							// Reads the state the service reports once the start command has returned.
+							serviceController.Refresh();
 							log.WriteInformationLog(string.Concat("The SQL service is now ", serviceController.Status.ToString()));
 							// A fresh controller is read so the returned status reflects the state
 							// after the start.
