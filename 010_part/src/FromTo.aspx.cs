@@ -83,11 +83,11 @@ public partial class FromTo : System.Web.UI.Page
                 try
                 {
                     myConnection.Open();
-                    string query = "SELECT * FROM webOrderStatus WHERE soh_billdate BETWEEN @From AND @To and soh_customercode=@userid order by soh_billdate";
+                    string query = "SELECT * FROM webOrderStatus WHERE flt_soh_billdate BETWEEN @From AND @To and soh_customercode=@userid order by soh_billdate";
 
                     SqlCommand myCommand = new SqlCommand(query, myConnection);
-                    myCommand.Parameters.AddWithValue("@From", _fDate.ToString("dd/MM/yyyy"));
-                    myCommand.Parameters.AddWithValue("@To", _tDate.ToString("dd/MM/yyyy"));
+                    myCommand.Parameters.AddWithValue("@From", _fDate);
+                    myCommand.Parameters.AddWithValue("@To", _tDate);
                     myCommand.Parameters.AddWithValue("@userid", Session["UserID"]);
 
                     SqlDataAdapter da = new SqlDataAdapter(myCommand);
@@ -116,7 +116,7 @@ public partial class FromTo : System.Web.UI.Page
     public string HighlightText(string InputText)
     {
         string Search_Str = this.searchText.Text;
-        Regex RegExp = new Regex(Search_Str.Replace(" ", "|").Trim(), RegexOptions.IgnoreCase);
+        Regex RegExp = new Regex(string.Join("|", Search_Str.Split(' ').Select(s => Regex.Escape(s))).Trim(), RegexOptions.IgnoreCase);
         return RegExp.Replace(InputText, new MatchEvaluator(this.ReplaceKeywords));
     }
     public string ReplaceKeywords(Match m)
@@ -196,7 +196,7 @@ public partial class FromTo : System.Web.UI.Page
             DataTable dt = ds.Tables[0];
             GridView2.DataSource = ds;
             GridView2.DataBind();
-            PageLocalVariable.jsonstring = Newtonsoft.Json.JsonConvert.SerializeObject(dt);
+            Session["DORREZOOrderJson"] = Newtonsoft.Json.JsonConvert.SerializeObject(dt);
             Panel2.Visible = true;
         }
     }
@@ -278,7 +278,7 @@ public partial class FromTo : System.Web.UI.Page
         {
             myCookie.Value = ""; ;
             Response.Cookies.Add(myCookie);
-            myCookie.Value = PageLocalVariable.jsonstring;
+            myCookie.Value = Convert.ToString(Session["DORREZOOrderJson"]);
             myCookie.Expires = DateTime.Now.AddDays(20);
             Response.Cookies.Add(myCookie);
         }
