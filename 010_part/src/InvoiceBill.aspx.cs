@@ -34,7 +34,7 @@ public partial class InvoiceBill : System.Web.UI.Page
     {
         string Search_Str = searchText.Text;
         // Setup the regular expression and add the Or operator.
-        Regex RegExp = new Regex(Search_Str.Replace(" ", "|").Trim(), RegexOptions.IgnoreCase);
+        Regex RegExp = new Regex(Regex.Escape(Search_Str).Replace("\\ ", "|").Trim(), RegexOptions.IgnoreCase);
         // Highlight keywords by calling the delegate each time a keyword is found.
         return RegExp.Replace(InputText, new MatchEvaluator(ReplaceKeywords));
     }
@@ -119,10 +119,10 @@ public partial class InvoiceBill : System.Web.UI.Page
                 {
                     Sqlconn.Open();
 
-                    string Query = "SELECT sid_seqno,cmp_name, sid_billno,sid_ordertype,sid_billdate,sid_billamount,sid_xml FROM uvw_Sales_Invoice_Detail WHERE sid_billdate BETWEEN @From AND @To";
+                    string Query = "SELECT sid_seqno,cmp_name, sid_billno,sid_ordertype,sid_billdate,sid_billamount,sid_xml FROM uvw_Sales_Invoice_Detail WHERE flt_sid_billdate BETWEEN @From AND @To";
                     SqlCommand Command = new SqlCommand(Query, Sqlconn);
-                    Command.Parameters.AddWithValue("@From", datefrom.ToString("dd/MM/yyyy"));
-                    Command.Parameters.AddWithValue("@To", dateto.ToString("dd/MM/yyyy"));
+                    Command.Parameters.AddWithValue("@From", datefrom);
+                    Command.Parameters.AddWithValue("@To", dateto);
                     SqlDataAdapter adap1 = new SqlDataAdapter(Command);
                     adap1.Fill(pgv.dtHeader);
                     GridView1.DataSource = pgv.dtHeader;
@@ -175,7 +175,11 @@ public partial class InvoiceBill : System.Web.UI.Page
 
     public static class PageLocalVariable
     {
-        public static string aspxPageCommandArgument = "";
+        public static string aspxPageCommandArgument
+        {
+            get { return (HttpContext.Current.Session["InvoiceBill.aspxPageCommandArgument"] as string) ?? ""; }
+            set { HttpContext.Current.Session["InvoiceBill.aspxPageCommandArgument"] = value; }
+        }
     }
     protected void GridView1_RowCommand(object sender, GridViewCommandEventArgs e)
     {
