@@ -23,7 +23,10 @@ public partial class Outstand : System.Web.UI.Page
 
     protected void Page_Load(object sender, EventArgs e)
     {
-        ShowData();
+        if (!IsPostBack)
+        {
+            ShowData();
+        }
     }
 
     #region COMMON
@@ -32,7 +35,7 @@ public partial class Outstand : System.Web.UI.Page
     {
         string Search_Str = searchText.Text;
         // Setup the regular expression and add the Or operator.
-        Regex RegExp = new Regex(Search_Str.Replace(" ", "|").Trim(), RegexOptions.IgnoreCase);
+        Regex RegExp = new Regex(Regex.Escape(Search_Str).Replace("\\ ", "|").Trim(), RegexOptions.IgnoreCase);
         // Highlight keywords by calling the delegate each time a keyword is found.
         return RegExp.Replace(InputText, new MatchEvaluator(ReplaceKeywords));
     }
@@ -62,6 +65,7 @@ public partial class Outstand : System.Web.UI.Page
     #endregion
     protected void SearchButton_Click(object sender, EventArgs e)
     {
+        ShowData();
         var dtWatchData = WebCommon.searchDataTable(pgv.dtHeader, DropDownList.SelectedValue, searchText.Text);
         GridView1.DataSource = dtWatchData; GridView1.DataBind();
 
