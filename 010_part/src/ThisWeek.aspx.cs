@@ -41,7 +41,7 @@ public partial class ThisWeek : System.Web.UI.Page
         
         con = new SqlConnection(constr);
         con.Open();
-        adapt = new SqlDataAdapter("SELECT * FROM webOrderStatus WHERE soh_billdate between convert(varchar(10),DATEADD(wk, DATEDIFF(wk, 0, getdate()), -1),103) and convert(varchar(10),DATEADD(day,6,DATEADD(wk, DATEDIFF(wk, 0, getdate()),-1)),103) and soh_customercode=@userid order by soh_billno,soh_billdate desc ", con);
+        adapt = new SqlDataAdapter("SELECT * FROM webOrderStatus WHERE flt_soh_billdate between DATEADD(wk, DATEDIFF(wk, 0, getdate()), -1) and DATEADD(day,6,DATEADD(wk, DATEDIFF(wk, 0, getdate()),-1)) and soh_customercode=@userid order by soh_billno,soh_billdate desc ", con);
         adapt.SelectCommand.Parameters.AddWithValue("@userid", Session["UserID"]);
         adapt.Fill(pgv.dtHeader);
 
@@ -56,7 +56,7 @@ public partial class ThisWeek : System.Web.UI.Page
     public string HighlightText(string InputText)
     {
         string Search_Str = this.searchText.Text;
-        Regex RegExp = new Regex(Search_Str.Replace(" ", "|").Trim(), RegexOptions.IgnoreCase);
+        Regex RegExp = new Regex(string.Join("|", Search_Str.Split(' ').Select(Regex.Escape)).Trim(), RegexOptions.IgnoreCase);
         return RegExp.Replace(InputText, new MatchEvaluator(this.ReplaceKeywords));
     }
     public string ReplaceKeywords(Match m)
@@ -179,7 +179,7 @@ public partial class ThisWeek : System.Web.UI.Page
             GridView2.DataSource = ds;
             GridView2.DataBind();
 
-            PageLocalVariable.jsonstring = Newtonsoft.Json.JsonConvert.SerializeObject(dt);
+            ViewState["jsonstring"] = Newtonsoft.Json.JsonConvert.SerializeObject(dt);
             
         }
     }
@@ -232,7 +232,7 @@ public partial class ThisWeek : System.Web.UI.Page
         {
             myCookie.Value = ""; ;
             Response.Cookies.Add(myCookie);
-            myCookie.Value = PageLocalVariable.jsonstring;
+            myCookie.Value = Convert.ToString(ViewState["jsonstring"]);
             myCookie.Expires = DateTime.Now.AddDays(20);
             Response.Cookies.Add(myCookie);
         }
