@@ -66,7 +66,7 @@ public partial class Today : System.Web.UI.Page
     {
         string Search_Str = searchText.Text;
         // Setup the regular expression and add the Or operator.
-        Regex RegExp = new Regex(Search_Str.Replace(" ", "|").Trim(), RegexOptions.IgnoreCase);
+        Regex RegExp = new Regex(Regex.Escape(Search_Str.Trim()).Replace("\\ ", "|"), RegexOptions.IgnoreCase);
         // Highlight keywords by calling the delegate each time a keyword is found.
         return RegExp.Replace(InputText, new MatchEvaluator(ReplaceKeywords));
     }
@@ -190,7 +190,7 @@ public partial class Today : System.Web.UI.Page
             DataTable dtRow = ds.Tables[0];
             GridView2.DataSource = ds;
             GridView2.DataBind();
-            PageLocalVariable.jsonstring = JsonConvert.SerializeObject(dtRow);
+            Session["ReorderJsonString"] = JsonConvert.SerializeObject(dtRow);
 
         }
     }
@@ -241,7 +241,7 @@ public partial class Today : System.Web.UI.Page
             myCookie.Value = "";
             Response.Cookies.Add(myCookie);
 
-            myCookie.Value = PageLocalVariable.jsonstring;
+            myCookie.Value = Session["ReorderJsonString"] as string ?? "";
             myCookie.Expires = System.DateTime.Now.AddDays(20);
             Response.Cookies.Add(myCookie);
         }
