@@ -43,7 +43,10 @@ public class Yesterday : System.Web.UI.Page, System.Web.SessionState.IRequiresSe
 
     protected void Page_Load(object sender, EventArgs e)
     {
-        ShowData();
+        if (!IsPostBack)
+        {
+            ShowData();
+        }
         Panel2.Visible = false;
     }
     protected void ShowData()
@@ -67,7 +70,7 @@ public class Yesterday : System.Web.UI.Page, System.Web.SessionState.IRequiresSe
     public string HighlightText(string InputText)
     {
         string Search_Str = searchText.Text;
-        Regex RegExp = new Regex(Search_Str.Replace(" ", "|").Trim(), RegexOptions.IgnoreCase);//---Any word,any position,any order.
+        Regex RegExp = new Regex(Regex.Escape(Search_Str.Trim()).Replace("\\ ", "|"), RegexOptions.IgnoreCase);//---Any word,any position,any order.
         return RegExp.Replace(InputText, new MatchEvaluator(ReplaceKeywords));
     }
     public string ReplaceKeywords(Match m)  //---Highlight Options
@@ -94,6 +97,7 @@ public class Yesterday : System.Web.UI.Page, System.Web.SessionState.IRequiresSe
 
     protected void SearchButton_Click(object sender, EventArgs e)
     {
+        ShowData();
         DataTable dt1 = WebCommon.searchDataTable(pgv.dtHeader, DropDownList.SelectedValue, searchText.Text);
         GridView1.DataSource = dt1;
         GridView1.DataBind();
@@ -191,7 +195,7 @@ public class Yesterday : System.Web.UI.Page, System.Web.SessionState.IRequiresSe
             DataTable dt = ds.Tables[0];
             GridView2.DataSource = ds;
             GridView2.DataBind();
-            PageLocalVariable.jsonstring = JsonConvert.SerializeObject(dt);
+            Session["PageLocalVariable.jsonstring"] = JsonConvert.SerializeObject(dt);
         }
     }
     protected void OnSelectedIndexChanged(object sender, EventArgs e)
@@ -237,7 +241,7 @@ public class Yesterday : System.Web.UI.Page, System.Web.SessionState.IRequiresSe
             myCookie.Value = "";
             Response.Cookies.Add(myCookie);
 
-            myCookie.Value = PageLocalVariable.jsonstring;
+            myCookie.Value = (Session["PageLocalVariable.jsonstring"] as string) ?? "";
             myCookie.Expires = DateTime.Now.AddDays(20);
             Response.Cookies.Add(myCookie);
         }
