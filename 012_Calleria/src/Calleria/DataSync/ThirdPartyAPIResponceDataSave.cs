@@ -195,7 +195,7 @@ namespace Calleria.DataSync
                             }
                             else
                             {
-                                _valueData = row[_responceDataKeyName].ToString();
+                                _valueData = _ifValueIsEmptyDefaultValue;
                             }
                             row[_fieldName] = _valueData;
                         }
