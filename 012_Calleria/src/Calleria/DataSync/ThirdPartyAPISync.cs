@@ -385,12 +385,12 @@ namespace Calleria.DataSync
 
                     DataTable dt = new DataTable();
                     // Registration runs again before every request, so values such as tokens are
-                    // always fresh. A null result from reRegister would make dt.Rows throw below.
+                    // always fresh. A null result from reRegister is taken as an empty table.
                     if (executeRegisterProcess)
                     {
                         // When registration is off or returns nothing, dt has no rows and every
                         // argument uses its configured value.
-                        dt = reRegister(apiId, apiName, removeSpecialLettersCollections);
+                        dt = reRegister(apiId, apiName, removeSpecialLettersCollections) ?? new DataTable();
                     }
 
                     string argument_DT_Str = "select a3uas_argument_name, a3uas_argument_value, a3uas_reregister_keyname from api_3Party_url_argument_setting where a3uas_active=1 and a3uas_a3s_id=" + apiId + " and a3uas_a3sph_id=" + apiPropertiesHeadId;
@@ -666,8 +666,8 @@ namespace Calleria.DataSync
                                     }
                                     // Builds a filter that matches the child rows sharing every
                                     // main column value with this main row. Values are quoted as
-                                    // text with no escaping.
-                                    whereConditionString += dcMain1.ColumnName + "='" + drMain1[dcMain1.ColumnName].ToString() + "'";
+                                    // text with single quotes doubled.
+                                    whereConditionString += dcMain1.ColumnName + "='" + drMain1[dcMain1.ColumnName].ToString().Replace("'", "''") + "'";
                                 }
 
                                 mainResult = Convertion.DataRowToJsonWithJsonNet(drMain1, removeSpecialLettersCollections);
@@ -760,7 +760,7 @@ namespace Calleria.DataSync
                                     DataTable dt2 = new DataTable();
                                     if (executeRegisterProcess)
                                     {
-                                        dt2 = reRegister(apiId, apiName, removeSpecialLettersCollections);
+                                        dt2 = reRegister(apiId, apiName, removeSpecialLettersCollections) ?? new DataTable();
                                     }
 
                                     string argumentVariableCollection = "";
