@@ -200,7 +200,7 @@ namespace Calleria.DataSync
                                 // field values, before renaming to destination names.
                                 whereClause = fieldValue.replace(whereCondition, dr);
                                 char[] charSeparators1 = new char[] { ',' };
-                                string[] fields = fieldList.Split(charSeparators1);
+                                string[] fields = fieldList.Split(charSeparators1, StringSplitOptions.RemoveEmptyEntries);
                                 for (int ii = 0; ii < fields.Length; ii++)
                                 {
                                     char[] charSeparators2 = new char[] { '=' };
