@@ -219,10 +219,10 @@ namespace Calleria.DataSync
                         DataTable dt_destinationFilter = SQLDT.dataTable(strQuery, rs_scsb, 5000);
 
                         DataTable dtdestination = null;
-                        if (dstl_Sync_DeleteAndInsert)
+                        if (dstl_Sync_DeleteAndInsert && pkWhereList[ds_row].Equals("0"))
                         {
-                            // In delete-and-insert mode the whole source batch is used on every
-                            // pass, not only the rows matched by this pass's clause.
+                            // In delete-and-insert mode the whole source batch is used only when
+                            // no clause was built for it.
                             dtdestination = dt_Source_Table_Copy;
                         }
                         else
@@ -356,9 +356,9 @@ namespace Calleria.DataSync
                         {
                             // DataRowComparer cannot handle rows marked for delete, which is
                             // always the case in the two delete modes. Here every source row is
-                            // treated as changed. The match is made on the exact framework message
-                            // text.
-                            if (expt.Message.Equals("The DataRowComparer does not work with DataRows that have been deleted since it only compares current values."))
+                            // treated as changed. The match is made on the delete modes or on the
+                            // exact framework message text.
+                            if (dstl_Sync_DeleteAndInsert || dstl_Sync_RecordDelete_Only || expt.Message.Equals("The DataRowComparer does not work with DataRows that have been deleted since it only compares current values."))
                             {
                                 dtChangedRows = dtdestination.Copy();
                             }
@@ -473,7 +473,11 @@ namespace Calleria.DataSync
                                                     Int64.TryParse(dataFilter, out intdataFilter);
                                                     Int64.TryParse(dataSource, out intdataSource);
 
-                                                    if (!intdataFilter.Equals(intdataSource))
+                                                    if (dr.IsNull(dc.ColumnName))
+                                                    {
+                                                        drExist[dc.ColumnName] = DBNull.Value;
+                                                    }
+                                                    else if (!intdataFilter.Equals(intdataSource))
                                                     {
                                                         drExist[dc.ColumnName] = intdataSource;
                                                     }
@@ -487,7 +491,11 @@ namespace Calleria.DataSync
                                                     double.TryParse(dataFilter, out decdataFilter);
                                                     double.TryParse(dataSource, out decdataSource);
 
-                                                    if (!decdataFilter.Equals(decdataSource))
+                                                    if (dr.IsNull(dc.ColumnName))
+                                                    {
+                                                        drExist[dc.ColumnName] = DBNull.Value;
+                                                    }
+                                                    else if (!decdataFilter.Equals(decdataSource))
                                                     {
                                                         drExist[dc.ColumnName] = decdataSource;
                                                     }
@@ -777,10 +785,16 @@ namespace Calleria.DataSync
             }
 
             int pkGetingRowCount = 0;
+            string compositeWhere = "";
             foreach (DataRow dr in dt.Rows)
             {
                 string fieldName = "", fieldValues = "", singleCots = "", where = "";
                 pkGetingRowCount++;
+                if (primarykeyFields.Length > 1)
+                {
+                    if (compositeWhere.Length > 0) { compositeWhere += " or "; }
+                    compositeWhere += "(" + getPrimaryKeyWhereCondition(dt, primaryKeyFieldName, dr) + ")";
+                }
                 foreach (DataRow drfilter in dtfilterClause.Rows)
                 {
                     fieldName = drfilter["FieldName"].ToString().Trim();
@@ -811,6 +825,11 @@ namespace Calleria.DataSync
                         where += fieldName + " in (" + fieldValues + ")";
                     }
 
+                    if (primarykeyFields.Length > 1)
+                    {
+                        where = compositeWhere;
+                        compositeWhere = "";
+                    }
                     returnWhere.Add(where);
                     pkGetingRowCount = 0;
 
