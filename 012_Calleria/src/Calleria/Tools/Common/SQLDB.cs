@@ -731,7 +731,7 @@ namespace Calleria.Tools.Common
             sqlcb.Password = password;
             sqlcb.DataSource = dataSource;
             sqlcb.InitialCatalog = "master";
-            sqlcb.ConnectTimeout = 5000;
+            sqlcb.ConnectTimeout = 5;
             sqlcb.WorkstationID = WorkstationID;
 
             SqlConnection connectSQLCon = SQLConnection.Open(sqlcb.ConnectionString);
@@ -780,7 +780,7 @@ namespace Calleria.Tools.Common
             sqlcb.Password = password;
             sqlcb.DataSource = dataSource;
             sqlcb.InitialCatalog = "master";
-            sqlcb.ConnectTimeout = 5000;
+            sqlcb.ConnectTimeout = 5;
             sqlcb.WorkstationID = "VSTDBKill";
 
             // A separate connection is needed because a session cannot kill itself. Its own
@@ -810,7 +810,7 @@ namespace Calleria.Tools.Common
                 sqlcb.Password = password;
                 sqlcb.DataSource = dataSource;
                 sqlcb.InitialCatalog = "master";
-                sqlcb.ConnectTimeout = 5000;
+                sqlcb.ConnectTimeout = 5;
                 sqlcb.WorkstationID = "CHKDBM";                
                 
                 connectSQLCon = SQLConnection.Open(sqlcb.ConnectionString);
@@ -908,7 +908,7 @@ namespace Calleria.Tools.Common
                         DataRow[] varthaganSqlRows = databaseSizeInfoTable.Select("FileType='Data File' and DatabaseName='" + DatabaseNameForSizeCheck + "'", "");
                         
                         databaseSize = Convert.ToDouble(varthaganSqlRows[0]["SizeMB"].ToString());
-                        datasValue = Math.Ceiling(databaseSize);
+                        datasValue = Math.Ceiling(databaseSize / 1024);
                         errMsg = sqlEdition + " is maximum " + expressEditionSizeGBMax
                                                         + " GB allowed. Your database size is " + datasValue + " GB. "
                                                         + "Please upgrade sql edtion. Otherwise you have faced performance issue and unable to apply calleria service pack.";
@@ -2438,9 +2438,9 @@ namespace Calleria.Tools.Common
            "ON t.TABLE_NAME = c.TABLE_NAME " + System.Environment.NewLine +
            "WHERE " + System.Environment.NewLine +
            "COLUMNPROPERTY(OBJECT_ID(c.TABLE_NAME),c.COLUMN_NAME,'IsIdentity') = 1 AND t.TABLE_NAME='" + TableName.Replace("'", "''") + "'";
-            // ExecuteScalar returns null when the table has no identity column, and calling
-            // ToString on it then throws.
-            returnScript = SQLCMD.executeScalar(sqlCommand, ConnectionString, 50).ToString();
+            // ExecuteScalar returns null when the table has no identity column, which gives an
+            // empty string.
+            returnScript = Convert.ToString(SQLCMD.executeScalar(sqlCommand, ConnectionString, 50));
             return returnScript;
         }
 
@@ -2474,7 +2474,7 @@ namespace Calleria.Tools.Common
                 sqlcb.Password = password;
                 sqlcb.DataSource = dataSource;
                 sqlcb.InitialCatalog = oldDatabaseName;
-                sqlcb.ConnectTimeout = 5000;
+                sqlcb.ConnectTimeout = 5;
                 
                 DataTable fileInfo = SQLDT.dataTable("select name, physical_name from sys.database_files", sqlcb.ConnectionString, 50);
 
