@@ -61,9 +61,9 @@ namespace Calleria.Tools.Common
             string _batFileName = System.IO.Directory.GetCurrentDirectory() + @"\vstplSQLUserAccess.bat";
             string _sqlFileName = System.IO.Directory.GetCurrentDirectory() + @"\vstplSQLUserAccess.sql";
 
-            // The user and password go into the batch file in plain text; a password holding
-            // spaces or batch characters breaks the command.
-            string _ExcuteCommand = @"osql -U " + SQLUser + @" -P " + SQLPassword + @" -S localhost";
+            // The user and password are passed to the batch through environment variables and
+            // expanded late, so they are not stored in the file nor parsed as commands.
+            string _ExcuteCommand = @"osql -U ""!VSTPL_SQLUSER!"" -P ""!VSTPL_SQLPWD!"" -S localhost";
             if (SQLInstanceName.Trim().Length > 0)
             {
                 // A blank instance name targets the default instance on localhost.
@@ -72,6 +72,7 @@ namespace Calleria.Tools.Common
             _ExcuteCommand = _ExcuteCommand + @" -i """ + _sqlFileName + @""" -o """ + excuteOutputFile + @"""";
 
             StreamWriter sw = File.CreateText(_batFileName);
+            sw.WriteLine("setlocal EnableDelayedExpansion");
             sw.WriteLine(_ExcuteCommand);
             sw.Flush();
             sw.Close();
@@ -102,6 +103,8 @@ namespace Calleria.Tools.Common
             System.Diagnostics.ProcessStartInfo processInfo = new System.Diagnostics.ProcessStartInfo("cmd.exe", "/c \"" + _batFileName + "\"");
             processInfo.CreateNoWindow = true;
             processInfo.UseShellExecute = false;
+            processInfo.EnvironmentVariables["VSTPL_SQLUSER"] = SQLUser;
+            processInfo.EnvironmentVariables["VSTPL_SQLPWD"] = SQLPassword;
             System.Diagnostics.Process process = System.Diagnostics.Process.Start(processInfo);
             process.WaitForExit();
             process.Close();
