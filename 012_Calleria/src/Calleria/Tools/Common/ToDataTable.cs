@@ -16,19 +16,24 @@ namespace Calleria.Tools.Common
     {
         public List<listJsonDataTable> JsonToDataTable(string jsonString, string headerPrimaryKeyName)
         {
-            // The header table is built from the first array element only when the input is an
+            // The header table is built from the object itself when the input is an
             // object, else from the whole array.
             DataTable dtHeader = setJsonToDataTable("Header", jsonString);
             List<listJsonDataTable> jsonDataArray = new List<listJsonDataTable>();
 
 
             JToken token = JToken.Parse(jsonString);
+            if (token.Type == JTokenType.Object)
+            {
+                token = new JArray(token);
+            }
             bool headerPKValuefound = false;
 
             // loop all childrens
             foreach (JObject childData in token.Children<JObject>())
             {
                 String PrimaryKeyHeaderValue = "";
+                headerPKValuefound = false;
                 JavaScriptSerializer js = new JavaScriptSerializer();
                 Dictionary<String, Object> datas = js.Deserialize<Dictionary<String, Object>>(childData.ToString());
                 foreach (KeyValuePair<string, object> jo in datas)
@@ -102,18 +107,21 @@ namespace Calleria.Tools.Common
 
                     }
                 }
-                //Empty Last Child Header Value to First Value
+                //Empty Child Header Values to First Value
                 if (!headerPKValuefound)
                 {
                     if(jsonDataArray.Count>0)
                     {
-                        DataTable dtTest = jsonDataArray[jsonDataArray.Count-1].jsonData;
-                        DataRow[] dr = dtTest.Select(headerPrimaryKeyName + "=''");
-                        foreach (DataRow dtRow in dr)
+                        foreach (listJsonDataTable _entry in jsonDataArray)
                         {
-                            dtRow[headerPrimaryKeyName] = PrimaryKeyHeaderValue;
+                            DataTable dtTest = _entry.jsonData;
+                            DataRow[] dr = dtTest.Select(headerPrimaryKeyName + "=''");
+                            foreach (DataRow dtRow in dr)
+                            {
+                                dtRow[headerPrimaryKeyName] = PrimaryKeyHeaderValue;
+                            }
+                            dtTest.AcceptChanges();
                         }
-                        dtTest.AcceptChanges();
                         headerPKValuefound = false;
 
                     }
@@ -135,9 +143,9 @@ namespace Calleria.Tools.Common
 
                 if (token.Type == JTokenType.Object)
                 {
-                    // An object is turned into an array holding its first property, because
+                    // An object is turned into an array holding that object, because
                     // DataTable conversion needs an array of rows.
-                    token = new JArray(token.First);
+                    token = new JArray(token);
                 }
                 DataTable dataTable = token.ToObject<DataTable>();
                 dataTable.TableName = tableName;
