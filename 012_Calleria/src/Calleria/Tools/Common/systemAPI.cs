@@ -553,10 +553,16 @@ namespace Calleria.Tools.Common
                         }
                         if (isInclude)
                         {
-                            // Unlike the name/IP version there is no catch here, so one
-                            // unresolvable computer makes the whole call throw.
-                            IPAddress _iPAddress = pv_common.getNetwrokSystemIP(computer.Name);
-                            networkComputers.Add(_iPAddress.ToString());
+                            // A computer whose name cannot be resolved is skipped, so the list
+                            // holds only resolved addresses.
+                            try
+                            {
+                                IPAddress _iPAddress = pv_common.getNetwrokSystemIP(computer.Name);
+                                networkComputers.Add(_iPAddress.ToString());
+                            }
+                            catch (Exception)
+                            {
+                            }
                         }
                     }
                 }
