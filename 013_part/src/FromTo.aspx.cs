@@ -31,11 +31,11 @@ public partial class FromTo : System.Web.UI.Page
         {
             /* ########## Common GridView ###########
             ==================================================================================== */
-            public static string fromDate = "01/01/1900";
-            public static string toDate = "01/01/1900";
-            public static string jsonstring = "";
-            public static System.Data.DataTable dtHeader = new System.Data.DataTable();
-            public static System.Data.DataTable dtDetail = new System.Data.DataTable();
+            public static string fromDate { get { return (string)(HttpContext.Current.Session["FromTo.fromDate"] ?? "01/01/1900"); } set { HttpContext.Current.Session["FromTo.fromDate"] = value; } }
+            public static string toDate { get { return (string)(HttpContext.Current.Session["FromTo.toDate"] ?? "01/01/1900"); } set { HttpContext.Current.Session["FromTo.toDate"] = value; } }
+            public static string jsonstring { get { return (string)(HttpContext.Current.Session["FromTo.jsonstring"] ?? ""); } set { HttpContext.Current.Session["FromTo.jsonstring"] = value; } }
+            public static System.Data.DataTable dtHeader { get { return (System.Data.DataTable)(HttpContext.Current.Session["FromTo.dtHeader"] ?? (HttpContext.Current.Session["FromTo.dtHeader"] = new System.Data.DataTable())); } set { HttpContext.Current.Session["FromTo.dtHeader"] = value; } }
+            public static System.Data.DataTable dtDetail { get { return (System.Data.DataTable)(HttpContext.Current.Session["FromTo.dtDetail"] ?? (HttpContext.Current.Session["FromTo.dtDetail"] = new System.Data.DataTable())); } set { HttpContext.Current.Session["FromTo.dtDetail"] = value; } }
         }
 
     #endregion "Variable"
@@ -133,12 +133,21 @@ public partial class FromTo : System.Web.UI.Page
             string Search_Str = searchText.Text; // Text to search
             // Highlight keywords by calling the 
             //delegate each time a keyword is found.
-            Regex regx = new Regex(Search_Str.Replace(" ", "|").Trim(), RegexOptions.IgnoreCase);
-            return regx.Replace(InputText, new MatchEvaluator(ReplaceKeywords));
+            Regex regx = new Regex(string.Join("|", Search_Str.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(Regex.Escape)), RegexOptions.IgnoreCase);
+            StringBuilder sbOut = new StringBuilder();
+            int last = 0;
+            foreach (Match m in regx.Matches(InputText))
+            {
+                sbOut.Append(HttpUtility.HtmlEncode(InputText.Substring(last, m.Index - last)));
+                sbOut.Append(ReplaceKeywords(m));
+                last = m.Index + m.Length;
+            }
+            sbOut.Append(HttpUtility.HtmlEncode(InputText.Substring(last)));
+            return sbOut.ToString();
         }
         public string ReplaceKeywords(Match m)
         {
-            return "<span class=highlight>" + m.Value + "</span>";
+            return "<span class=highlight>" + HttpUtility.HtmlEncode(m.Value) + "</span>";
         }
         private DataTable GetData(string query)
         {
