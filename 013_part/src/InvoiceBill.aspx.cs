@@ -29,7 +29,7 @@ public partial class InvoiceBill : System.Web.UI.Page
     {
         string Search_Str = searchText.Text;
         // Setup the regular expression and add the Or operator.
-        Regex RegExp = new Regex(Search_Str.Replace(" ", "|").Trim(), RegexOptions.IgnoreCase);
+        Regex RegExp = new Regex(string.Join("|", Search_Str.Trim().Split(' ').Select(s => Regex.Escape(s))), RegexOptions.IgnoreCase);
         // Highlight keywords by calling the 
         //delegate each time a keyword is found.
         return RegExp.Replace(InputText, new MatchEvaluator(ReplaceKeywords));
