@@ -22,8 +22,16 @@ public partial class Outstand : System.Web.UI.Page
 
         public static class pageCommonVariable
         {
-            public static DataTable dtHeader = new DataTable();
-            public static DataTable dtDetail = new DataTable();
+            public static DataTable dtHeader
+            {
+                get { return (HttpContext.Current.Session["Outstand_dtHeader"] as DataTable) ?? new DataTable(); }
+                set { HttpContext.Current.Session["Outstand_dtHeader"] = value; }
+            }
+            public static DataTable dtDetail
+            {
+                get { return (HttpContext.Current.Session["Outstand_dtDetail"] as DataTable) ?? new DataTable(); }
+                set { HttpContext.Current.Session["Outstand_dtDetail"] = value; }
+            }
         }
     #endregion "Variable"
 
@@ -51,7 +59,7 @@ public partial class Outstand : System.Web.UI.Page
             string Search_Str = searchText.Text; // Text to search
             // Highlight keywords by calling the 
             //delegate each time a keyword is found.
-            Regex regx = new Regex(Search_Str.Replace(" ","|").Trim(), RegexOptions.IgnoreCase);
+            Regex regx = new Regex(Regex.Escape(Search_Str).Replace("\\ ","|").Trim(), RegexOptions.IgnoreCase);
             return regx.Replace(InputText, new MatchEvaluator(ReplaceKeywords) );
         }
         public string ReplaceKeywords(Match m)
