@@ -97,7 +97,7 @@ public partial class ThisWeek : System.Web.UI.Page
     {
         string Search_Str = searchText.Text;
         // Setup the regular expression and add the Or operator.
-        Regex RegExp = new Regex(Search_Str.Replace(" ", "|").Trim(), RegexOptions.IgnoreCase);
+        Regex RegExp = new Regex(Regex.Escape(Search_Str).Replace("\\ ", "|").Trim(), RegexOptions.IgnoreCase);
         // Highlight keywords by calling the 
         //delegate each time a keyword is found.
         return RegExp.Replace(InputText, new MatchEvaluator(ReplaceKeywords));
