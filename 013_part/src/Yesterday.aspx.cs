@@ -71,7 +71,7 @@ public partial class Yesterday : System.Web.UI.Page
     public string HighlightText(string InputText)
     {
         string keyWord = searchText.Text;
-        Regex processText = new Regex(keyWord.Replace(" ", "|").Trim(), RegexOptions.IgnoreCase);
+        Regex processText = new Regex(Regex.Escape(keyWord).Replace("\\ ", "|").Trim(), RegexOptions.IgnoreCase);
         return processText.Replace(InputText, new MatchEvaluator(ReplaceKeywords));
     }
 
