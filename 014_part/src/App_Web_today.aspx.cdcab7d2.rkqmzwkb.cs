@@ -17,9 +17,21 @@ public partial class Today : System.Web.UI.Page
     {
         public static string fromDate = "01/01/1900";
         public static string toDate = "01/01/1900";
-        public static string jsonstring = "";
-        public static DataTable dtHeader = new DataTable();
-        public static DataTable dtDetail = new DataTable();
+        public static string jsonstring
+        {
+            get { return (HttpContext.Current.Session["Today.jsonstring"] as string) ?? ""; }
+            set { HttpContext.Current.Session["Today.jsonstring"] = value; }
+        }
+        public static DataTable dtHeader
+        {
+            get { return (HttpContext.Current.Session["Today.dtHeader"] as DataTable) ?? new DataTable(); }
+            set { HttpContext.Current.Session["Today.dtHeader"] = value; }
+        }
+        public static DataTable dtDetail
+        {
+            get { return (HttpContext.Current.Session["Today.dtDetail"] as DataTable) ?? new DataTable(); }
+            set { HttpContext.Current.Session["Today.dtDetail"] = value; }
+        }
        
     }
     dbDataContext db = new dbDataContext();
@@ -123,7 +135,14 @@ public partial class Today : System.Web.UI.Page
             adapter.SelectCommand.Parameters.AddWithValue("@customerCode", txtCustomerCode.Text);
             pageCommonVariable.dtHeader = null;
             pageCommonVariable.dtHeader = new DataTable();
-            adapter.Fill(pageCommonVariable.dtHeader);
+            try
+            {
+                adapter.Fill(pageCommonVariable.dtHeader);
+            }
+            finally
+            {
+                SQLConnection.close(conn);
+            }
 
             if (pageCommonVariable.dtHeader.Rows.Count > 0)
             {
@@ -221,7 +240,7 @@ public partial class Today : System.Web.UI.Page
                 {// hiding the Search Detail bar For customer Login
                     CustForm.Visible = false;
                     lblCustNamelbl.Visible = false;
-                    SetCustomerName.Text = (String)QueryExecuteObject.ExecuteScalar(cons, "select cus_name from Customer_Master inner join rep_master R on R.rep_code=Cus_repcode where cus_activemode=1 and cus_code='" + txtCustomerCode.Text.Replace("'", "''") + "'");
+                    SetCustomerName.Text = (String)QueryExecuteObject.ExecuteScalar(cons, "select cus_name from Customer_Master inner join rep_master R on R.rep_code=Cus_repcode where cus_activemode=1 and cus_code='" + Convert.ToString(Session["UserID"]).Replace("'", "''") + "'");
                     getCustData();
                     lblCustName.Text = SetCustomerName.Text;
                     lblCustName.Visible = true;
@@ -264,7 +283,7 @@ public partial class Today : System.Web.UI.Page
     public string HighlightText(string InputText)
     {
         string Search_Str = searchText.Text; // what to search
-        Regex RegExp = new Regex(Search_Str.Replace(" ", "|").Trim(), RegexOptions.IgnoreCase);
+        Regex RegExp = new Regex(string.Join("|", Search_Str.Split(' ').Select(Regex.Escape)).Trim(), RegexOptions.IgnoreCase);
         return RegExp.Replace(InputText, new MatchEvaluator(ReplaceKeywords));
         //highlight the searched key
     }
