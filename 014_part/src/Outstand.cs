@@ -110,7 +110,7 @@ public class Outstand : System.Web.UI.Page
     public string HighlightText(string InputText)
     {
         string Search_Str = searchText.Text;
-        Regex RegExp = new Regex(Search_Str.Replace(" ", "|").Trim(), RegexOptions.IgnoreCase);
+        Regex RegExp = new Regex(string.Join("|", Search_Str.Split(' ').Select(s => Regex.Escape(s))).Trim(), RegexOptions.IgnoreCase);
         return RegExp.Replace(InputText, new MatchEvaluator(ReplaceKeywords));
     }
 
@@ -371,7 +371,7 @@ public class Outstand : System.Web.UI.Page
             query = query + " order by osd_seqno";
 
             SqlDataAdapter da = new SqlDataAdapter("select (ROW_NUMBER() Over (Order by rowno)) As sno, * from uvw_outstanding_detail " + query + "", con);
-            da.SelectCommand.Parameters.AddWithValue("@userId", Session["UserID"]);
+            da.SelectCommand.Parameters.AddWithValue("@userId", Session["uType"].ToString() == "C" ? Session["UserID"] : txtCustomerCode.Text);
 
             da.Fill(pageCommonVariable.dtHeader);
 
@@ -430,7 +430,20 @@ public class Outstand : System.Web.UI.Page
 
     public static class pageCommonVariable
     {
-        public static DataTable dtHeader = new DataTable();
+        public static DataTable dtHeader
+        {
+            get
+            {
+                DataTable t = HttpContext.Current.Session["Outstand_dtHeader"] as DataTable;
+                if (t == null)
+                {
+                    t = new DataTable();
+                    HttpContext.Current.Session["Outstand_dtHeader"] = t;
+                }
+                return t;
+            }
+            set { HttpContext.Current.Session["Outstand_dtHeader"] = value; }
+        }
         public static DataTable dtDetail = new DataTable();
     }
 }
