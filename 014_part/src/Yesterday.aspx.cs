@@ -18,9 +18,21 @@ public partial class Yesterday : System.Web.UI.Page
     {
         public static string fromDate = "01/01/1900";
         public static string toDate = "01/01/1900";
-        public static string jsonstring = "";
-        public static System.Data.DataTable dtHeader = new System.Data.DataTable();
-        public static System.Data.DataTable dtDetail = new System.Data.DataTable();
+        public static string jsonstring
+        {
+            get { return (string)HttpContext.Current.Session["Yesterday.jsonstring"] ?? ""; }
+            set { HttpContext.Current.Session["Yesterday.jsonstring"] = value; }
+        }
+        public static System.Data.DataTable dtHeader
+        {
+            get { return (System.Data.DataTable)(HttpContext.Current.Session["Yesterday.dtHeader"] ?? (HttpContext.Current.Session["Yesterday.dtHeader"] = new System.Data.DataTable())); }
+            set { HttpContext.Current.Session["Yesterday.dtHeader"] = value; }
+        }
+        public static System.Data.DataTable dtDetail
+        {
+            get { return (System.Data.DataTable)(HttpContext.Current.Session["Yesterday.dtDetail"] ?? (HttpContext.Current.Session["Yesterday.dtDetail"] = new System.Data.DataTable())); }
+            set { HttpContext.Current.Session["Yesterday.dtDetail"] = value; }
+        }
     }
 
     dbDataContext db = new dbDataContext();
@@ -139,6 +151,7 @@ public partial class Yesterday : System.Web.UI.Page
             pageCommonVariable.dtHeader = null;
             pageCommonVariable.dtHeader = new DataTable();
             adap.Fill(pageCommonVariable.dtHeader);
+            SQLConnection.close(Sqlcon);
 
             if (pageCommonVariable.dtHeader.Rows.Count > 0)
             {
@@ -258,7 +271,7 @@ public partial class Yesterday : System.Web.UI.Page
                 {
                     CustForm.Visible = false;
                     lblCustNamelbl.Visible = false;
-                    SetCustomerName.Text = (string)QueryExecuteObject.ExecuteScalar(cons, "select cus_name from Customer_Master inner join rep_master R on R.rep_code=Cus_repcode where cus_activemode=1 and cus_code='" + txtCustomerCode.Text.Replace("'", "''") + "'");
+                    SetCustomerName.Text = (string)QueryExecuteObject.ExecuteScalar(cons, "select cus_name from Customer_Master inner join rep_master R on R.rep_code=Cus_repcode where cus_activemode=1 and cus_code='" + Convert.ToString(Session["UserID"]).Replace("'", "''") + "'");
                     getCustData();
                     lblCustName.Text = SetCustomerName.Text;
                     lblCustName.Visible = true;
@@ -315,10 +328,10 @@ public partial class Yesterday : System.Web.UI.Page
     {
         string Search_Str = searchText.Text;
         // Setup the regular expression and add the Or operator.
-        Regex RegExp = new Regex(Search_Str.Replace(" ", "|").Trim(), RegexOptions.IgnoreCase);
+        Regex RegExp = new Regex(string.Join("|", Search_Str.Split(' ').Select(s => Regex.Escape(HttpUtility.HtmlEncode(s)))).Trim(), RegexOptions.IgnoreCase);
         // Highlight keywords by calling the 
         //delegate each time a keyword is found.
-        return RegExp.Replace(InputText, new MatchEvaluator(ReplaceKeywords));
+        return RegExp.Replace(HttpUtility.HtmlEncode(InputText), new MatchEvaluator(ReplaceKeywords));
     }
 
     public string ReplaceKeywords(Match m)
