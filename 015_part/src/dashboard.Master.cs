@@ -46,6 +46,11 @@ public partial class MasterPage : System.Web.UI.MasterPage
                </ul>
          */
 
+        if (Session["userid"] == null)
+        {
+            Response.Redirect("Login.aspx");
+            return "";
+        }
         String userID = Session["userid"].ToString();
         List<string> html = new List<string>();
         html.Add("<ul class=" + dc("nav navbar-nav") + "style=\"margin-top:-13px;\">");
