@@ -4,7 +4,11 @@ using System.Web;
 public static class WebGlobalVariables
 {
     /// <summary>
-    /// Static, so every request and user shares one value; it starts empty, not null.
+    /// Kept in the user's session; it starts empty, not null.
     /// </summary>
-    public static String reOrderJsonData = "";
+    public static String reOrderJsonData
+    {
+        get { return (HttpContext.Current.Session["reOrderJsonData"] as String) ?? ""; }
+        set { HttpContext.Current.Session["reOrderJsonData"] = value; }
+    }
 }
