@@ -25,6 +25,10 @@ namespace Calleria.Tests.Web
             Assert.Contains("User Name : Asha", web.Html);
             Assert.Contains("Asha</a></td>", web.Html);
             Assert.Contains("Grand Total", web.Html);
+
+            var signedOut = new WebForm(WebSite.Root);
+            signedOut.Get("dashboard.aspx");
+            Assert.EndsWith("Login.aspx", signedOut.Url);
         }
 
         [Theory] // WA1: refusals

@@ -46,6 +46,7 @@ namespace Calleria.Tests.Web
             Assert.Contains(">11</span>", web.Html);
             Assert.DoesNotContain(">12</span>", web.Html);
             SelectFirstRow(web);
+            Assert.Contains("id=\"lblCustName\">Medico Stores<", web.Html);
             Assert.Contains("<b>BillNo:</b> 11", web.Html);
             Assert.Contains("<td>Cough Syrup</td>", web.Html);
             web.Post(changes: new Dictionary<string, string> { { "searchText", "no such order" }, { "SearchButton.x", "1" }, { "SearchButton.y", "1" } });
@@ -58,6 +59,7 @@ namespace Calleria.Tests.Web
             var web = Open("Yesterday.aspx");
             Assert.Contains(">12</span>", web.Html);
             SelectFirstRow(web);
+            Assert.Contains("id=\"lblCustName\">Medico Stores<", web.Html);
             Assert.Contains("<td>Cough Syrup</td>", web.Html);
         }
 
@@ -102,6 +104,15 @@ namespace Calleria.Tests.Web
             var web = Open("Outstand.aspx");
             Assert.Contains(">402</span>", web.Html);
             Assert.Contains("id=\"IblTotalAmt\">500.00<", web.Html);
+
+            // A rep viewing another customer meanwhile leaves this customer's search on their own bills.
+            var rep = new WebForm(WebSite.Root);
+            rep.Get("WebOrderLogin.aspx");
+            rep.Post("btnLogin", changes: new Dictionary<string, string> { { "rblUserType", "R" }, { "txtUser", "asha" }, { "txtPassword", "pw5" } });
+            rep.Get("Outstand.aspx");
+            rep.Post("btnViewData", changes: new Dictionary<string, string> { { "txtCustomerCode", "1" } });
+            web.Post(changes: new Dictionary<string, string> { { "searchText", "402" }, { "SearchButton.x", "1" }, { "SearchButton.y", "1" } });
+            Assert.Contains(">402</span>", web.Html);
         }
 
         [Fact] // WB8: an unsaved order reordered opens OrderPage with its lines in the cart
