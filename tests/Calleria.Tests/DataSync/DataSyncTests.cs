@@ -87,8 +87,8 @@ namespace Calleria.Tests.DataSync
         {
             SqlStandIn.Execute("create table ds_item (itm_id int primary key, itm_name varchar(50), itm_price decimal(18,2), itm_ts timestamp)");
             SqlStandIn.Execute("create table ds_item (itm_id int primary key, itm_name varchar(50), itm_price decimal(18,2), itm_ts timestamp)", "calleriawo");
-            SqlStandIn.Execute("insert into ds_item (itm_id, itm_name, itm_price) values (1, '', 2.5), (2, 'Cough syrup', 40)");
-            SqlStandIn.Execute("insert into ds_item (itm_id, itm_name, itm_price) values (2, 'Syrup', 35)", "calleriawo");
+            SqlStandIn.Execute("insert into ds_item (itm_id, itm_name, itm_price) values (1, '', 2.5), (2, 'Cough syrup', 40), (3, 'Drops', null)");
+            SqlStandIn.Execute("insert into ds_item (itm_id, itm_name, itm_price) values (2, 'Syrup', 35), (3, 'Drops', 12)", "calleriawo");
             int id = Id("insert into DataSync_Table_List (Dstl_Description, Dstl_SyncBound, Dstl_Server_Type, Dstl_Destination_Tablename, Dstl_Source_Query_ViewName, Dstl_Both_Timestamp_Fieldname, Dstl_Both_UniqueValue_Fieldname) values ('Items', 'out', 'All', 'ds_item', 'ds_item', 'itm_ts', 'itm_id')");
             SqlStandIn.Execute("insert into DataSync_Field_List (Dsfl_dstl_id, Dsfl_source_fieldname, Dsfl_destination_fieldname) values (@p0, 'itm_id', 'itm_id'), (@p0, 'itm_name', 'itm_name'), (@p0, 'itm_price', 'itm_price')", "calleria", id);
             DataRow busy = BusyMark();
@@ -96,11 +96,27 @@ namespace Calleria.Tests.DataSync
             new dataSync(busy, id, dataSync.InOutBound.outBound, dataSync.DataSyncProcess.webOrder, null, null, 100);
 
             DataTable remote = SqlStandIn.Query("select itm_id, itm_name, itm_price from ds_item order by itm_id", "calleriawo");
-            Assert.Equal(new object[] { 1, "", 2.5m, 2, "Cough syrup", 40m }, new[] { remote.Rows[0].ItemArray, remote.Rows[1].ItemArray }.SelectMany(a => a));
+            Assert.Equal(new object[] { 1, "", 2.5m, 2, "Cough syrup", 40m, 3, "Drops", DBNull.Value }, new[] { remote.Rows[0].ItemArray, remote.Rows[1].ItemArray, remote.Rows[2].ItemArray }.SelectMany(a => a));
             Assert.Equal(SqlStandIn.Query("select max(itm_ts+0) from ds_item").Rows[0][0].ToString(), SqlStandIn.Query("select Dstl_LastTSValue from DataSync_Table_List where Dstl_Id=@p0", "calleria", id).Rows[0][0].ToString());
             Assert.False((bool)busy["Status"]);
         }
-    
+
+        [Fact]
+        public void A_delete_and_insert_pass_on_a_two_field_key_replaces_only_the_remote_rows_it_copies()
+        {
+            foreach (string db in new[] { "calleria", "calleriawo" })
+                SqlStandIn.Execute("create table ds_price (prc_co int, prc_item int, prc_rate int, prc_ts timestamp, primary key (prc_co, prc_item))", db);
+            SqlStandIn.Execute("insert into ds_price (prc_co, prc_item, prc_rate) values (1, 1, 10), (2, 2, 20)");
+            SqlStandIn.Execute("insert into ds_price (prc_co, prc_item, prc_rate) values (1, 1, 9), (1, 2, 5), (2, 1, 7), (2, 2, 19)", "calleriawo");
+            int id = Id("insert into DataSync_Table_List (Dstl_Description, Dstl_SyncBound, Dstl_Server_Type, Dstl_Destination_Tablename, Dstl_Source_Query_ViewName, Dstl_Both_Timestamp_Fieldname, Dstl_Both_UniqueValue_Fieldname, Dstl_Sync_DeleteAndInsert) values ('Prices', 'out', 'All', 'ds_price', 'ds_price', 'prc_ts', 'prc_co,prc_item', 1)");
+            SqlStandIn.Execute("insert into DataSync_Field_List (Dsfl_dstl_id, Dsfl_source_fieldname, Dsfl_destination_fieldname) values (@p0, 'prc_co', 'prc_co'), (@p0, 'prc_item', 'prc_item'), (@p0, 'prc_rate', 'prc_rate')", "calleria", id);
+
+            new dataSync(BusyMark(), id, dataSync.InOutBound.outBound, dataSync.DataSyncProcess.webOrder, null, null, 100);
+
+            DataTable remote = SqlStandIn.Query("select prc_co, prc_item, prc_rate from ds_price order by prc_co, prc_item", "calleriawo");
+            Assert.Equal(new[] { "1 1 10", "1 2 5", "2 1 7", "2 2 20" }, remote.Rows.Cast<DataRow>().Select(r => string.Join(" ", r.ItemArray)));
+        }
+
         // DS3
         [Fact]
         public void An_inbound_pass_brings_a_remote_record_and_its_child_rows_in_under_the_next_local_number()
