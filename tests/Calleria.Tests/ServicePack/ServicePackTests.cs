@@ -166,9 +166,12 @@ namespace Calleria.Tests.ServicePack
                 try
                 {
                     GlobalVariables.mServerArgumentInstallationPath = i.Folder;
+                    // With no log written yet there is no zip: the result row is still kept, without files.
+                    postToCRMServerTable.recordInsert(i.Folder, 3040, 3050, "1", true);
+                    Assert.Equal(DBNull.Value, SqlStandIn.Query("select ptcs_files from post_to_crm_server", TryInstall.Database).Rows[0][0]);
                     new PatchLog(i.In("ServicePackLog"), null).write("Completed Service Pack 3050 Apply Process", true);
                     postToCRMServerTable.recordInsert(i.Folder, 3040, 3050, "1", true);
-                    Assert.Equal("P", SqlStandIn.Query("select ptcs_satus from post_to_crm_server", TryInstall.Database).Rows[0][0]);
+                    Assert.Equal(new object[] { "P", "P" }, SqlStandIn.Query("select ptcs_satus from post_to_crm_server", TryInstall.Database).Rows.Cast<DataRow>().Select(r => r[0]));
                 }
                 finally { GlobalVariables.mServerArgumentInstallationPath = ""; }
             }
