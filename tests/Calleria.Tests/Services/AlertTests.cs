@@ -29,6 +29,11 @@ namespace Calleria.Tests.Services
                 DataRow log = LastLog("SMS");
                 Assert.Equal("Message OK", log["asl_status_log"]);
                 Assert.Equal("9876543210", log["asl_valid_mobile_email"]);
+
+                // A gateway taking Unicode as hexadecimal gets the text in hex, after "@U".
+                SqlStandIn.Execute("update alert_sms_api set asa_unicode_support=1, asa_msg_uicode_to_hexa=1, asa_unicode_add_represent_text=1 where asa_id=@p0", "calleria", apiId);
+                Assert.True(new sendSMS_Mail(SqlStandIn.ConnectionString(), ServicesInstall.TempFolder("sms")).smsMessageSend(0, apiId, "9876543210", "hi", "", false, false, 0, "tests", ""));
+                Assert.Equal("?to=9876543210&text=@U00680069", gateway.Requests[1]);
             }
         }
 
