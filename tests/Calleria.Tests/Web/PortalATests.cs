@@ -94,6 +94,17 @@ namespace Calleria.Tests.Web
             Assert.Contains("color:Red;\">Amount</th>", dashboard);
             Assert.Contains("color:White;\">Name</th>", dashboard);
 
+            // Bold saved once stays when a later save changes only the back colour.
+            web.Post(target: web.LinkTarget("$lnkColumn"));
+            web.Post(target: web.Name("$chkBoldM"), changes: new Dictionary<string, string> { { web.Name("$chkBoldM"), "on" } });
+            web.Post("ctl00$ContentPlaceHolder1$btnSave", changes: new Dictionary<string, string> { { web.Name("gvReport$ctl03$chkReportColumns"), "on" } });
+            web.Post(target: web.LinkTarget("$lnkColumn"));
+            web.Post("ctl00$ContentPlaceHolder1$btnSave", changes: new Dictionary<string, string>
+            {
+                { web.Name("gvReport$ctl03$chkReportColumns"), "on" }, { web.Name("$txtBackColorM"), "00ff00" }
+            });
+            Assert.Equal(new object[] { true, "#00ff00" }, SqlStandIn.Query("select wgps_font_bold, wgps_back_color from web_grid_properties_setting where wgps_wrh_id=901 and wgps_child_id=9012 and wgps_type='CH'").Rows[0].ItemArray);
+
             web.Post("ctl00$ContentPlaceHolder1$btnResetDefaultSetting");
             Assert.Equal(0, SqlStandIn.Query("select * from web_grid_properties_setting where wgps_wrh_id=901").Rows.Count);
 
