@@ -25,6 +25,10 @@ namespace Calleria.Tests.Web
             Assert.Contains("User Name : Asha", web.Html);
             Assert.Contains("Asha</a></td>", web.Html);
             Assert.Contains("Grand Total", web.Html);
+
+            var signedOut = new WebForm(WebSite.Root);
+            signedOut.Get("dashboard.aspx");
+            Assert.EndsWith("Login.aspx", signedOut.Url);
         }
 
         [Theory] // WA1: refusals
@@ -89,6 +93,17 @@ namespace Calleria.Tests.Web
             string dashboard = Login("asha", "pw5").Html;
             Assert.Contains("color:Red;\">Amount</th>", dashboard);
             Assert.Contains("color:White;\">Name</th>", dashboard);
+
+            // Bold saved once stays when a later save changes only the back colour.
+            web.Post(target: web.LinkTarget("$lnkColumn"));
+            web.Post(target: web.Name("$chkBoldM"), changes: new Dictionary<string, string> { { web.Name("$chkBoldM"), "on" } });
+            web.Post("ctl00$ContentPlaceHolder1$btnSave", changes: new Dictionary<string, string> { { web.Name("gvReport$ctl03$chkReportColumns"), "on" } });
+            web.Post(target: web.LinkTarget("$lnkColumn"));
+            web.Post("ctl00$ContentPlaceHolder1$btnSave", changes: new Dictionary<string, string>
+            {
+                { web.Name("gvReport$ctl03$chkReportColumns"), "on" }, { web.Name("$txtBackColorM"), "00ff00" }
+            });
+            Assert.Equal(new object[] { true, "#00ff00" }, SqlStandIn.Query("select wgps_font_bold, wgps_back_color from web_grid_properties_setting where wgps_wrh_id=901 and wgps_child_id=9012 and wgps_type='CH'").Rows[0].ItemArray);
 
             web.Post("ctl00$ContentPlaceHolder1$btnResetDefaultSetting");
             Assert.Equal(0, SqlStandIn.Query("select * from web_grid_properties_setting where wgps_wrh_id=901").Rows.Count);
