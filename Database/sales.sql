@@ -96,7 +96,7 @@ CREATE TABLE salesorder_detail (
 )
 GO
 
--- ExtGrid's masters and the procedures its lines call (ExtGrid.3-14, Windows/Dialogs.cs). Product_Master and
+-- ExtGrid's masters and the procedures its lines call (the ExtGrid partial files, Windows/Dialogs.cs). Product_Master and
 -- Customer_Master are in web.sql. No rows: masters, LOV queries and rate rules are the user's data.
 CREATE TABLE batch_master (
     bat_batchid int identity(1,1) primary key,
@@ -168,7 +168,7 @@ CREATE TABLE barcode_setting (
     Bcs_Script varchar(max) not null
 )
 GO
--- The search-by-Enter lists (extgrid.15 searchByEnter): the query and its columns.
+-- The search-by-Enter lists (ExtGrid.MatrixAndSearch.cs searchByEnter): the query and its columns.
 CREATE TABLE hierarchal_lov_setting_head (
     hlsh_lovid varchar(50) not null,
     hlsh_query varchar(max) not null,
@@ -390,7 +390,7 @@ WHERE sd_product_code = @ProductCode AND sd_companyid = @companycode
   AND NOT (sd_seqno = @Seqno AND sd_tranyear = @TranYear)
   AND (sd_custcode = @customerCode OR convert(int, @customerCode) = 0 AND sd_custcode IN (SELECT cus_code FROM Customer_Master WHERE Cus_repcode = @RepCode))
 GO
--- A product's weight per unit (ExtGrid.7 asks it of a bulk item and of the product repacked from it, @Unit 0).
+-- A product's weight per unit (ExtGrid.SetProductValue.cs asks it of a bulk item and of the product repacked from it, @Unit 0).
 CREATE FUNCTION GetProductWeightUnit(@ProductCode int, @Unit int)
 RETURNS decimal(18,3)
 AS
