@@ -16,7 +16,7 @@ using RowModeType = GarreDor.Common.RowMode;
 namespace TransactionsModel
 {
     /// <summary>
-    /// Interaction logic for ExGrid.xaml
+    /// Interaction logic for ExtGrid.xaml
     /// </summary>
     public partial class ExtGrid : UserControl, INotifyPropertyChanged
     {
