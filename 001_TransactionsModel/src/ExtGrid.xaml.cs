@@ -394,18 +394,18 @@ namespace TransactionsModel
                             }
 
                             lovName = "barCodeProduct";
-                            Dictionary<string, string> dyuiq = new Dictionary<string, string>();
+                            Dictionary<string, string> profileFilter = new Dictionary<string, string>();
                             // The profile filter gets the header code only when DrCode is 0.
                             // Otherwise it is given an empty value.
                             if (this.HeaderData.DrCode == 0)
                             {
-                                dyuiq.Add("<<ProfileID>>", this.HeaderData.Code.ToString());
+                                profileFilter.Add("<<ProfileID>>", this.HeaderData.Code.ToString());
                             }
                             else
                             {
-                                dyuiq.Add("<<ProfileID>>", "");
+                                profileFilter.Add("<<ProfileID>>", "");
                             }
-                            if (CallLov(fObj.ProductName.Substring(0, Math.Min(5, fObj.ProductName.Length)), dyuiq, lovName, ""))
+                            if (CallLov(fObj.ProductName.Substring(0, Math.Min(5, fObj.ProductName.Length)), profileFilter, lovName, ""))
                             {
                                 if (ValidateCellValue(txt))
                                 {

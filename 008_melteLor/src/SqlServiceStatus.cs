@@ -28,12 +28,11 @@ namespace melteLor
 		private string getSqlServiceStatus(string serviceName, bool serviceFourceStart)
 		{
 			Log log = new Log();
-			string exception = serviceName;
 			string str = "";
 			try
 			{
 				// Named instances run as the service "MSSQL$" followed by the instance name.
-				ServiceController serviceController = new ServiceController(string.Concat("MSSQL$", exception.Trim()));
+				ServiceController serviceController = new ServiceController(string.Concat("MSSQL$", serviceName.Trim()));
 				str = serviceController.Status.ToString();
 				if (serviceController.Status.Equals(ServiceControllerStatus.Stopped))
 				{
@@ -41,17 +40,17 @@ namespace melteLor
 					{
 						// The name is placed in a command line, so names with shell metacharacters
 						// are never started.
-						if (serviceFourceStart && exception.IndexOfAny(new char[] { '"', '&', '|', '<', '>', '^', '%' }) < 0)
+						if (serviceFourceStart && serviceName.IndexOfAny(new char[] { '"', '&', '|', '<', '>', '^', '%' }) < 0)
 						{
 							log.WriteInformationLog("Starting the SQL service...");
 							string str1 = "";
-							this.pv_common.excuteRunProcessAsAdministrator("CMD.exe", string.Concat("/C NET START \"MSSQL$", exception.Trim(), "\""), out str1);
+							this.pv_common.excuteRunProcessAsAdministrator("CMD.exe", string.Concat("/C NET START \"MSSQL$", serviceName.Trim(), "\""), out str1);
 							// Reads the state the service reports once the start command has returned.
 							serviceController.Refresh();
 							log.WriteInformationLog(string.Concat("The SQL service is now ", serviceController.Status.ToString()));
 							// A fresh controller is read so the returned status reflects the state
 							// after the start.
-							serviceController = new ServiceController(string.Concat("MSSQL$", exception.Trim()));
+							serviceController = new ServiceController(string.Concat("MSSQL$", serviceName.Trim()));
 							str = serviceController.Status.ToString();
 						}
 					}

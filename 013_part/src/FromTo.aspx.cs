@@ -214,14 +214,14 @@ public partial class FromTo : System.Web.UI.Page
           
         protected void OnSelectedIndexChanged(object sender, EventArgs e)
         {          
-            string a = (((Label)GridView1.SelectedRow.FindControl("lbl_b_Billno")) as Label).Text;
-            string ab = (((Label)GridView1.SelectedRow.FindControl("lbl_billdate")) as Label).Text;
-            string abc = (((Label)GridView1.SelectedRow.FindControl("lbl_amount")) as Label).Text;
-            string abcd = (((Label)GridView1.SelectedRow.FindControl("lbl_cmp_name")) as Label).Text;
-            lblBillno.Text = "<b>BillNo:</b> " + a;
-            lblDate.Text = "<b>Date:</b> " + ab;
-            lblAmtValue.Text = "<b>Bill Amount:</b> " + abc;
-            lbCmp.Text = "<b>Company:</b> " + abcd;
+            string billNo = (((Label)GridView1.SelectedRow.FindControl("lbl_b_Billno")) as Label).Text;
+            string billDate = (((Label)GridView1.SelectedRow.FindControl("lbl_billdate")) as Label).Text;
+            string billAmount = (((Label)GridView1.SelectedRow.FindControl("lbl_amount")) as Label).Text;
+            string companyName = (((Label)GridView1.SelectedRow.FindControl("lbl_cmp_name")) as Label).Text;
+            lblBillno.Text = "<b>BillNo:</b> " + billNo;
+            lblDate.Text = "<b>Date:</b> " + billDate;
+            lblAmtValue.Text = "<b>Bill Amount:</b> " + billAmount;
+            lbCmp.Text = "<b>Company:</b> " + companyName;
         }
 
         protected void btn_Select_Excel_Click(object sender, EventArgs e)
@@ -230,8 +230,8 @@ public partial class FromTo : System.Web.UI.Page
             Response.AddHeader("content-disposition", "attachment; filename=Customer Invoice(EXCEL).xls");
             Response.ContentType = "application/excel";
             StringWriter writer = new StringWriter();
-            HtmlTextWriter huby = new HtmlTextWriter(writer);
-            GridView2.RenderControl(huby);
+            HtmlTextWriter htw = new HtmlTextWriter(writer);
+            GridView2.RenderControl(htw);
             Response.Write(writer.ToString());
             Response.End();
 

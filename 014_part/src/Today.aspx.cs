@@ -261,14 +261,14 @@ public partial class Today : System.Web.UI.Page
                 pageCommonVariable.dtDetail = new DataTable();
 
 
-                OrderItem ho = new OrderItem();
-                DataSet ds = ho.getList((string)e.CommandArgument.ToString(), constr);
+                OrderItem orderItem = new OrderItem();
+                DataSet ds = orderItem.getList((string)e.CommandArgument.ToString(), constr);
 
                 pageCommonVariable.dtDetail = ds.Tables[0];
                 GridView2.DataSource = ds;
                 GridView2.DataBind();
 
-                DataTable tmp = ho.SetCAndQColumn(pageCommonVariable.dtDetail);
+                DataTable tmp = orderItem.SetCAndQColumn(pageCommonVariable.dtDetail);
                 pageCommonVariable.jsonstring = JsonConvert.SerializeObject(tmp);
             }
 

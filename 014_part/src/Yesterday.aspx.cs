@@ -493,14 +493,14 @@ public partial class Yesterday : System.Web.UI.Page
 
     protected void OnSelectedIndexChanged(object sender, EventArgs e)
     {
-        string Company_Code = ((Label)GridView1.SelectedRow.FindControl("lbl_b_Billno")).Text;
+        string billNo = ((Label)GridView1.SelectedRow.FindControl("lbl_b_Billno")).Text;
         string date = ((Label)GridView1.SelectedRow.FindControl("lbl_billdate")).Text;
         string Amount = ((Label)GridView1.SelectedRow.FindControl("lbl_amount")).Text;
         string Company_name = ((Label)GridView1.SelectedRow.FindControl("lbl_cmp_name")).Text;
 
 
 
-        lblBillno.Text = "<b>BillNo:</b> " + Company_Code;
+        lblBillno.Text = "<b>BillNo:</b> " + billNo;
         lblCompValue.Text = "<b>Date:</b> " + date;
         lblAmtValue.Text = "<b>Bill Amount:</b> " + Amount;
         lbCmpe.Text = "<b>Company:</b> " + Company_name;

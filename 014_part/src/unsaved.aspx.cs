@@ -240,10 +240,10 @@ public partial class unsaved : System.Web.UI.Page
             {
 
                 string[] commandArgs = e.CommandArgument.ToString().Split(new char[] { ';' });
-                OrderItem ocj = new OrderItem();
-                DataSet dtls = ocj.getList(e.CommandArgument.ToString(),cons);
+                OrderItem orderItem = new OrderItem();
+                DataSet dtls = orderItem.getList(e.CommandArgument.ToString(),cons);
 
-                DataTable dt = ocj.SetCAndQColumn(dtls.Tables[0]);
+                DataTable dt = orderItem.SetCAndQColumn(dtls.Tables[0]);
 
                 string json = JsonConvert.SerializeObject(dt);
 
