@@ -24,7 +24,7 @@ namespace TransactionsModel
             TextBox txt = CommonUtil.FindChild<TextBox>(DataGridUtil.GetCell(myGrid.CurrentCell), "txtItem");
             if (txt != null && txt.Text.Trim().Equals(""))
             {
-                TransactionData drcur = (TransactionData)myGrid.Items[this.CurrentRowIndex] as TransactionData;
+                TransactionData drcur = (TransactionData)myGrid.Items[this.CurrentRowIndex];
                 if (drcur.IsReadOnly && NonEditableColumn.Contains(myGrid.CurrentColumn.GetValue(ExDataGridTextColumn.NameProperty).ToString()))
                     return;
                 switch (myGrid.CurrentColumn.GetValue(ExDataGridTextColumn.NameProperty).ToString())
@@ -80,7 +80,7 @@ namespace TransactionsModel
             {
                 if (strcallpop == "Qty" || strcallpop == "Free")
                 {
-                    TransactionData dr = (TransactionData)myGrid.Items[this.CurrentRowIndex] as TransactionData;
+                    TransactionData dr = (TransactionData)myGrid.Items[this.CurrentRowIndex];
                     if (!string.IsNullOrEmpty(dr.Reason))
                     {
                         ShowToolTipMessage("Offer :" + dr.Reason.ToString());
@@ -97,7 +97,7 @@ namespace TransactionsModel
             {
 
                 decimal freeval = 0;
-                TransactionData drcur  = (TransactionData)myGrid.Items[CurrentRowIndex] as TransactionData;
+                TransactionData drcur  = (TransactionData)myGrid.Items[CurrentRowIndex];
                 switch (myGrid.CurrentColumn.GetValue(ExDataGridTextColumn.NameProperty).ToString())
                 {
                     case "Qty":

@@ -230,7 +230,7 @@ public partial class GridColorSettings : System.Web.UI.Page
         try
         {
             CheckBox HeaderCheck;
-            HeaderCheck = (CheckBox)gvReport.HeaderRow.FindControl("chkSelectAllColumn") as CheckBox;
+            HeaderCheck = (CheckBox)gvReport.HeaderRow.FindControl("chkSelectAllColumn");
             foreach (GridViewRow grid in gvReport.Rows)
             {
                 if (HeaderCheck.Checked)
@@ -382,7 +382,7 @@ public partial class GridColorSettings : System.Web.UI.Page
                 CheckBox chkItalic = (CheckBox)grid.FindControl("chkItalic");
 
                 CheckBox HeaderCheck;
-                HeaderCheck = (CheckBox)gvReport.HeaderRow.FindControl("chkSelectAllColumn") as CheckBox;
+                HeaderCheck = (CheckBox)gvReport.HeaderRow.FindControl("chkSelectAllColumn");
                 txtBackColor.Text = "";
                 txtFontColor.Text = "";
                 chkSel.Checked = false;
@@ -451,7 +451,7 @@ public partial class GridColorSettings : System.Web.UI.Page
         try
         {
             CheckBox HeaderCheck;
-            HeaderCheck = (CheckBox)gvCustomColumn.HeaderRow.FindControl("chkSelectAllCustomColumn") as CheckBox;
+            HeaderCheck = (CheckBox)gvCustomColumn.HeaderRow.FindControl("chkSelectAllCustomColumn");
             foreach (GridViewRow grid in gvCustomColumn.Rows)
             {
                 if (HeaderCheck.Checked)

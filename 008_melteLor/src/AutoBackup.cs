@@ -175,7 +175,7 @@ namespace melteLor
 						FileInfo[] array = directoryInfo.GetFiles("Incremental_*.zip").OrderByDescending<FileInfo, DateTime>((FileInfo p) => p.LastWriteTime).ToArray<FileInfo>();
 						// The sequence number is one more than the existing incremental zips in
 						// the folder, so with three zips the next backups are numbered 4.
-						num = (int)array.Length + 1;
+						num = array.Length + 1;
 						str1 = string.Concat(new object[] { "Incremental_", num, "_", str1 });
 					}
 					else

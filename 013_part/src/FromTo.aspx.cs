@@ -214,10 +214,10 @@ public partial class FromTo : System.Web.UI.Page
           
         protected void OnSelectedIndexChanged(object sender, EventArgs e)
         {          
-            string billNo = (((Label)GridView1.SelectedRow.FindControl("lbl_b_Billno")) as Label).Text;
-            string billDate = (((Label)GridView1.SelectedRow.FindControl("lbl_billdate")) as Label).Text;
-            string billAmount = (((Label)GridView1.SelectedRow.FindControl("lbl_amount")) as Label).Text;
-            string companyName = (((Label)GridView1.SelectedRow.FindControl("lbl_cmp_name")) as Label).Text;
+            string billNo = ((Label)GridView1.SelectedRow.FindControl("lbl_b_Billno")).Text;
+            string billDate = ((Label)GridView1.SelectedRow.FindControl("lbl_billdate")).Text;
+            string billAmount = ((Label)GridView1.SelectedRow.FindControl("lbl_amount")).Text;
+            string companyName = ((Label)GridView1.SelectedRow.FindControl("lbl_cmp_name")).Text;
             lblBillno.Text = "<b>BillNo:</b> " + billNo;
             lblDate.Text = "<b>Date:</b> " + billDate;
             lblAmtValue.Text = "<b>Bill Amount:</b> " + billAmount;

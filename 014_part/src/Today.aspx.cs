@@ -262,7 +262,7 @@ public partial class Today : System.Web.UI.Page
 
 
                 OrderItem orderItem = new OrderItem();
-                DataSet ds = orderItem.getList((string)e.CommandArgument.ToString(), constr);
+                DataSet ds = orderItem.getList(e.CommandArgument.ToString(), constr);
 
                 pageCommonVariable.dtDetail = ds.Tables[0];
                 GridView2.DataSource = ds;
