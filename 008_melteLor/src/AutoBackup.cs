@@ -59,13 +59,12 @@ namespace melteLor
 					str = (!autoBackupIncremental ? string.Concat("Full_", str) : string.Concat(new object[] { "Incremental_", incrementalCount, "_", str }));
 					if (backupFileNameWithDate)
 					{
-						object str1 = str;
 						// Day, month and year are joined with no separators, so 3 November 2024
 						// gives "3112024".
 						object day = DateTime.Now.Day;
 						object month = DateTime.Now.Month;
 						DateTime now = DateTime.Now;
-						str = string.Concat(new object[] { str1, "_", day, month, now.Year });
+						str = string.Concat(new object[] { str, "_", day, month, now.Year });
 					}
 					if (File.Exists(string.Concat(backupPath, "\\", str, ".bak")))
 					{
@@ -99,19 +98,17 @@ namespace melteLor
 					str = string.Concat(databaseList[i]["bsdnl_dbname"].ToString(), "_", SQLVersion);
 					if (backupFileNameWithDate)
 					{
-						object str1 = str;
 						object day = DateTime.Now.Day;
 						object month = DateTime.Now.Month;
 						DateTime now = DateTime.Now;
-						str = string.Concat(new object[] { str1, "_", day, month, now.Year });
+						str = string.Concat(new object[] { str, "_", day, month, now.Year });
 					}
 					foreach (string prefix in new string[] { "Full_", "Incremental_*_" })
 					{
 						foreach (string file in Directory.GetFiles(backupPath, string.Concat(prefix, str, ".bak")))
 						{
-							double num1 = num;
 							FileInfo fileInfo = new FileInfo(file);
-							num = num1 + fileInfo.Length;
+							num = num + fileInfo.Length;
 						}
 					}
 				}
@@ -184,11 +181,10 @@ namespace melteLor
 					}
 					if (flag)
 					{
-						object str2 = str1;
 						object day = DateTime.Now.Day;
 						object month = DateTime.Now.Month;
 						DateTime now = DateTime.Now;
-						str1 = string.Concat(new object[] { str2, "_", day, month, now.Year });
+						str1 = string.Concat(new object[] { str1, "_", day, month, now.Year });
 					}
 					Microsoft.SqlServer.Management.Smo.Backup backup = new Microsoft.SqlServer.Management.Smo.Backup()
 					{

@@ -80,8 +80,7 @@ namespace melteLor
 					}
 					catch (Exception exception)
 					{
-						Exception exception1 = exception;
-						this.pv_Log.WriteErrorLog(exception1);
+						this.pv_Log.WriteErrorLog(exception);
 					}
 					try
 					{
@@ -97,8 +96,7 @@ namespace melteLor
 					}
 					catch (Exception exception2)
 					{
-						Exception exception3 = exception2;
-						this.pv_Log.WriteErrorLog(exception3);
+						this.pv_Log.WriteErrorLog(exception2);
 					}
 					try
 					{
@@ -119,8 +117,7 @@ namespace melteLor
 					}
 					catch (Exception exception4)
 					{
-						Exception exception5 = exception4;
-						this.pv_Log.WriteErrorLog(exception5);
+						this.pv_Log.WriteErrorLog(exception4);
 					}
 					try
 					{
@@ -157,8 +154,7 @@ namespace melteLor
 			}
 			catch (Exception exception8)
 			{
-				Exception exception9 = exception8;
-				this.pv_Log.WriteErrorLog(exception9);
+				this.pv_Log.WriteErrorLog(exception8);
 			}
 		}
 
@@ -311,9 +307,8 @@ namespace melteLor
 							}
 							catch (Exception exception1)
 							{
-								Exception exception = exception1;
 								this.pv_AutoBackupCheckTimer.Enabled = true;
-								this.pv_Log.WriteErrorLog(exception);
+								this.pv_Log.WriteErrorLog(exception1);
 							}
 						}
 						else
@@ -407,12 +402,11 @@ namespace melteLor
 			}
 			catch (Exception exception1)
 			{
-				Exception exception = exception1;
 				// A closed-connection error is not logged.
-				if (!exception.Message.Equals("The underlying connection was closed: An unexpected error occurred on a receive."))
+				if (!exception1.Message.Equals("The underlying connection was closed: An unexpected error occurred on a receive."))
 				{
 					this.pv_Log.WriteBackupTakenInformationLog("Backup Taken Request Error Please Check In BackupTakenErrorLog File");
-					this.pv_Log.WriteBackupTakenErrorLog(exception.Message);
+					this.pv_Log.WriteBackupTakenErrorLog(exception1.Message);
 				}
 			}
 			try
@@ -463,8 +457,7 @@ namespace melteLor
 			}
 			catch (Exception exception3)
 			{
-				Exception exception2 = exception3;
-				this.pv_Log.WriteBackupTakenErrorLog(exception2.Message);
+				this.pv_Log.WriteBackupTakenErrorLog(exception3.Message);
 				this.pv_NormalBackupTakenCheckTimer.Enabled = true;
 			}
 		}

@@ -161,13 +161,12 @@ namespace Calleria.DataSync
                             }
                             catch (Exception ex)
                             {
-                                Exception er = ex;
                                 // Rollback errors are swallowed so that the original exception is
                                 // the one rethrown and logged.
                                 try { lsvr_trans.Rollback(); rms_trans.Rollback(); } catch { }
                                 SQLConnection.Close(lsvr_cnn);
                                 SQLConnection.Close(rms_cn);
-                                throw er;
+                                throw ex;
                             }
                             #endregion
                             lb_is_NewRecord = false;
@@ -404,7 +403,6 @@ namespace Calleria.DataSync
                             }
                             catch (Exception ex)
                             {
-                                Exception er = ex;
                                 // Rollback happens only after the counter lock step has run.
                                 // Otherwise the transactions are closed without an explicit
                                 // rollback. Closing a connection with an open transaction ends
@@ -418,7 +416,7 @@ namespace Calleria.DataSync
                                 SQLConnection.Close(rms_cn);
                                 // Rethrowing stops the loop, so later records wait for the next
                                 // run. Their timestamp is still unsynced, so they will be retried.
-                                throw er;
+                                throw ex;
                             }
                             #endregion
                         }
@@ -426,10 +424,9 @@ namespace Calleria.DataSync
             }
             catch (Exception ex)
             {
-                Exception er = ex;
                 // All errors end here and are written to the log and the text box. The method
                 // never throws to its caller.
-                dataSyncExecuteLog.write(executingTableName, rtb_Log, "", false, er);
+                dataSyncExecuteLog.write(executingTableName, rtb_Log, "", false, ex);
             }
         }
         private static string replacePlaceholder(string text, string placeholder, string escapedValue)

@@ -565,17 +565,16 @@ namespace Calleria.DataSync
                             }
                             catch (Exception expt)
                             {
-                                Exception ex = expt;
                                 if (transaction != null)
                                 {
                                     try { transaction.Rollback(); }
                                     catch { }
                                 }
                                 SQLConnection.Close(sqlconn);
-                                // Writing "throw ex" resets the stack trace to this line. The
+                                // Writing "throw expt" resets the stack trace to this line. The
                                 // outer catch then logs it and ends the whole sync, so the
                                 // watermark is not moved for this pass.
-                                throw ex;
+                                throw expt;
                             }
 
                             // The count shown is pass number times changed rows. It is an estimate
@@ -625,14 +624,13 @@ namespace Calleria.DataSync
                                 }
                                 catch (Exception expt)
                                 {
-                                    Exception ex = expt;
                                     if (transaction != null)
                                     {
                                         transaction.Rollback();
                                     }
 
                                     SQLConnection.Close(sqlconn);
-                                    throw ex;
+                                    throw expt;
                                 }
                             }
                             // Accepting the changes clears the modified state, so the next pass

@@ -583,7 +583,6 @@ namespace Calleria.DataSyncService
             }
             catch (Exception ex)
             {
-                string str = ex.Message;
                 pvlog.WriteDataSyncLog("DataSyncService", ex);
             }
             finally
@@ -692,7 +691,6 @@ namespace Calleria.DataSyncService
             }
             catch (Exception ex)
             {
-                string str = ex.Message;
                 pvlog.WriteDataSyncLog("DataSyncService", ex);
             }
             finally
@@ -1049,14 +1047,12 @@ namespace Calleria.DataSyncService
                             }
                             catch (Exception ex1)
                             {
-                                string str = ex1.Message;
                                 pvlog.Write3rdPartyAPISyncLog("3rdParty_DataSyncService", "Common", ExceptionTrace.Trace(ex1), "For Loop dt_API_3Party_setting");
                             }
                         }
                     }
                     catch (Exception ex)
                     {
-                        string str = ex.Message;
                         pvlog.Write3rdPartyAPISyncLog("3rdParty_DataSyncService", "PostProcess", ex);
                     }
                     pvlog.Write3rdPartyAPISyncInformationLog("3rdParty_DataSyncService", "PostProcess", "Post Process DataCheck End", false, true);
@@ -1064,7 +1060,6 @@ namespace Calleria.DataSyncService
             }
             catch (Exception ex)
             {
-                string str = ex.Message;
                 pvlog.Write3rdPartyAPISyncLog("3rdParty_DataSyncService", "PostProcess", ex);
             }
             // The timer is restarted on every path; if nullTimer3rdParty has set the field to null
