@@ -836,7 +836,7 @@ using Newtonsoft.Json;
                         detail.RowSerial = rowIndex;
                         tranDetail.Add(detail);
                         
-                        saveData.SaveCurrentRow(13, tranHeader, detail, true);
+                        saveData.SaveCurrentRow(SaveData.SalesOrder, tranHeader, detail, true);
 
                         if (writeLogData.Equals("1"))
                         {
@@ -860,8 +860,8 @@ using Newtonsoft.Json;
                             }
                         }
                        
-                        saveData.CalculateTotal(13, tranHeader, tranDetail, true, true, false);
-                        saveData.SaveTransaction(13, tranHeader, tranDetail);
+                        saveData.CalculateTotal(SaveData.SalesOrder, tranHeader, tranDetail, true, true, false);
+                        saveData.SaveTransaction(SaveData.SalesOrder, tranHeader, tranDetail);
                          
                         if (writeLogData.Equals("1"))
                         {

@@ -611,11 +611,11 @@ namespace Calleria.DataSync
                     // Each row is processed before being added. Totals are calculated over all
                     // rows before the transaction is saved, and the new seqno is read from the
                     // header afterwards.
-                    save.SaveCurrentRow(13, heardData, rowData, true, true);
+                    save.SaveCurrentRow(GarreDor.Common.SaveData.SalesOrder, heardData, rowData, true, true);
                     rowsData.Add(rowData);
                 }
-                save.CalculateTotal(13, heardData, rowsData, true, true, false);
-                save.SaveTransaction(13, heardData, rowsData, true);
+                save.CalculateTotal(GarreDor.Common.SaveData.SalesOrder, heardData, rowsData, true, true, false);
+                save.SaveTransaction(GarreDor.Common.SaveData.SalesOrder, heardData, rowsData, true);
                 seqno = heardData.Seqno;
             }
             else
