@@ -119,10 +119,10 @@ namespace Calleria.Tests.ServicePack
                 File.WriteAllText(i.In("Config.ini"), File.ReadAllText(i.In("Config.ini")).Replace("IsServer=1", "IsServer=0"));
                 File.WriteAllText(i.In("SetupConfig.ini"), "[InstallSettings]\nWebHostServer=0\n");
                 string port = SqlStandIn.Port.ToString();
-                SqlConnection held = SQLDB.LockDB("127.0.0.1", "CALLERIA", port, "sa", SqlStandIn.Password, "DBMaintainOpen" + Environment.MachineName);
+                SqlConnection held = SQLDB.LockDB("127.0.0.1", "CALLERIA", port, SqlStandIn.User, SqlStandIn.Password, "DBMaintainOpen" + Environment.MachineName);
                 Assert.Contains("Database Maintenance Going on.", i.Run("Database Maintenance Going on.", "silentsp"));
-                SQLDB.unLockDB(held, "127.0.0.1", "CALLERIA", port, "sa", SqlStandIn.Password);
-                Assert.Equal("", SQLDB.checkDBLock("127.0.0.1", "CALLERIA", port, "sa", SqlStandIn.Password));
+                SQLDB.unLockDB(held, "127.0.0.1", "CALLERIA", port, SqlStandIn.User, SqlStandIn.Password);
+                Assert.Equal("", SQLDB.checkDBLock("127.0.0.1", "CALLERIA", port, SqlStandIn.User, SqlStandIn.Password));
             }
         }
 

@@ -34,7 +34,7 @@ namespace Calleria.Tests.ServicePack
                 if (f.EndsWith(".dll") || Path.GetFileName(f).StartsWith("Calleria.ServicePack.exe"))
                     File.Copy(f, Path.Combine(Folder, "Bin", Path.GetFileName(f)));
             File.WriteAllText(Path.Combine(Folder, "Config.ini"), "[Database]\nServerName=127.0.0.1\nSqlInstanceName=CALLERIA\nSqlPort=" + SqlStandIn.Port
-                + "\nSqlUserId=sa\nSqlPassword=" + SqlStandIn.Password + "\nSqlDatabaseName=" + Database + "\nSqlVersion=2016\n[Application]\nIsServer=1\n[CRM]\nServerURL=http://127.0.0.1:" + crmPort + "/\n");
+                + "\nSqlUserId=" + SqlStandIn.User + "\nSqlPassword=" + SqlStandIn.Password + "\nSqlDatabaseName=" + Database + "\nSqlVersion=2016\n[Application]\nIsServer=1\n[CRM]\nServerURL=http://127.0.0.1:" + crmPort + "/\n");
             // WebHostServer=1: the web-host install, whose start-up skips the local SQL service checks
             // (ServiceController is not implemented under Mono).
             File.WriteAllText(Path.Combine(Folder, "SetupConfig.ini"), "[InstallSettings]\nWebHostServer=1\nVersion=1.0\nAppVersion=3040\n");
