@@ -17,7 +17,7 @@ using Xunit;
 
 namespace Calleria.Tests.DataSync
 {
-    // DS1-DS5: the DataSync service's start under mono-service, and its syncs, each called as the
+    // The DataSync service's start under mono-service, and its syncs, each called as the
     // service calls it just behind its licence checks (the licence check refuses here).
     [Collection("GlobalVariables")]
     public class DataSyncTests
@@ -58,7 +58,7 @@ namespace Calleria.Tests.DataSync
             return Convert.ToInt32(SqlStandIn.Query(sql + "; select scope_identity()", "calleria", values).Rows[0][0]);
         }
 
-        // DS1: a server install follows its start path under mono-service: the SQL service check
+        // A server install follows its start path under mono-service: the SQL service check
         // (ServiceController throws under Mono) is logged and retried each second; SIGTERM stops it.
         [Fact]
         public void Service_starts_under_mono_service_retries_its_SQL_service_check_and_stops()
@@ -81,7 +81,6 @@ namespace Calleria.Tests.DataSync
             Assert.Contains("Service Stop. Log write from OnStop", text);
         }
 
-        // DS2
         [Fact]
         public void An_outbound_pass_copies_new_and_changed_rows_to_the_remote_database_and_moves_the_watermark()
         {
@@ -117,7 +116,6 @@ namespace Calleria.Tests.DataSync
             Assert.Equal(new[] { "1 1 10", "1 2 5", "2 1 7", "2 2 20" }, remote.Rows.Cast<DataRow>().Select(r => string.Join(" ", r.ItemArray)));
         }
 
-        // DS3
         [Fact]
         public void An_inbound_pass_brings_a_remote_record_and_its_child_rows_in_under_the_next_local_number()
         {
@@ -167,7 +165,6 @@ namespace Calleria.Tests.DataSync
             public void Dispose() { listener.Close(); }
         }
 
-        // DS4
         [Fact]
         public void A_GET_pass_saves_the_sales_order_of_the_API_reply()
         {
@@ -186,7 +183,6 @@ namespace Calleria.Tests.DataSync
             Assert.Equal(new object[] { 5, 1, "2026_2027", 32m, 7, 3m, 5, 1, "2026_2027", 32m, 9, 2m }, saved.Rows.Cast<DataRow>().SelectMany(r => r.ItemArray));
         }
 
-        // DS5
         [Fact]
         public void A_POST_pass_posts_the_new_rows_as_JSON_pages_and_moves_the_watermark()
         {

@@ -15,7 +15,7 @@ namespace Calleria.Tests.Desktop
     [Collection("GlobalVariables")]
     public class BackupNotifyTests
     {
-        // BN1: "key~pass~folder" backs the product's database up into the folder; a wrong key is refused.
+        // "key~pass~folder" backs the product's database up into the folder; a wrong key is refused.
         [Fact]
         public void TheArgumentBackupNeedsTheRightKeys()
         {
@@ -29,7 +29,7 @@ namespace Calleria.Tests.Desktop
             Assert.Single(Directory.GetFiles(target, "calleria_*.bak"));
         }
 
-        // BN2: the notifier registers the system, downloads the backup the server's web service offers
+        // The notifier registers the system, downloads the backup the server's web service offers
         // and records the download in database_backup_system_registry.
         [Fact]
         public void TheNotifierDownloadsTheServersBackupAndRecordsIt()

@@ -23,7 +23,7 @@ namespace Calleria.Tests.Desktop
             return (T)form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
         }
 
-        // SC1: a key~pass argument that does not validate stops the program before any window.
+        // A key~pass argument that does not validate stops the program before any window.
         [Fact]
         public void AWrongKeyPassArgumentIsRefused()
         {
@@ -33,7 +33,7 @@ namespace Calleria.Tests.Desktop
             Assert.Contains("Failed Key Validation", output);
         }
 
-        // SC2: PortListener's grid opens the product's ports in the firewall, and its link turns the firewall over.
+        // PortListener's grid opens the product's ports in the firewall, and its link turns the firewall over.
         [Fact]
         public void PortListenerOpensTheProductPortsAndTurnsTheFirewallOver()
         {
@@ -44,7 +44,7 @@ namespace Calleria.Tests.Desktop
             Assert.Equal(!on, new WindowsFirewall().FirewallStatus());
         }
 
-        // SC3: WhoAccessMe lists the sessions open on the product's databases, by host.
+        // WhoAccessMe lists the sessions open on the product's databases, by host.
         [Fact]
         public void WhoAccessMeListsTheLiveSessions()
         {
@@ -69,7 +69,7 @@ namespace Calleria.Tests.Desktop
             Assert.Contains("WEBORDER-PC", hosts);
         }
 
-        // SC4: the stored default location is shown, a backup to it runs through BackupNotify's argument,
+        // The stored default location is shown, a backup to it runs through BackupNotify's argument,
         // and the file restores on the server.
         [Fact]
         public void TakeManualBackupBacksUpToTheDefaultLocation()

@@ -20,7 +20,7 @@ namespace Calleria.Tests.ServicePack
         const string MessageBoxShown = "ENTER: System.Windows.Forms.MessageBox:Show";
         const string Exit = "(until it ends)";
 
-        // SP5: a mode the program does not know.
+        // A mode the program does not know.
         [Fact]
         public void UnknownModeShowsInvalidArgumentValue()
         {
@@ -28,7 +28,7 @@ namespace Calleria.Tests.ServicePack
                 Assert.Contains("Invalid Argument Value", i.Run(MessageBoxShown, "restore"));
         }
 
-        // SP1: mServer stops on a missing path; with a real one the form opens and starts its checks there.
+        // mServer stops on a missing path; with a real one the form opens and starts its checks there.
         [Fact]
         public void MServerStopsOnAMissingPathAndOpensTheFormOnARealOne()
         {
@@ -39,7 +39,7 @@ namespace Calleria.Tests.ServicePack
             }
         }
 
-        // SP2: silentsp reaches the licence check: the registration is another system's, so the licence must be
+        // silentsp reaches the licence check: the registration is another system's, so the licence must be
         // surrendered, and the CRM stand-in refuses the surrender.
         [Fact]
         public void SilentspStopsAtTheLicenceSurrenderTheCrmRefuses()
@@ -53,7 +53,7 @@ namespace Calleria.Tests.ServicePack
             }
         }
 
-        // SP2: the apply process from just behind the licence check, as ServicePack.apply() runs it.
+        // The apply process from just behind the licence check, as ServicePack.apply() runs it.
         [Fact]
         public void ApplyRunsTheScriptsCopiesTheFilesAndWritesTheStatusFile()
         {
@@ -109,7 +109,7 @@ namespace Calleria.Tests.ServicePack
             }
         }
 
-        // SP2: while the server's ServicePack holds its maintenance lock (DBMaintainOpen + its machine name), a
+        // While the server's ServicePack holds its maintenance lock (DBMaintainOpen + its machine name), a
         // client's start stops on it; unLockDB (Close, or after the apply) releases it.
         [Fact]
         public void AStartStopsWhileAServicePackHoldsTheMaintenanceLock()
@@ -126,7 +126,7 @@ namespace Calleria.Tests.ServicePack
             }
         }
 
-        // SP3: Installation takes the auto service pack the server keeps into the client's autopatch folder.
+        // Installation takes the auto service pack the server keeps into the client's autopatch folder.
         [Fact]
         public void InstallationTakesTheServersAutoServicePackIntoAutopatch()
         {
@@ -139,7 +139,7 @@ namespace Calleria.Tests.ServicePack
             }
         }
 
-        // SP4: buildsp stores the service pack for the clients, without the server's scripts.
+        // buildsp stores the service pack for the clients, without the server's scripts.
         [Fact]
         public void BuildspStoresTheServicePackWithoutItsScripts()
         {
@@ -157,7 +157,7 @@ namespace Calleria.Tests.ServicePack
             }
         }
 
-        // SP6: the result goes to post_to_crm_server; the CRM stand-in refuses it, so it stays pending ("P").
+        // The result goes to post_to_crm_server; the CRM stand-in refuses it, so it stays pending ("P").
         [Fact]
         public void RecordInsertKeepsTheResultPendingWhenTheCrmRefuses()
         {
@@ -177,7 +177,7 @@ namespace Calleria.Tests.ServicePack
             }
         }
 
-        // SP6: a client stops while the server's service pack holds its "VSTSSP" session on master (seen through sp_who2).
+        // A client stops while the server's service pack holds its "VSTSSP" session on master (seen through sp_who2).
         [Fact]
         public void ServicePackRunningInServerSeesTheServersSession()
         {

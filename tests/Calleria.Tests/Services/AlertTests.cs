@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Calleria.Tests.Services
 {
-    // ML6: sendSMS_Mail through the gateway and the SMTP server set in the database, logged to
+    // sendSMS_Mail through the gateway and the SMTP server set in the database, logged to
     // alert_send_log.
     public class AlertTests
     {

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Calleria.Tests.Services
 {
-    // ML1-ML5 and TT1: the melteLor service under mono-service, its auto backup and its listener.
+    // The melteLor service under mono-service, its auto backup and its listener.
     [Collection("GlobalVariables")]
     public class MelteLorTests
     {
@@ -41,7 +41,7 @@ namespace Calleria.Tests.Services
             try { using (new TcpClient("127.0.0.1", 6272)) return true; } catch (SocketException) { return false; }
         }
 
-        // ML1 and ML3: a server install starts, asks the server's web service for its backup at once,
+        // A server install starts, asks the server's web service for its backup at once,
         // listens on 6272 and stops on SIGTERM.
         [Fact]
         public void Service_starts_on_a_server_install_requests_a_backup_and_stops_on_SIGTERM()
@@ -91,7 +91,7 @@ namespace Calleria.Tests.Services
             Assert.DoesNotContain("Backup Taken Request", Log(install, "BackupTakenInformationLog"));
         }
 
-        // ML2: a due slot of autobackup_schedule backs up the listed databases into Autobackup\<day>
+        // A due slot of autobackup_schedule backs up the listed databases into Autobackup\<day>
         // and zips them.
         [Fact]
         public void An_auto_backup_pass_leaves_the_zipped_backups_of_the_listed_databases()
@@ -114,7 +114,7 @@ namespace Calleria.Tests.Services
                 Directory.GetFiles(day).Select(Path.GetFileName).ToArray());
         }
 
-        // ML5 and TT1: telmeTo's backup request and a file sent with TCPRequest.fileTransfer reach the
+        // telmeTo's backup request and a file sent with TCPRequest.fileTransfer reach the
         // listener and are carried out.
         [Fact]
         public void The_listener_carries_out_backupRequest_and_saves_a_transferred_file()

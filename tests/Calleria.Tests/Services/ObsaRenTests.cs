@@ -72,7 +72,7 @@ namespace Calleria.Tests.Services
             Assert.NotEqual(offer.BackupURL, request.RequestBackupFileAction("").BackupURL);
         }
 
-        // ML4: the server's licence update is refused (no licence data), so melteLor falls back to the
+        // The server's licence update is refused (no licence data), so melteLor falls back to the
         // local update, refused the same way. With a licence (another system's) the site asks the CRM
         // server of its install's Config.ini, which refuses.
         [Fact]

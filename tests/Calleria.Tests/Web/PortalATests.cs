@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Calleria.Tests.Web
 {
-    // Portal A (jobs WA1-WA6) through the served site, as a browser: login, dashboard, settings pages.
+    // Portal A through the served site, as a browser: login, dashboard, settings pages.
     public class PortalATests
     {
         static WebForm Login(string user, string password)
@@ -15,7 +15,7 @@ namespace Calleria.Tests.Web
             return web;
         }
 
-        [Fact] // WA1 + WA2 + WA3: the user lands on the dashboard with the menu of their rights, their
+        [Fact] // The user lands on the dashboard with the menu of their rights, their
                // user box and their first dashboard report's grid
         public void LoginLandsOnDashboardWithMenuAndReport()
         {
@@ -31,7 +31,7 @@ namespace Calleria.Tests.Web
             Assert.EndsWith("Login.aspx", signedOut.Url);
         }
 
-        [Theory] // WA1: refusals
+        [Theory] // Refusals
         [InlineData("nobody", "pw5", "Invalid User")]
         [InlineData("asha", "wrong", "Invalid password")]
         [InlineData("ravi", "pw6", "Login portal deactivated.")]
@@ -42,7 +42,7 @@ namespace Calleria.Tests.Web
             Assert.Contains(">" + message + "</span>", web.Html);
         }
 
-        [Fact] // WA3: a report button posts back and shows its grid (column group, formats, a decimal's
+        [Fact] // A report button posts back and shows its grid (column group, formats, a decimal's
                // scale); a linked cell opens the linked report with the row's value
         public void DashboardButtonShowsItsGridAndLinks()
         {
@@ -58,7 +58,7 @@ namespace Calleria.Tests.Web
             Assert.Contains("&rep_name=Asha'", web.Html);
         }
 
-        [Fact] // WA4: rights given to a user of a designation, then deleted
+        [Fact] // Rights given to a user of a designation, then deleted
         public void MenuSettingsSavesAndDeletesAUsersRights()
         {
             var web = Login("asha", "pw5");
@@ -76,7 +76,7 @@ namespace Calleria.Tests.Web
             Assert.Equal(0, SqlStandIn.Query("select * from web_report_user_menu where wrum_user_id=9106").Rows.Count);
         }
 
-        [Fact] // WA5: a column header colour saved for a report paints that column's header only, then
+        [Fact] // A column header colour saved for a report paints that column's header only, then
                // reset to the default; two columns given the same order are refused
         public void GridColorSettingsSavesAndResetsAColour()
         {
@@ -114,7 +114,7 @@ namespace Calleria.Tests.Web
             Assert.Contains("Duplicate value not allowed", web.Html);
         }
 
-        [Fact] // WA6
+        [Fact]
         public void DashboardSettingsOpens()
         {
             var web = Login("asha", "pw5");

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Calleria.Tests.Web
 {
-    // Portal B, the web orders (jobs WB0-WB9), through the served site as customer 9701.
+    // Portal B, the web orders, through the served site as customer 9701.
     public class PortalBTests
     {
         static WebForm Customer()
@@ -24,7 +24,7 @@ namespace Calleria.Tests.Web
 
         static void SelectFirstRow(WebForm web) { web.Post(target: web.LinkTarget("GridView1$ctl02$lnkSelect")); }
 
-        [Fact] // WB0 + WB1: the customer signs in and Homepage counts their orders
+        [Fact] // The customer signs in and Homepage counts their orders
         public void CustomerLandsOnHomepageWithCounts()
         {
             var web = Customer();
@@ -39,7 +39,7 @@ namespace Calleria.Tests.Web
             Assert.Contains(">Invalid password<", refused.Html);
         }
 
-        [Fact] // WB2: Today lists, shows an order's lines, searches, and says when nothing is found
+        [Fact] // Today lists, shows an order's lines, searches, and says when nothing is found
         public void TodayListsShowsDetailsAndSearches()
         {
             var web = Open("Today.aspx");
@@ -53,7 +53,7 @@ namespace Calleria.Tests.Web
             Assert.Contains("Records not Found.", web.Html);
         }
 
-        [Fact] // WB3
+        [Fact]
         public void YesterdayListsYesterdaysOrder()
         {
             var web = Open("Yesterday.aspx");
@@ -63,14 +63,14 @@ namespace Calleria.Tests.Web
             Assert.Contains("<td>Cough Syrup</td>", web.Html);
         }
 
-        [Fact] // WB4
+        [Fact]
         public void ThisWeekListsTodaysOrder()
         {
             var web = Open("ThisWeek.aspx");
             Assert.Contains(">11</span>", web.Html);
         }
 
-        [Fact] // WB5: from-to range (today by default), an order's lines exported as Excel and as CSV
+        [Fact] // From-to range (today by default), an order's lines exported as Excel and as CSV
         public void FromToExportsExcelAndCsv()
         {
             var web = Open("FromTo.aspx");
@@ -83,7 +83,7 @@ namespace Calleria.Tests.Web
             Assert.Contains("No,Code,Product,Qty,", web.Html);
         }
 
-        [Fact] // WB6: an invoice's lines from its XML, exported as Excel and as CSV
+        [Fact] // An invoice's lines from its XML, exported as Excel and as CSV
         public void InvoiceBillShowsXmlLinesAndExports()
         {
             var web = Open("InvoiceBill.aspx");
@@ -98,7 +98,7 @@ namespace Calleria.Tests.Web
             Assert.StartsWith("Billno,Billdate,Product,Qty", web.Html);
         }
 
-        [Fact] // WB7
+        [Fact]
         public void OutstandListsBillsWithTotal()
         {
             var web = Open("Outstand.aspx");
@@ -115,7 +115,7 @@ namespace Calleria.Tests.Web
             Assert.Contains(">402</span>", web.Html);
         }
 
-        [Fact] // WB8: an unsaved order reordered opens OrderPage with its lines in the cart
+        [Fact] // An unsaved order reordered opens OrderPage with its lines in the cart
         public void UnsavedReorderOpensOrderPageWithCart()
         {
             var web = Open("unsaved.aspx");
@@ -125,7 +125,7 @@ namespace Calleria.Tests.Web
             Assert.Contains("id=\"IblTotalQty\">2<", web.Html);
         }
 
-        [Fact] // WB9: add two products, change a quantity, delete a line, place the order (transaction 13)
+        [Fact] // Add two products, change a quantity, delete a line, place the order (transaction 13)
         public void OrderPageAddsChangesDeletesAndPlaces()
         {
             var web = Open("OrderPage.aspx");
@@ -142,7 +142,7 @@ namespace Calleria.Tests.Web
             Assert.Equal(5m, lines.Rows[0][0]);
         }
 
-        [Fact] // WB9: the product box's autocomplete (page method) lists matching product names
+        [Fact] // The product box's autocomplete (page method) lists matching product names
         public void OrderPageAutocompleteListsProducts()
         {
             var req = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(WebSite.Root + "OrderPage.aspx/GetAutoCompleteData");
