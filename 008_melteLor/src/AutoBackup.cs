@@ -48,15 +48,15 @@ namespace melteLor
 		/// </summary>
 		private bool deleteBackupFile(bool backupFileNameWithDate, int incrementalCount, int SQLVersion, string backupPath, bool autoBackupIncremental)
 		{
-			bool flag;
+			bool deleted;
 			try
 			{
 				DataView databaseList = (new databaseConSetting()).getDatabaseList();
-				string str = "";
+				string backupFileName = "";
 				for (int i = 0; i < databaseList.Count; i++)
 				{
-					str = string.Concat(databaseList[i]["bsdnl_dbname"].ToString(), "_", SQLVersion);
-					str = (!autoBackupIncremental ? string.Concat("Full_", str) : string.Concat(new object[] { "Incremental_", incrementalCount, "_", str }));
+					backupFileName = string.Concat(databaseList[i]["bsdnl_dbname"].ToString(), "_", SQLVersion);
+					backupFileName = (!autoBackupIncremental ? string.Concat("Full_", backupFileName) : string.Concat(new object[] { "Incremental_", incrementalCount, "_", backupFileName }));
 					if (backupFileNameWithDate)
 					{
 						// Day, month and year are joined with no separators, so 3 November 2024
@@ -64,21 +64,21 @@ namespace melteLor
 						object day = DateTime.Now.Day;
 						object month = DateTime.Now.Month;
 						DateTime now = DateTime.Now;
-						str = string.Concat(new object[] { str, "_", day, month, now.Year });
+						backupFileName = string.Concat(new object[] { backupFileName, "_", day, month, now.Year });
 					}
-					if (File.Exists(string.Concat(backupPath, "\\", str, ".bak")))
+					if (File.Exists(string.Concat(backupPath, "\\", backupFileName, ".bak")))
 					{
-						File.Delete(string.Concat(backupPath, "\\", str, ".bak"));
+						File.Delete(string.Concat(backupPath, "\\", backupFileName, ".bak"));
 					}
 				}
-				flag = true;
+				deleted = true;
 			}
 			catch (Exception exception)
 			{
 				this.log.WriteErrorLog(exception);
-				flag = false;
+				deleted = false;
 			}
-			return flag;
+			return deleted;
 		}
 
 		/// <summary>
@@ -90,30 +90,30 @@ namespace melteLor
 			try
 			{
 				DataView databaseList = (new databaseConSetting()).getDatabaseList();
-				string str = "";
-				double num = 0;
+				string backupFileName = "";
+				double totalSize = 0;
 				for (int i = 0; i < databaseList.Count; i++)
 				{
 					// The "Full_" or "Incremental_" prefix is matched below, as TakeBackup writes it.
-					str = string.Concat(databaseList[i]["bsdnl_dbname"].ToString(), "_", SQLVersion);
+					backupFileName = string.Concat(databaseList[i]["bsdnl_dbname"].ToString(), "_", SQLVersion);
 					if (backupFileNameWithDate)
 					{
 						object day = DateTime.Now.Day;
 						object month = DateTime.Now.Month;
 						DateTime now = DateTime.Now;
-						str = string.Concat(new object[] { str, "_", day, month, now.Year });
+						backupFileName = string.Concat(new object[] { backupFileName, "_", day, month, now.Year });
 					}
 					foreach (string prefix in new string[] { "Full_", "Incremental_*_" })
 					{
-						foreach (string file in Directory.GetFiles(backupPath, string.Concat(prefix, str, ".bak")))
+						foreach (string file in Directory.GetFiles(backupPath, string.Concat(prefix, backupFileName, ".bak")))
 						{
 							FileInfo fileInfo = new FileInfo(file);
-							num = num + fileInfo.Length;
+							totalSize = totalSize + fileInfo.Length;
 						}
 					}
 				}
 				// Bytes to KB, to match the drive size requested in KB by the caller.
-				length = num / 1024;
+				length = totalSize / 1024;
 			}
 			catch (Exception exception)
 			{
@@ -135,28 +135,28 @@ namespace melteLor
 			{
 				databaseConSetting _databaseConSetting = new databaseConSetting();
 				string currentSystemName = (new common()).getCurrentSystemName();
-				bool flag = false;
+				bool backupFileNameWithDate = false;
 				DataView databaseBackupSetting = _databaseConSetting.getDatabaseBackupSetting(false);
 				databaseBackupSetting.RowFilter = "Bs_isServer=1";
-				string str = string.Concat(_databaseConSetting.installationPath, "\\Autobackup\\");
+				string backupFolder = string.Concat(_databaseConSetting.installationPath, "\\Autobackup\\");
 				// DayOfWeek gives the English day name, so the copies rotate through seven folders
 				// and each weekday overwrites last week's files.
-				str = string.Concat(str, DateTime.Now.DayOfWeek);
+				backupFolder = string.Concat(backupFolder, DateTime.Now.DayOfWeek);
 				int version = SQLDB.Version(_databaseConSetting.databaseServer, "master", _databaseConSetting.password, _databaseConSetting.userName);
 				// A non-blank configured location replaces the installation-folder default; the
 				// weekday subfolder is still appended.
 				if (databaseBackupSetting.Count > 0 && !databaseBackupSetting[0]["bs_autobackup_location"].ToString().Trim().Equals(""))
 				{
-					str = databaseBackupSetting[0]["bs_autobackup_location"].ToString();
-					str = string.Concat(str, "\\", DateTime.Now.DayOfWeek);
+					backupFolder = databaseBackupSetting[0]["bs_autobackup_location"].ToString();
+					backupFolder = string.Concat(backupFolder, "\\", DateTime.Now.DayOfWeek);
 				}
-				if (!Directory.Exists(str))
+				if (!Directory.Exists(backupFolder))
 				{
-					Directory.CreateDirectory(str);
+					Directory.CreateDirectory(backupFolder);
 				}
 				DataView databaseList = _databaseConSetting.getDatabaseList();
-				string str1 = "";
-				int num = 0;
+				string backupFileName = "";
+				int incrementalCount = 0;
 				Random random = new Random();
 				// The random suffix gives each pass a lock name such as "VSTBAKUP42"; status is
 				// kept for stop at the end.
@@ -165,26 +165,26 @@ namespace melteLor
 				for (int i = 0; i < databaseList.Count; i++)
 				{
 					string databaseName = databaseList[i]["bsdnl_dbname"].ToString();
-					str1 = string.Concat(databaseName, "_", version.ToString());
+					backupFileName = string.Concat(databaseName, "_", version.ToString());
 					if (autoBackupIncremental)
 					{
-						DirectoryInfo directoryInfo = new DirectoryInfo(str);
+						DirectoryInfo directoryInfo = new DirectoryInfo(backupFolder);
 						FileInfo[] array = directoryInfo.GetFiles("Incremental_*.zip").OrderByDescending<FileInfo, DateTime>((FileInfo p) => p.LastWriteTime).ToArray<FileInfo>();
 						// The sequence number is one more than the existing incremental zips in
 						// the folder, so with three zips the next backups are numbered 4.
-						num = array.Length + 1;
-						str1 = string.Concat(new object[] { "Incremental_", num, "_", str1 });
+						incrementalCount = array.Length + 1;
+						backupFileName = string.Concat(new object[] { "Incremental_", incrementalCount, "_", backupFileName });
 					}
 					else
 					{
-						str1 = string.Concat("Full_", str1);
+						backupFileName = string.Concat("Full_", backupFileName);
 					}
-					if (flag)
+					if (backupFileNameWithDate)
 					{
 						object day = DateTime.Now.Day;
 						object month = DateTime.Now.Month;
 						DateTime now = DateTime.Now;
-						str1 = string.Concat(new object[] { str1, "_", day, month, now.Year });
+						backupFileName = string.Concat(new object[] { backupFileName, "_", day, month, now.Year });
 					}
 					Microsoft.SqlServer.Management.Smo.Backup backup = new Microsoft.SqlServer.Management.Smo.Backup()
 					{
@@ -202,13 +202,13 @@ namespace melteLor
 					backup.Database = databaseName;
 					// If an old file of the same name cannot be removed, the pass ends here; the
 					// lock release and timer restart below still run.
-					if (!this.deleteBackupFile(string.Concat(str, "\\", str1, ".bak")))
+					if (!this.deleteBackupFile(string.Concat(backupFolder, "\\", backupFileName, ".bak")))
 					{
 						dataBaseLock.stop(status);
 						arg_AutoBackupTimer.Start();
 						return;
 					}
-					Microsoft.SqlServer.Management.Smo.BackupDeviceItem backupDeviceItem = new Microsoft.SqlServer.Management.Smo.BackupDeviceItem(string.Concat(str, "\\", str1, ".bak"), Microsoft.SqlServer.Management.Smo.DeviceType.File);
+					Microsoft.SqlServer.Management.Smo.BackupDeviceItem backupDeviceItem = new Microsoft.SqlServer.Management.Smo.BackupDeviceItem(string.Concat(backupFolder, "\\", backupFileName, ".bak"), Microsoft.SqlServer.Management.Smo.DeviceType.File);
 					Microsoft.SqlServer.Management.Common.ServerConnection serverConnection = new Microsoft.SqlServer.Management.Common.ServerConnection(_databaseConSetting.databaseServer, _databaseConSetting.userName, _databaseConSetting.password);
 					Microsoft.SqlServer.Management.Smo.Server server = new Microsoft.SqlServer.Management.Smo.Server(serverConnection);
 					// Statement timeout in seconds, one hour, so long backups are not cut off by
@@ -235,24 +235,24 @@ namespace melteLor
 					backup.Devices.Remove(backupDeviceItem);
 				}
 				databaseList.Dispose();
-				// str1 holds the last database's name, so this block is skipped only when the list
+				// backupFileName holds the last database's name, so this block is skipped only when the list
 				// was empty.
-				if (!str1.Trim().Equals(""))
+				if (!backupFileName.Trim().Equals(""))
 				{
-					double num1 = this.getBackupFileTotalSize(flag, version, str);
-					double totalDriveSize = (new common()).getTotalDriveSize(sizeRetrunType.isKB, Path.GetPathRoot(str).ToString());
+					double backupSize = this.getBackupFileTotalSize(backupFileNameWithDate, version, backupFolder);
+					double totalDriveSize = (new common()).getTotalDriveSize(sizeRetrunType.isKB, Path.GetPathRoot(backupFolder).ToString());
 					// Requires room for the copies plus a quarter: 800 KB of backups needs 1000
 					// KB.
-					double num2 = num1 / 4;
-					double num3 = num1 + num2;
-					if (num3 < totalDriveSize)
+					double headroom = backupSize / 4;
+					double neededSize = backupSize + headroom;
+					if (neededSize < totalDriveSize)
 					{
 						// Every .bak in the folder goes into one zip named after the last
 						// database; the .bak files are deleted only once that zip exists.
-						sevenZip.zip(string.Concat(_databaseConSetting.installationPath, "\\Zip"), string.Concat(str, "\\", str1, ".zip"), str, "*.bak", false);
-						if (File.Exists(string.Concat(str, "\\", str1, ".zip")))
+						sevenZip.zip(string.Concat(_databaseConSetting.installationPath, "\\Zip"), string.Concat(backupFolder, "\\", backupFileName, ".zip"), backupFolder, "*.bak", false);
+						if (File.Exists(string.Concat(backupFolder, "\\", backupFileName, ".zip")))
 						{
-							this.deleteBackupFile(flag, num, version, str, autoBackupIncremental);
+							this.deleteBackupFile(backupFileNameWithDate, incrementalCount, version, backupFolder, autoBackupIncremental);
 						}
 					}
 					else
