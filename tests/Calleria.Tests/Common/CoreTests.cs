@@ -1,4 +1,5 @@
 using System;
+using System.Data.SqlClient;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -54,6 +55,23 @@ namespace Calleria.Tests.Common
             dbLock.stop(spid);
             Assert.Equal("", SQLDB.checkDBLock(GlobalVariables.ServerName, GlobalVariables.SqlInstanceName, GlobalVariables.SqlPort, GlobalVariables.SqlUserId, GlobalVariables.SqlPassword));
             Assert.False(dbLock.WorkstationID("DBMaintainOpen%"));
+        }
+
+        [Fact]
+        public void Status_checks_give_up_within_seconds_on_a_server_that_never_answers()
+        {
+            TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            try
+            {
+                string port = ((IPEndPoint)silent.LocalEndpoint).Port.ToString();
+                Assert.True(System.Threading.Tasks.Task.Run(() => Assert.Throws<SqlException>(() => SQLDatabaseStatus.check("127.0.0.1", "", port, SqlStandIn.User, SqlStandIn.Password, "calleria"))).Wait(30000));
+                Assert.True(System.Threading.Tasks.Task.Run(() => SQLDB.checkDBLock("127.0.0.1", "", port, SqlStandIn.User, SqlStandIn.Password)).Wait(30000));
+            }
+            finally
+            {
+                silent.Stop();
+            }
         }
         /// <summary>Runs telmeTo's backup request against a listener on the melteLor port; what arrived, or null.</summary>
         static string BackupRequestReceived(out bool result)
