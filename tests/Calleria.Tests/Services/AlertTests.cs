@@ -23,7 +23,8 @@ namespace Calleria.Tests.Services
                 int apiId = Convert.ToInt32(SqlStandIn.Query("insert into alert_sms_api(asa_name, asa_URL, asa_webclient_method, asa_responce_sucess_status) values('local', @p0, 'DS', 'ok'); select scope_identity() as id", "calleria", gateway.Url).Rows[0]["id"]);
                 SqlStandIn.Execute("insert into alert_sms_api_argument_setting(asaas_asa_id, asaas_api_key, asaas_api_key_value) values(@p0, 'to', '@mobilenumber'); insert into alert_sms_api_argument_setting(asaas_asa_id, asaas_api_key, asaas_api_key_value) values(@p0, 'text', '@smscontent')", "calleria", apiId);
 
-                Assert.True(new sendSMS_Mail(SqlStandIn.ConnectionString(), ServicesInstall.TempFolder("sms")).smsMessageSend(0, apiId, "9876543210", "stock low", "", false, false, 0, "tests", ""));
+                sendSMS_Mail sms = new sendSMS_Mail(SqlStandIn.ConnectionString(), ServicesInstall.TempFolder("sms"));
+                Assert.True(sms.smsMessageSend(0, apiId, "9876543210", "stock low", "", false, false, 0, "tests", ""));
 
                 Assert.Equal("?to=9876543210&text=stock%20low", gateway.Requests[0]);
                 DataRow log = LastLog("SMS");
@@ -32,7 +33,7 @@ namespace Calleria.Tests.Services
 
                 // A gateway taking Unicode as hexadecimal gets the text in hex, after "@U".
                 SqlStandIn.Execute("update alert_sms_api set asa_unicode_support=1, asa_msg_uicode_to_hexa=1, asa_unicode_add_represent_text=1 where asa_id=@p0", "calleria", apiId);
-                Assert.True(new sendSMS_Mail(SqlStandIn.ConnectionString(), ServicesInstall.TempFolder("sms")).smsMessageSend(0, apiId, "9876543210", "hi", "", false, false, 0, "tests", ""));
+                Assert.True(sms.smsMessageSend(0, apiId, "9876543210", "hi", "", false, false, 0, "tests", ""));
                 Assert.Equal("?to=9876543210&text=@U00680069", gateway.Requests[1]);
             }
         }

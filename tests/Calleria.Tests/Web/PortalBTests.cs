@@ -7,12 +7,17 @@ namespace Calleria.Tests.Web
     // Portal B, the web orders, through the served site as customer 9701.
     public class PortalBTests
     {
-        static WebForm Customer()
+        static WebForm SignIn(Dictionary<string, string> form)
         {
             var web = new WebForm(WebSite.Root);
             web.Get("WebOrderLogin.aspx");
-            web.Post("btnLogin", changes: new Dictionary<string, string> { { "txtUser", "9701" }, { "txtPassword", "c701" } });
+            web.Post("btnLogin", changes: form);
             return web;
+        }
+
+        static WebForm Customer()
+        {
+            return SignIn(new Dictionary<string, string> { { "txtUser", "9701" }, { "txtPassword", "c701" } });
         }
 
         static WebForm Open(string page)
@@ -33,9 +38,7 @@ namespace Calleria.Tests.Web
             Assert.Contains("id=\"lblunsaved\">1<", web.Html);
             Assert.Contains("id=\"lbloutstand\">500", web.Html);
 
-            var refused = new WebForm(WebSite.Root);
-            refused.Get("WebOrderLogin.aspx");
-            refused.Post("btnLogin", changes: new Dictionary<string, string> { { "txtUser", "9701" }, { "txtPassword", "x" } });
+            var refused = SignIn(new Dictionary<string, string> { { "txtUser", "9701" }, { "txtPassword", "x" } });
             Assert.Contains(">Invalid password<", refused.Html);
         }
 
@@ -106,9 +109,7 @@ namespace Calleria.Tests.Web
             Assert.Contains("id=\"IblTotalAmt\">500.00<", web.Html);
 
             // A rep viewing another customer meanwhile leaves this customer's search on their own bills.
-            var rep = new WebForm(WebSite.Root);
-            rep.Get("WebOrderLogin.aspx");
-            rep.Post("btnLogin", changes: new Dictionary<string, string> { { "rblUserType", "R" }, { "txtUser", "asha" }, { "txtPassword", "pw5" } });
+            var rep = SignIn(new Dictionary<string, string> { { "rblUserType", "R" }, { "txtUser", "asha" }, { "txtPassword", "pw5" } });
             rep.Get("Outstand.aspx");
             rep.Post("btnViewData", changes: new Dictionary<string, string> { { "txtCustomerCode", "1" } });
             web.Post(changes: new Dictionary<string, string> { { "searchText", "402" }, { "SearchButton.x", "1" }, { "SearchButton.y", "1" } });
