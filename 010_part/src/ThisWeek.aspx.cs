@@ -42,7 +42,7 @@ public partial class ThisWeek : System.Web.UI.Page
         con = new SqlConnection(constr);
         con.Open();
         adapt = new SqlDataAdapter("SELECT * FROM webOrderStatus WHERE flt_soh_billdate between DATEADD(wk, DATEDIFF(wk, 0, getdate()), -1) and DATEADD(day,6,DATEADD(wk, DATEDIFF(wk, 0, getdate()),-1)) and soh_customercode=@userid order by soh_billno,soh_billdate desc ", con);
-        adapt.SelectCommand.Parameters.AddWithValue("@userid", Session["UserID"]);
+        adapt.SelectCommand.Parameters.AddWithValue("@userid", Session["UserID"] ?? DBNull.Value);
         adapt.Fill(pgv.dtHeader);
 
         if (pgv.dtHeader.Rows.Count > 0)

@@ -56,7 +56,7 @@ public class Yesterday : System.Web.UI.Page, System.Web.SessionState.IRequiresSe
         con.Open();
         adapt = new SqlDataAdapter("select * from webOrderStatus " +
                                     " where soh_billdate = convert(varchar(10),DATEADD(day, -1, convert(date, GETDATE())),103) and soh_customercode=@customerCode order by [soh_billno],[soh_billdate] DESC ", con);
-        adapt.SelectCommand.Parameters.AddWithValue("@customerCode", Session["UserID"]);
+        adapt.SelectCommand.Parameters.AddWithValue("@customerCode", Session["UserID"] ?? DBNull.Value);
         adapt.Fill(pgv.dtHeader);
         // for getting data
         if (pgv.dtHeader.Rows.Count > 0)
