@@ -142,10 +142,11 @@ public partial class Outstand : System.Web.UI.Page
 
         SqlConnection Con = new SqlConnection(con);
         Con.Open();
-        SqlCommand Cmd = new SqlCommand("Update LastDayPrdDetails set  Ord_Date= getdate() ,Ord_Type=@OrdType,Ord_Status=@OrdStatus where Ord_OrderBy=@OrdBy", Con);
+        SqlCommand Cmd = new SqlCommand("Update LastDayPrdDetails set  Ord_Date= getdate() ,Ord_Type=@OrdType,Ord_Status=@OrdStatus where Ord_OrderBy=@OrdBy and Ord_Num=@OrdNum", Con);
         Cmd.Parameters.AddWithValue("@OrdType", txt_type.Text);
         Cmd.Parameters.AddWithValue("@OrdStatus", txt_status.Text);
         Cmd.Parameters.AddWithValue("@OrdBy", txt_by.Text);
+        Cmd.Parameters.AddWithValue("@OrdNum", ID.Text);
         int result = Cmd.ExecuteNonQuery();
         Con.Close();
         GridView1.EditIndex = -1;

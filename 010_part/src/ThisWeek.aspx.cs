@@ -110,10 +110,11 @@ public partial class ThisWeek : System.Web.UI.Page
         TextBox by = GridView1.Rows[e.RowIndex].FindControl("txt_OrdeBy") as TextBox;
         con = new SqlConnection(constr);
         con.Open();
-        SqlCommand sqlcmd = new SqlCommand("Update LastDayPrdDetails set  Ord_Date= getdate() ,Ord_Type=@type,Ord_Status=@status where Ord_OrderBy=@by", con);
+        SqlCommand sqlcmd = new SqlCommand("Update LastDayPrdDetails set  Ord_Date= getdate() ,Ord_Type=@type,Ord_Status=@status where Ord_OrderBy=@by and Ord_Num=@num", con);
         sqlcmd.Parameters.AddWithValue("@type", Type.Text);
         sqlcmd.Parameters.AddWithValue("@status", Status.Text);
         sqlcmd.Parameters.AddWithValue("@by", by.Text);
+        sqlcmd.Parameters.AddWithValue("@num", Num.Text);
         int res = sqlcmd.ExecuteNonQuery();
         con.Close();
         GridView1.EditIndex = -1;

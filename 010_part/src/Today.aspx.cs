@@ -119,10 +119,11 @@ public partial class Today : System.Web.UI.Page
 
         con = new SqlConnection(conString);
         con.Open();
-        SqlCommand Cmd = new SqlCommand("Update LastDayPrdDetails set  Ord_Date= getdate() ,Ord_Type=@OrdType,Ord_Status=@OrdStatus where Ord_OrderBy=@OrdBy", con);
+        SqlCommand Cmd = new SqlCommand("Update LastDayPrdDetails set  Ord_Date= getdate() ,Ord_Type=@OrdType,Ord_Status=@OrdStatus where Ord_OrderBy=@OrdBy and Ord_Num=@OrdNum", con);
         Cmd.Parameters.AddWithValue("@OrdType", txt_type.Text);
         Cmd.Parameters.AddWithValue("@OrdStatus", txt_status.Text);
         Cmd.Parameters.AddWithValue("@OrdBy", txt_by.Text);
+        Cmd.Parameters.AddWithValue("@OrdNum", ID.Text);
         int result = Cmd.ExecuteNonQuery();
         con.Close();
         GridView1.EditIndex = -1;

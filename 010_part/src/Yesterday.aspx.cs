@@ -128,10 +128,11 @@ public class Yesterday : System.Web.UI.Page, System.Web.SessionState.IRequiresSe
         con.Open();
 
         SqlCommand cmd = new SqlCommand(
-            "Update LastDayPrdDetails set  Ord_Date= getdate() ,Ord_Type=@ordType,Ord_Status=@ordStatus where Ord_OrderBy=@ordBy", con);
+            "Update LastDayPrdDetails set  Ord_Date= getdate() ,Ord_Type=@ordType,Ord_Status=@ordStatus where Ord_OrderBy=@ordBy and Ord_Num=@ordNum", con);
         cmd.Parameters.AddWithValue("@ordType", txt_soh_billtype.Text);
         cmd.Parameters.AddWithValue("@ordStatus", txt_Status.Text);
         cmd.Parameters.AddWithValue("@ordBy", txt_OrdBy.Text);
+        cmd.Parameters.AddWithValue("@ordNum", lbl_soh_billno.Text);
         var a = cmd.ExecuteNonQuery();
 
         //Close the Database Connection
