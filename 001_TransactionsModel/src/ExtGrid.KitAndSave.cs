@@ -458,7 +458,7 @@ namespace TransactionsModel
                             {
                                 if (this.TransactionId == 9)
                                 {
-                                    result = this.GetProductKit(data);
+                                    result = this.GetProdRtnKit(data);
                                 }
                                 else
                                 {
