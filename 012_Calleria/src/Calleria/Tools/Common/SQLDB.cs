@@ -2026,11 +2026,12 @@ namespace Calleria.Tools.Common
         {
             try
             {
-                // A failed backup is ignored, and the database is still dropped after it.
+                // A failed backup throws, and the database is not dropped.
                 Backup(sqlServerName, sqlInstance, sqlPort, userid, password, dropDatabaseName, SaveBackupLocation, BackpFileNameWithoutExtension, IncrementalBackup);
             }
             catch
             {
+                throw;
             }
 
             dropDatabase(sqlServerName, sqlInstance, sqlPort, userid, password, dropDatabaseName, deleteMDFLDFLoaction, deleteMDFFileName, deleteLDFFileName);
