@@ -113,7 +113,12 @@ namespace melteLor
 
                         NetworkStream stream = client.GetStream();
 
-                        stream.Read(bytes, 0, bytes.Length);
+                        // The header fills the whole 1024-byte buffer and may arrive in several reads.
+                        int headerRead = 0, readNow;
+                        while (headerRead < bytes.Length && (readNow = stream.Read(bytes, headerRead, bytes.Length - headerRead)) > 0)
+                        {
+                            headerRead += readNow;
+                        }
                         data = System.Text.Encoding.ASCII.GetString(bytes);
 
                         string requestType = "";

@@ -136,6 +136,21 @@ namespace Calleria.Tests.Services
                 string received = Path.Combine(install, "TransferFileRecived", "note.txt");
                 Assert.True(ServicesInstall.WaitFor(() => File.Exists(received) && File.ReadAllText(received).EndsWith("end"), 30));
                 Assert.Equal(File.ReadAllText(sent), File.ReadAllText(received));
+
+                // A header that reaches the listener in two pieces is read whole before the file.
+                using (var client = new TcpClient("127.0.0.1", 6272))
+                {
+                    byte[] header = System.Text.Encoding.ASCII.GetBytes("request:filetransfer,system:client1,description:split.txt".PadRight(1024, '\0'));
+                    byte[] body = File.ReadAllBytes(sent);
+                    NetworkStream stream = client.GetStream();
+                    stream.Write(header, 0, 100);
+                    System.Threading.Thread.Sleep(2500);
+                    stream.Write(header, 100, header.Length - 100);
+                    stream.Write(body, 0, body.Length);
+                }
+                string split = Path.Combine(install, "TransferFileRecived", "split.txt");
+                Assert.True(ServicesInstall.WaitFor(() => File.Exists(split) && File.ReadAllText(split).EndsWith("end"), 30));
+                Assert.Equal(File.ReadAllText(sent), File.ReadAllText(split));
             }
             finally
             {
