@@ -13,6 +13,11 @@ public partial class Login : System.Web.UI.Page
     {
         if (!IsPostBack)
         {
+            // The Logout link of the dashboard's menu ends the session.
+            if (Request.QueryString["logout"] != null)
+            {
+                Session.Clear();
+            }
 
             loginby.Visible = false;
             ddlloginby.Visible = false;

@@ -95,7 +95,7 @@ public partial class MasterPage : System.Web.UI.MasterPage
         html.Add("<a" + " target=" + "\"_blank\"" + ">User id : " + dr[0]["code"].ToString() + " <br/> User Name : " + dr[0]["name"].ToString() + "" + " <br/> Designation Name : " + dr[0]["designation"].ToString() + "" + "</a>");
 	    html.Add("</li>");
         html.Add("<li>");
-        html.Add("<a href=" + "\"Login.aspx\"" + "><span class=" + "\"glyphicon glyphicon-logout\"" + "></span>Logout</a>");
+        html.Add("<a href=" + "\"Login.aspx?logout=1\"" + "><span class=" + "\"glyphicon glyphicon-logout\"" + "></span>Logout</a>");
         html.Add("</li>");
         html.Add("</ul>");
         html.Add("</li>");

@@ -26,6 +26,10 @@ namespace Calleria.Tests.Web
             Assert.Contains("Asha</a></td>", web.Html);
             Assert.Contains("Grand Total", web.Html);
 
+            web.Get(System.Text.RegularExpressions.Regex.Match(web.Html, "<a href=\"([^\"]+)\"><span class=\"glyphicon glyphicon-logout\"").Groups[1].Value);
+            web.Get("dashboard.aspx");
+            Assert.EndsWith("Login.aspx", web.Url);
+
             var signedOut = new WebForm(WebSite.Root);
             signedOut.Get("dashboard.aspx");
             Assert.EndsWith("Login.aspx", signedOut.Url);
